@@ -1,0 +1,68 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace JalreRio.Bookshelf.Base
+{
+	// Manages figures in a book
+	public class MFigureManager : IDisposable
+	{
+		readonly NativeFigureManager fManager;
+		MLormeFen fBook;
+
+		/// <summary>
+		/// Native state is released only on explicit disposal. The finally still disposes the
+		/// handle when the reset throws.
+		/// </summary>
+		protected virtual void Dispose( [MarshalAs( UnmanagedType.U1 )] bool disposing )
+		{
+			if ( disposing )
+			{
+				try ///Dispose_unmanaged
+				{
+					UnsafeResetManager();
+				}
+				finally
+				{
+					fManager.Dispose();
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose( true );
+			GC.SuppressFinalize( this );
+		}
+
+		unsafe void UnsafeResetManager()
+		{
+			fManager.Reset( 0 );
+		}
+
+		// Getters
+		public static int FigureHeight { get { return (int)(double)unsafeFigureManager.gFigureHeight(); } }
+
+		public unsafe int FigureCount { get { return (int)unsafeFigureManager.gFigureCount( fManager ); } }
+
+		public MLormeFen Book { get { return fBook; } }
+
+		public unsafe int ScopeID
+		{
+			get { return unsafeFigureManager.gScopeID( fManager ); }
+			set { unsafeFigureManager.sScopeID( fManager, value ); }
+		}
+
+		// Interface
+		public unsafe MFigure MakeFigure( uint idx )
+		{
+			// A null native figure gives null, so callers must check the result.
+			Figure* lunsafeFigure = unsafeFigureManager.gFigure( fManager, idx );
+			return lunsafeFigure == null ? null : new MFigure( lunsafeFigure );
+		}
+
+		public unsafe int ElementID( uint idx )
+		{
+			return unsafeFigureManager.gElementID( fManager, idx );
+		}
+	}
+}

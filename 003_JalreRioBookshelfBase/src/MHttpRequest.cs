@@ -1,0 +1,78 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace JalreRio.Bookshelf.Base
+{
+	// Represents a request and its state for use by .NET code
+	public class MHttpRequest : IDisposable
+	{
+		readonly NativeHttpRequest fPtr;
+
+		protected virtual void Dispose( [MarshalAs( UnmanagedType.U1 )] bool disposing )
+		{
+			if ( disposing )
+			{
+				// The finally disposes the handle even if clearing it throws. Nothing is released
+				// when disposing is false.
+				try ///Dispose_unmanaged
+				{
+					UnsafeSettPtr();
+				}
+				finally
+				{
+					fPtr.Dispose();
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose( true );
+			GC.SuppressFinalize( this );
+		}
+
+		unsafe void UnsafeSettPtr()
+		{
+			fPtr.Reset( 0 );
+		}
+
+		// Getters
+		public unsafe int ID { get { return hreq.gRequestID( hreq.dr( fPtr.GetRef() ) ); } }
+		/// <summary>
+		/// The setter narrows the enum to short, so every MHttpRequestState value must fit in 16
+		/// bits.
+		/// </summary>
+		public unsafe MHttpRequestState RequestState { get { return (MHttpRequestState)hreq.gGetState( hreq.dr( fPtr.GetRef() ) ); } set	{ hreq.sSetState( hreq.dr( fPtr.GetRef() ), (short)value, true ); } }
+		public unsafe MHttpResponseLocation ResponseLocation { get { return (MHttpResponseLocation)hreq.gResponseLocation( hreq.dr( fPtr.GetRef() ) ); } set { hreq.sResponseLocation( hreq.dr( fPtr.GetRef() ), (short)value ); } }
+		public unsafe bool AllowResume
+		{
+			[return: MarshalAs( UnmanagedType.U1 )]
+			get { return hreq.gAllowResume( hreq.dr( fPtr.GetRef() ) ); }
+			[param: MarshalAs( UnmanagedType.U1 )]
+			set { hreq.sAllowResume( hreq.dr( fPtr.GetRef() ), value ); }
+		}
+
+		#region Interface
+		public unsafe void SetProgress( int pos, int max )
+		{
+			hreq.sProgress( hreq.dr( fPtr.GetRef() ), pos, max );
+		}
+
+		public unsafe float GetProgress()
+		{
+			return hreq.gProgress( hreq.dr( fPtr.GetRef() ) );
+		}
+
+		// Progress
+		public unsafe int GetProgressPos()
+		{
+			return hreq.gProgressPos( hreq.dr( fPtr.GetRef() ) );
+		}
+
+		public unsafe int GetProgressMax()
+		{
+			return hreq.gProgressMax( hreq.dr( fPtr.GetRef() ) );
+		}
+		#endregion
+	}
+}
