@@ -13,7 +13,7 @@ namespace JalreRio.Mvvm.AttachedBehaviors
     /// Registers itself in the map for its group once the associated element has loaded, and
     /// removes itself again when detached, so a group can focus or query its regions by name.
     /// </summary>
-    public class RegionNavigationFocusBehavior : Behavior<FrameworkElement>
+    public partial class RegionNavigationFocusBehavior : Behavior<FrameworkElement>
     {
         public static readonly DependencyProperty RegionGroupNameProperty = DependencyProperty.Register( "RegionGroupName", typeof( string ), typeof( RegionNavigationFocusBehavior ), new PropertyMetadata( string.Empty ) );
 
@@ -22,24 +22,6 @@ namespace JalreRio.Mvvm.AttachedBehaviors
         public static readonly DependencyProperty AutoFocusChildProperty = DependencyProperty.Register( "AutoFocusChild", typeof( bool ), typeof( RegionNavigationFocusBehavior ), new PropertyMetadata( false ) );
 
         public static readonly DependencyProperty FocusTargetProperty = DependencyProperty.Register( "FocusTarget", typeof( FrameworkElement ), typeof( RegionNavigationFocusBehavior ), new PropertyMetadata( null ) );
-
-        /// <summary>
-        /// Name of the group which contains the associated region.
-        /// </summary>
-        public string RegionGroupName
-        {
-            get { return GetValue( RegionGroupNameProperty ) as string; }
-            set { SetValue( RegionGroupNameProperty, value ); }
-        }
-
-        /// <summary>
-        /// Name of the region.
-        /// </summary>
-        public string RegionName
-        {
-            get { return GetValue( RegionNameProperty ) as string; }
-            set { SetValue( RegionNameProperty, value ); }
-        }
 
         /// <summary>
         /// Automatically focus the first focusable leaf control.
@@ -58,25 +40,6 @@ namespace JalreRio.Mvvm.AttachedBehaviors
             get { return GetValue( FocusTargetProperty ) as FrameworkElement; }
             set { SetValue( FocusTargetProperty, value ); }
         }
-
-        /// <summary>
-        /// Does the associated FrameworkElement currently have the input focus or does any of its child elements?
-        /// </summary>
-        /// <returns>Returns whether the element has focus.</returns>
-        public bool HasKeyboardFocus()
-        {
-            return AssociatedObject.IsKeyboardFocusWithin;
-        }
-
-        /// <summary>
-        /// Gets whether the Behavior's AssociatedObject is Visible and V/M Visible.
-        /// </summary>
-        /// <returns>Returns whether the element is effectively visible.</returns>
-        public bool IsVisible()
-        {
-            return AssociatedObject.Visibility == Visibility.Visible && AssociatedObject.IsVisible;
-        }
-
 
         /// <summary>
         /// Attempts to focus the requested element.
