@@ -67,8 +67,8 @@ namespace JalreRio.Bookshelf.Base
                 this.fPtr = ptr;
                 if (0 != (nint)ptr2)
                 {
-                    NativeModule.DestroyBookItemsManager(ptr2);
-                    NativeModule.OperatorDelete((void*)ptr2);
+                    Module1.DestroyBookItemsManager(ptr2);
+                    Module1.delete((void*)ptr2);
                 }
             }
         }
@@ -86,8 +86,8 @@ namespace JalreRio.Bookshelf.Base
                 this.fPtr = null;
                 if (0 != (nint)ptr)
                 {
-                    NativeModule.DestroyBookItemsManager(ptr);
-                    NativeModule.OperatorDelete((void*)ptr);
+                    Module1.DestroyBookItemsManager(ptr);
+                    Module1.delete((void*)ptr);
                 }
             }
         }

@@ -116,8 +116,8 @@ namespace JalreRio.Bookshelf.Base
                 {
                     // Destroys the shared count 4 bytes into the handle first, then deletes the
                     // block.
-                    NativeModule.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
-                    NativeModule.OperatorDelete((void*)ptr2);
+                    Module1.gow((boost.detail.shared_count*)((nint)ptr2 + 4));
+                    Module1.delete((void*)ptr2);
                 }
             }
         }

@@ -76,8 +76,8 @@ namespace JalreRio.Bookshelf.Base
                 {
                     // The shared count sits 4 bytes into the reference and is destroyed before the
                     // block itself is deleted.
-                    NativeModule.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
-                    NativeModule.OperatorDelete((void*)ptr2);
+                    Module1.gow((boost.detail.shared_count*)((nint)ptr2 + 4));
+                    Module1.delete((void*)ptr2);
                 }
             }
         }
@@ -92,8 +92,8 @@ namespace JalreRio.Bookshelf.Base
                 this.fPtr = null;
                 if (0 != (nint)ptr)
                 {
-                    NativeModule.DestroySharedCount((boost.detail.shared_count*)((nint)ptr + 4));
-                    NativeModule.OperatorDelete((void*)ptr);
+                    Module1.gow((boost.detail.shared_count*)((nint)ptr + 4));
+                    Module1.delete((void*)ptr);
                 }
             }
         }

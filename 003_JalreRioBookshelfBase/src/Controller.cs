@@ -58,6 +58,37 @@ namespace JalreRio.Bookshelf.Base
 		unsafe private RecentlyViewed* fRecentlyViewed;
 		private readonly EventObserverHandle fObserver;
 		private static readonly MRecentlyViewed fInstance = new MRecentlyViewed();
+
+		unsafe private MRecentlyViewed()
+		{
+			fRecentlyViewed = Module1.RecentlyViewedList();
+			fObserver = new EventObserverHandle(this);
+		}
+
+		/// <summary>
+		/// The recently viewed items (MRecentItem), most recent first.
+		/// </summary>
+		unsafe public System.Collections.ArrayList ItemsList
+		{
+			get
+			{
+				System.Collections.ArrayList list = new System.Collections.ArrayList();
+				foreach (string url in Module1.RecentlyViewedItems(fRecentlyViewed).ToArray())
+				{
+					MRecentItem item = new MRecentItem();
+					item.fURL = url;
+					item.fTitle = MAssetManager.Instance.GetTitle(url);
+					item.fMetaAssetID = MAssetManager.Instance.GetAssetID(url);
+					list.Add(item);
+				}
+				return list;
+			}
+		}
+
+		unsafe public void AddRecentItem(string inURL)
+		{
+			Module1.AddRecentlyViewed(fRecentlyViewed, inURL);
+		}
 		public event EventHandler RecentItemsChanged;
 
 		public static MRecentlyViewed Instance

@@ -18,22 +18,22 @@ namespace JalreRio.Bookshelf.Base
 {
 	public enum NavTreeIcon
 	{
-		NoIcon,				//	0
+		None,				//	0
 		BookIcon,			//	1
-		ChapterIcon,		//	2
+		CHAPTER,			//	2
 		LevelIcon,			//	3
-		PageIcon,			//	4
+		PAGE,				//	4
 		FigureIcon,			//	5
 		TableIcon,			//	6
 		MediaIcon,			//	7
 		ListingIcon,		//	8
 		SectionIcon,		//	9
 		WebSiteIcon,		//	10
-		BookshelfIcon,		//	11	Bookshelf icon
+		BookShelf,			//	11	Bookshelf icon
 		RecentIcon,			//	12
-		NoteIcon,			//	13
+		Note,				//	13
 		NoteGroupIcon,		//	14
-		PDFIcon,			//	15
+		PDF,				//	15
 		LocalHTMLIcon,		//	16
 		PowerPointIcon,		//	17
 		WordIcon,			//	18
@@ -61,18 +61,25 @@ namespace JalreRio.Bookshelf.Base
 		OpticalDriveIcon = 38,	//	38
 		RemovableDriveIcon,	//	39
 		MarkerGroupIcon,	//	40
+		STILibrary,			//	41
+		CLOSED_CHAPTER,		//	42
+		UNKNOWN,			//	43
+		SEARCH_CATEGORY_ALL,			//	44
+		SEARCH_CATEGORY_DICTIONARY,		//	45
+		SEARCH_CATEGORY_REFERENCE,		//	46
 
 		/// <summary>
 		/// Values from 1000 upward form a separate range from the book-content icons, so new
 		/// entries must not collide with them.
 		/// </summary>
-		FolderIcon		= 1000,	//	1000
+		Folder			= 1000,	//	1000
 		FolderOpenIcon,			//	1001
 		NetworkDriveIcon= 1005,	//	1005
 		HardDriveIcon	= 1006,	//	1006
 		IPodIcon		= 1007,	//	1007
 
-		MissingBadge	= 5000	//	5000
+		MissingBadge	= 5000,	//	5000
+		AssetExpired			//	5001
 	}
 }
 
@@ -92,7 +99,11 @@ namespace JalreRio.Bookshelf.Base
 		HighlightItem,
 		LevelItem,
 		FigureItem,
-		TermItem
+		TermItem,
+		Note = HighlightItem,
+		Bookmark = LevelItem,
+		Table = FigureItem,
+		SearchResult = TermItem
 	}
 }
 
@@ -107,7 +118,10 @@ namespace JalreRio.Bookshelf.Base
 		Success,			//	The request did not fail
 		Suspended,			//	The HTTP pump is working on it but it has timed out (i.e. is stallled)
 		Canceled,			//	Canceled prior to being issued.  Check the WasStarted member for startus...
-		Failed				//	The request failed, use GetErrorMessage() to get details.
+		Failed,				//	The request failed, use GetErrorMessage() to get details.
+		Running = Active,
+		Cancel = Canceled,
+		Error = Failed
 	}
 }
 
@@ -119,6 +133,9 @@ namespace JalreRio.Bookshelf.Base
 		POINTER,	//	A reference to a text element.
 		URL,		//	A reference to an external URL.
 		ELEMENT,	//	A reference to and element in a specified target resource;  a more compact representation of a pointer.
+		XREF_INTERNAL = POINTER,
+		XREF_EXTERNAL = URL,
+		XREF_XML = ELEMENT
 	}
 }
 
@@ -128,7 +145,9 @@ namespace JalreRio.Bookshelf.Base
 	{
 		Memory,
 		TempFile,
-		File
+		File,
+		None = Memory,
+		LocalFile = File
 	}
 }
 
@@ -187,7 +206,8 @@ namespace JalreRio.Bookshelf.Base
 		ByLastModified,
 		ByBookOrder,
 		ByMarker,
-		ByNote
+		ByNote,
+		ByPage
 	}
 }
 
@@ -242,7 +262,8 @@ namespace JalreRio.Bookshelf.Base
 	{
 		Book = 0,
 		Fragment = 1,
-		Caption = 2
+		Caption = 2,
+		DVK_Browser = Book
 	}
 }
 
@@ -270,7 +291,12 @@ namespace JalreRio.Bookshelf.Base
 		Book,
 		Part,
 		Chapter,
-		Page
+		Page,
+		Appendix,
+		PRODUCT = Book,
+		PART = Part,
+		CHAPTER = Chapter,
+		LEAF = Page
 	}
 }
 

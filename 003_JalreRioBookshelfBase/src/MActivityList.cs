@@ -18,6 +18,27 @@ namespace JalreRio.Bookshelf.Base
 
 		public event EventHandler<EventArgs> ActivityListChanged;
 
+		private MActivityList()
+		{
+			fObserver = new EventObserverHandle(this);
+		}
+
+		/// <summary>
+		/// The engine's activity log as MActivityInfo items, oldest first.
+		/// </summary>
+		public System.Collections.ArrayList ActivityInfoList
+		{
+			get
+			{
+				System.Collections.ArrayList list = new System.Collections.ArrayList();
+				foreach (string[] entry in Module1.ActivityEntries())
+				{
+					list.Add(new MActivityInfo(entry[0], entry[1], entry[2], entry[3]));
+				}
+				return list;
+			}
+		}
+
 		public static MActivityList Instance
 		{
 			get

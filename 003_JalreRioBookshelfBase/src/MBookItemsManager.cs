@@ -14,6 +14,10 @@ namespace JalreRio.Bookshelf.Base {
 		public event EventHandler<HighlightEventArgs> HighlightAdded = delegate { };
 		public event EventHandler<HighlightEventArgs> HighlightRemoved = delegate { };
 
+		public void Notify(int inNote, void* ioParam) {
+			Notes.Highlight(this, inNote, ioParam, HighlightChanged, HighlightAdded, HighlightRemoved);
+		}
+
 		void DisposeNative() {
 			// The observer is reset before the manager, so no highlight events arrive while the
 			// manager is being released. After this, every member that checks HasRef returns its

@@ -16,6 +16,18 @@ namespace JalreRio.Bookshelf.Base
 		int fCount;
 
 		/// <summary>
+		/// Keeps Count in step with the highlights added and removed.
+		/// </summary>
+		public unsafe void Notify( int inNote, void* ioParam )
+		{
+			if ( inNote == Notes.HighlightAdded )
+				fCount++;
+			else if ( inNote == Notes.HighlightRemoved && fCount > 0 )
+				fCount--;
+			Notes.Highlight( this, inNote, ioParam, HighlightChanged, HighlightAdded, HighlightRemoved );
+		}
+
+		/// <summary>
 		/// The nested finally blocks dispose both the observer and the collection even if an
 		/// earlier step throws.
 		/// </summary>

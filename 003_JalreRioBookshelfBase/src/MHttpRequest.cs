@@ -8,6 +8,19 @@ namespace JalreRio.Bookshelf.Base
 	{
 		readonly NativeHttpRequest fPtr;
 
+		/// <summary>
+		/// Shares the engine's request; each wrapper holds its own reference.
+		/// </summary>
+		internal unsafe MHttpRequest( NativeRequestHandle* inRequest )
+		{
+			fPtr = new NativeHttpRequest( Module1.CopyRequestHandle( inRequest ) );
+		}
+
+		public unsafe MHttpRequest( string inURL )
+		{
+			fPtr = new NativeHttpRequest( hreq.New( inURL ) );
+		}
+
 		protected virtual void Dispose( [MarshalAs( UnmanagedType.U1 )] bool disposing )
 		{
 			if ( disposing )

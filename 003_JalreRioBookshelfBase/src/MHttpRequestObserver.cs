@@ -95,5 +95,10 @@ namespace JalreRio.Bookshelf.Base
 
 		static bool fFinalized = false;
 		static readonly MHttpRequestObserver fInstance = new MHttpRequestObserver();
+
+		MHttpRequestObserver()
+		{
+			fObserver = new EventObserverHandle( this );
+		}
 	}
 }

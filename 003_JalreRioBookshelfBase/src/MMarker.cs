@@ -11,6 +11,16 @@ namespace JalreRio.Bookshelf.Base
 	public class MMarker : IDisposable
 	{
 		private readonly MarkerHandle fMarker;
+		/// <summary>
+		/// Takes ownership of the marker handed over by the engine.
+		/// </summary>
+		internal unsafe MMarker(dorrezo.Marker* inMarker)
+		{
+			this.fMarker = new MarkerHandle(inMarker);
+		}
+		public unsafe string ID => MarkerHandle.op_MemberSelection(this.fMarker)->GetID();
+		public unsafe string Label => MarkerHandle.op_MemberSelection(this.fMarker)->GetLabel();
+		public unsafe string Owner => MarkerHandle.op_MemberSelection(this.fMarker)->GetOwner();
 
 		private unsafe void ReleaseMarker()
 		{

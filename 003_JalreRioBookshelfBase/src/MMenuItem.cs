@@ -7,6 +7,19 @@ namespace JalreRio.Bookshelf.Base
 	{
 		private readonly unsafe NativeWeakPtr fWeak;
 		private List<MMenuItem> fChildren;
+		/// <summary>
+		/// Holds the engine's menu item weakly, so a menu that outlives its view does nothing.
+		/// </summary>
+		internal unsafe MMenuItem(NativeMenuItem* inItem)
+		{
+			fWeak = new NativeWeakPtr(Module1.MenuItemWeakPtr(inItem));
+			fChildren = new List<MMenuItem>();
+		}
+		public unsafe void Execute()
+		{
+			if (fWeak.HasRef())
+				Module1.ExecuteMenuItem(fWeak.Get());
+		}
 
 		private void leave()
 		{

@@ -4,6 +4,11 @@ namespace JalreRio.Bookshelf.Base {
   public class MMovieLoader : IDisposable {
     private readonly MovieLoaderHandle fLoader;
 
+    /// <summary>
+    /// A loader for the movie at inPath inside the container file inContainer.
+    /// </summary>
+    public unsafe MMovieLoader(string inContainer, string inPath) { fLoader = new MovieLoaderHandle(Module1.NewMovieLoader(inContainer, inPath)); }
+
     internal unsafe boost.NativeMovieLoader* GetLoader() { return fLoader.Get(); }
 
     private unsafe void ReleaseLoader() { fLoader.Reset(0); }

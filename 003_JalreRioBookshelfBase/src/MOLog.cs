@@ -39,6 +39,17 @@ namespace JalreRio.Bookshelf.Base
         }
 
         // Methods
+        private MOLog()
+        {
+            fObserver = new EventObserverHandle(this);
+        }
+        public unsafe void Notify(int inNote, void* ioParam)
+        {
+            if (inNote == Notes.LogMessage)
+            {
+                raise_LogEvent(Notes.Text(ioParam, 0));
+            }
+        }
         protected void raise_LogEvent(string value0)
         {
             // The local copy guards against a concurrent unsubscribe between the check and the

@@ -26,6 +26,7 @@ namespace JalreRio.Bookshelf.Base {
             // Returns the stored folder, or the shared books folder when none is stored, without
             // checking that it can be written. Use WritableContentFolderPath for installs.
             get { return GetStringValue("DefaultContentFolder", MOFileRef.SharedBooksFolder); }
+            set { SetValue("DefaultContentFolder", value); }
         }
 
         /// <summary>
@@ -69,6 +70,7 @@ namespace JalreRio.Bookshelf.Base {
         public string PreferredLanguage {
             // Falls back to "en-US" when no language is stored.
             get { return GetStringValue("PreferredLanguage", "en-US"); }
+            set { SetValue("PreferredLanguage", value); }
         }
 
         unsafe private MViewerPrefs() {

@@ -237,6 +237,10 @@ namespace JalreRio.Bookshelf.Base
     /// Created during type initialization, so every caller of Instance shares this one observer.
     /// </summary>
     private static readonly MLocalizeStringRequest fInstance = new MLocalizeStringRequest();
+    private MLocalizeStringRequest()
+    {
+      fObserver = new EventObserverHandle(this);
+    }
   } /* MLocalizeStringRequest */
 } /* JalreRio::Bookshelf::Base */
 
@@ -621,6 +625,13 @@ namespace JalreRio.Bookshelf.Base
   {
     readonly private NativeBookmarkHandle fBookmark;
     private int fFragmentID;
+    /// <summary>
+    /// Keeps its own copy of the engine's bookmark.
+    /// </summary>
+    internal unsafe MDashBookmark(DashBookmark* inBookmark)
+    {
+      fBookmark = new NativeBookmarkHandle(inBookmark == null ? null : Module1.CopyBookmark(inBookmark));
+    }
     internal unsafe DashBookmark* GetBookmark()
     {
       return fBookmark.Get();

@@ -51,6 +51,28 @@ namespace JalreRio.Bookshelf.Base
         /// </summary>
         public static bool Exists => !fFinalized;
 
+        private PreferencesObserver()
+        {
+            fObserver = new EventObserverHandle(this);
+        }
+
+        /// <summary>
+        /// Notes 1080 to 1085 are, in order, base font size, marker selected, colours, collection
+        /// visibility, default content folder and column view width.
+        /// </summary>
+        public unsafe void Notify(int inNote, void* ioParam)
+        {
+            switch (inNote - Notes.PrefsFirst)
+            {
+                case 0: raise_BaseFontSizeChanged(this, EventArgs.Empty); break;
+                case 1: raise_MarkerSelected(this, EventArgs.Empty); break;
+                case 2: raise_ColorsChanged(this, EventArgs.Empty); break;
+                case 3: raise_CollectionVisibilityChanged(this, EventArgs.Empty); break;
+                case 4: raise_DefaultContentFolderChanged(this, EventArgs.Empty); break;
+                case 5: raise_ColumnViewWidthChanged(this, EventArgs.Empty); break;
+            }
+        }
+
         public void NotifyColorsChanged()
         {
             var s = ColorsChanged;

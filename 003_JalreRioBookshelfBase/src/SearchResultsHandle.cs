@@ -89,7 +89,7 @@ namespace JalreRio.Bookshelf.Base
                 if (0 != (nint)ptr2)
                 {
                     // The old results are deleted only after the new pointer is stored.
-                    NativeModule.DeleteSearchResults(ptr2, 1u);
+                    Module1.DeleteSearchResults(ptr2, 1u);
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace JalreRio.Bookshelf.Base
                 this.fPtr = null;
                 if (0 != (nint)ptr)
                 {
-                    NativeModule.DeleteSearchResults(ptr, 1u);
+                    Module1.DeleteSearchResults(ptr, 1u);
                 }
             }
         }

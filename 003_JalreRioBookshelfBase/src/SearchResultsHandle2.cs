@@ -69,7 +69,7 @@ namespace JalreRio.Bookshelf.Base
 				{
 					// The flag 1u asks the native destructor to free the memory as well as destroy
 					// the object.
-					NativeModule.DeletingDestructor(last, 1u);
+					Module1.DeletingDestructor(last, 1u);
 				}
 			}
 		}
@@ -86,7 +86,7 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = (VBKPictureBook.SearchResults*)0;
 				if (0 != (Int32)last)
 				{
-					NativeModule.DeletingDestructor(last, 1u);
+					Module1.DeletingDestructor(last, 1u);
 				}
 			}
 		}

@@ -104,8 +104,8 @@ namespace JalreRio.Bookshelf.Base
 				{
 					// The shared count sits 4 bytes past the object start and must be released
 					// before the block that holds it is deleted.
-					NativeModule.ReleaseSharedCount((boost.detail.shared_count*)((byte*)last + 4));
-					NativeModule.delete((void*)last);
+					Module1.gow((boost.detail.shared_count*)((byte*)last + 4));
+					Module1.delete((void*)last);
 				}
 			}
 		}

@@ -973,6 +973,61 @@ namespace JalreRio.Bookshelf.Base
         SHGFI_USEFILEATTRIBUTES = 0x000000010    // use passed dwFileAttribute
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    public struct SYSTEM_INFO
+    {
+        public ushort wProcessorArchitecture;
+        public ushort wReserved;
+        public uint dwPageSize;
+        public IntPtr lpMinimumApplicationAddress;
+        public IntPtr lpMaximumApplicationAddress;
+        public IntPtr dwActiveProcessorMask;
+        public uint dwNumberOfProcessors;
+        public uint dwProcessorType;
+        public uint dwAllocationGranularity;
+        public ushort wProcessorLevel;
+        public ushort wProcessorRevision;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct MEMORYSTATUS
+    {
+        public uint dwLength;
+        public uint dwMemoryLoad;
+        public uint dwTotalPhys;
+        public uint dwAvailPhys;
+        public uint dwTotalPageFile;
+        public uint dwAvailPageFile;
+        public uint dwTotalVirtual;
+        public uint dwAvailVirtual;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct IP_ADAPTERINFO_STRUCTURE
+    {
+        public uint Next;
+        public int ComboIndex;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = ProfileConstants.MAX_ADAPTER_NAME_LENGTH)]
+        public byte[] AdapterName;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = ProfileConstants.MAX_ADAPTER_DESCRIPTION_LENGTH)]
+        public byte[] Description;
+        public int AddressLength;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = ProfileConstants.MAX_ADAPTER_ADDRESS_LENGTH)]
+        public byte[] Address;
+        public int Index;
+        public uint Type;
+        public uint DhcpEnabled;
+        public int CurrentIpAddress;
+        public IP_ADDR_STRING IpAddressList;
+        public IP_ADDR_STRING GatewayList;
+        public IP_ADDR_STRING DhcpServer;
+        public int HaveWins;
+        public IP_ADDR_STRING PrimaryWinsServer;
+        public IP_ADDR_STRING SecondaryWinsServer;
+        public int LeaseObtained;
+        public int LeaseExpires;
+    }
+
     public struct IP_ADDR_STRING
     {
         public int Next;

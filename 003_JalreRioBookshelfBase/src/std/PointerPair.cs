@@ -14,7 +14,7 @@ namespace std
         [SpecialName]
         public unsafe static void Swap(PointerPair* s, PointerPair* t)
         {
-            NativeModule.SwapPairs(s, t);
+            Module1.SwapPairs(s, t);
         }
     }
 }
