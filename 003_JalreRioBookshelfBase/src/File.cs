@@ -207,7 +207,12 @@ namespace JalreRio.Bookshelf.Base
 		ByBookOrder,
 		ByMarker,
 		ByNote,
-		ByPage
+		ByPage,
+		// The names the application's menus use for the same orders.
+		LastModifiedFirst = ByLastModified, LASTMODIFIED = ByLastModified, DateAdded = ByLastModified,
+		BookOrder = ByBookOrder, BOOK = ByBookOrder,
+		Marker = ByMarker, HIGHLIGHTED = ByMarker, BookMarkLabel = ByMarker,
+		Note = ByNote, NOTED = ByNote, NoteText = ByNote
 	}
 }
 

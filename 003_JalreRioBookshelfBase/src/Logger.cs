@@ -482,6 +482,11 @@ namespace JalreRio.Bookshelf.Base
 	
 	public class MPictureBookSearchResults : IDisposable
 	{
+		internal unsafe MPictureBookSearchResults(JalreRioNative.VBKPictureBook.SearchResults* inResults)
+		{
+			fResults = new SearchResultsHandle2(inResults);
+		}
+
 		unsafe void ReleaseResults()
 		{
 			fResults.Reset(0);

@@ -6,7 +6,7 @@ namespace JalreRio.Bookshelf.Base {
 	/// <summary>
 	/// Item list manager object for a single book.
 	/// </summary>
-	public unsafe class MBookItemsManager : IEventObserver, IDisposable {
+	public unsafe partial class MBookItemsManager : IEventObserver, IDisposable {
 		/// <summary>
 		/// Handlers start as empty delegates, so the events can be raised without a null check.
 		/// </summary>

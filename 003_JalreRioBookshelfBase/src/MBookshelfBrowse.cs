@@ -18,7 +18,7 @@ namespace JalreRio.Bookshelf.Base
         public int fAccessTime;
     }
 
-    public class MBookshelfBrowse
+    public partial class MBookshelfBrowse
     {
         /// <summary>
         /// The field is set by a static initializer, so the null check throws only if that

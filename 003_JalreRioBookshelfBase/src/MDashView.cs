@@ -445,6 +445,21 @@ public class MDashView : IDisposable
 		}
 	}
 
+	/// <summary>
+	/// A view of inBook drawn in the window inParent; the view's notifications come back through
+	/// the Do methods below.
+	/// </summary>
+	public unsafe MDashView(MLormeFen inBook, MDashViewKind inKind, nint inParent)
+	{
+		fDashViewKind = inKind;
+		fView = new ViewHandle(DashView.New(this, inBook == null ? null : inBook.LormeFenRef(), inParent));
+	}
+
+	internal unsafe DashView* ViewRef()
+	{
+		return fView.m_Our;
+	}
+
 	private unsafe void ResetView()
 	{
 		fView.Reset(0);

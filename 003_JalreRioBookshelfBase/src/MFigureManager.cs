@@ -9,6 +9,26 @@ namespace JalreRio.Bookshelf.Base
 		readonly NativeFigureManager fManager;
 		MLormeFen fBook;
 
+		public unsafe MFigureManager( MLormeFen inBook )
+		{
+			fBook = inBook;
+			fManager = new NativeFigureManager( Module1.NewFigureManager( inBook.LormeFenRef() ) );
+		}
+
+		/// <summary>
+		/// Keeps the figures whose title or caption holds inText; empty text keeps all.
+		/// </summary>
+		public unsafe void Filter( string inText ) { Module1.FilterFigures( fManager.GetRef(), inText ); }
+
+		/// <summary>
+		/// The sections holding figures: section element ID to title.
+		/// </summary>
+		public unsafe System.Collections.Generic.SortedDictionary<int, string> GetScope() { return Module1.FigureScopes( fManager.GetRef() ); }
+
+		public unsafe System.Collections.Generic.SortedDictionary<int, string> GetOutline( uint idx ) { return Module1.FigureOutline( unsafeFigureManager.gFigure( fManager, idx ) ); }
+
+		public unsafe bool IsTable( uint idx ) { return Module1.FigureIsTable( unsafeFigureManager.gFigure( fManager, idx ) ); }
+
 		/// <summary>
 		/// Native state is released only on explicit disposal. The finally still disposes the
 		/// handle when the reset throws.

@@ -16,6 +16,16 @@ namespace JalreRio.Bookshelf.Base
 		int fCount;
 
 		/// <summary>
+		/// Watches every highlight; Count starts at the highlights there are now.
+		/// </summary>
+		public unsafe MGlobalCollection()
+		{
+			fGlobalCollection = new NativeGlobalCollection( (GlobalCollection*)NativeHeap.Alloc( sizeof( GlobalCollection ) ) );
+			fObserver = new EventObserverHandle( this );
+			fCount = Module1.HighlightIDs( n => true ).Count;
+		}
+
+		/// <summary>
 		/// Keeps Count in step with the highlights added and removed.
 		/// </summary>
 		public unsafe void Notify( int inNote, void* ioParam )

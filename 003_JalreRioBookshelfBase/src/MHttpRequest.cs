@@ -50,6 +50,35 @@ namespace JalreRio.Bookshelf.Base
 		}
 
 		// Getters
+		unsafe string Text( string inKey ) { return hreq.gText( hreq.dr( fPtr.GetRef() ), inKey ); }
+		unsafe void SetText( string inKey, string inValue ) { hreq.sText( hreq.dr( fPtr.GetRef() ), inKey, inValue ); }
+
+		public unsafe string URL { get { return hreq.gURL( hreq.dr( fPtr.GetRef() ) ); } }
+		public string ETag { get { return Text( "etag" ); } set { SetText( "etag", value ); } }
+		public string Error { get { return Text( "error" ); } set { SetText( "error", value ); } }
+		public string ContentType { get { return Text( "type" ).Length > 0 ? Text( "type" ) : "application/x-www-form-urlencoded"; } }
+		public string DownloadLocation { get { return Text( "file" ); } set { SetText( "file", value ); } }
+		public string RootFolder { get { return Text( "root" ); } }
+		public string ResponseString { get { return Text( "response" ); } set { SetText( "response", value ); } }
+		public bool IsPost { get { return Text( "post" ).Length > 0; } }
+		public string GetPostData() { return Text( "post" ); }
+		public void SetPostData( string inData ) { SetText( "post", inData ); }
+		public byte[] PostData { get { return System.Text.Encoding.UTF8.GetBytes( GetPostData() ); } }
+
+		/// <summary>
+		/// Request headers, kept as "Name: value" lines.
+		/// </summary>
+		public System.Net.WebHeaderCollection Headers
+		{
+			get
+			{
+				System.Net.WebHeaderCollection headers = new System.Net.WebHeaderCollection();
+				foreach ( string line in Text( "headers" ).Split( new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries ) )
+					headers.Add( line );
+				return headers;
+			}
+		}
+
 		public unsafe int ID { get { return hreq.gRequestID( hreq.dr( fPtr.GetRef() ) ); } }
 		/// <summary>
 		/// The setter narrows the enum to short, so every MHttpRequestState value must fit in 16

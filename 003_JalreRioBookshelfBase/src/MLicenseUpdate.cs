@@ -19,6 +19,44 @@ namespace JalreRio.Bookshelf.Base
         private readonly NativeLicenseUpdate fLicenseUpdate;
         private readonly EventObserverHandle fObserver;
 
+        /// <summary>
+        /// inCredentials is the form-encoded sign-in that the licence service is sent.
+        /// </summary>
+        public unsafe MLicenseUpdate(string inCredentials)
+        {
+            fLicenseUpdate = new NativeLicenseUpdate(Module1.NewLicenseUpdate(inCredentials));
+            fObserver = new EventObserverHandle(this);
+        }
+
+        /// <summary>
+        /// Asks the licence service for the licence; the events report how it goes.
+        /// </summary>
+        public unsafe void Start(string inServiceHREF, string inMetadataHREF)
+        {
+            Module1.LicenseUpdateStart(NativeLicenseUpdate.op_MemberSelection(fLicenseUpdate), inServiceHREF, inMetadataHREF);
+        }
+
+        /// <summary>
+        /// The last licence update did not finish, so the book list is incomplete.
+        /// </summary>
+        public static bool UpdateNeeded
+        {
+            get { return Module1.LicenseUpdateIncomplete(); }
+        }
+
+        /// <summary>
+        /// The account was activated (inLastActivation, a date) after the licence file was written, or
+        /// there is no licence file.
+        /// </summary>
+        public static bool IsUpdateNeeded(string inLastActivation)
+        {
+            DateTime activated;
+            if (!System.IO.File.Exists(MOFileRef.LicenseFile))
+                return true;
+            return DateTime.TryParse(inLastActivation, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out activated)
+                && activated > System.IO.File.GetLastWriteTimeUtc(MOFileRef.LicenseFile);
+        }
+
         // Properties
         public unsafe bool IsCanceled
         {

@@ -8,7 +8,7 @@ namespace JalreRio.Bookshelf.Base
 	/// Wraps one native marker; every member goes through fMarker, which Dispose resets and then
 	/// disposes.
 	/// </summary>
-	public class MMarker : IDisposable
+	public partial class MMarker : IDisposable
 	{
 		private readonly MarkerHandle fMarker;
 		/// <summary>
@@ -19,7 +19,11 @@ namespace JalreRio.Bookshelf.Base
 			this.fMarker = new MarkerHandle(inMarker);
 		}
 		public unsafe string ID => MarkerHandle.op_MemberSelection(this.fMarker)->GetID();
-		public unsafe string Label => MarkerHandle.op_MemberSelection(this.fMarker)->GetLabel();
+		public unsafe string Label
+		{
+			get { return MarkerHandle.op_MemberSelection(this.fMarker)->GetLabel(); }
+			set { Module1.SetMarkerLabel(MarkerHandle.op_MemberSelection(this.fMarker)->h, value); }
+		}
 		public unsafe string Owner => MarkerHandle.op_MemberSelection(this.fMarker)->GetOwner();
 
 		private unsafe void ReleaseMarker()
@@ -76,6 +80,11 @@ namespace JalreRio.Bookshelf.Base
 			get
 			{
 				return MarkerHandle.op_MemberSelection(this.fMarker)->IsVisible();
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				Module1.SetMarkerVisible(MarkerHandle.op_MemberSelection(this.fMarker)->h, value);
 			}
 		}
 

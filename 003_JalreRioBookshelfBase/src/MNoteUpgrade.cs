@@ -15,6 +15,12 @@ namespace JalreRio.Bookshelf.Base
         private readonly NativeNoteUpgrade fNoteUpgrade;
         private readonly EventObserverHandle fObserver;
 
+        public unsafe MNoteUpgrade()
+        {
+            fNoteUpgrade = new NativeNoteUpgrade(Module1.NewNoteUpgrade());
+            fObserver = new EventObserverHandle(this);
+        }
+
         // Properties
         public unsafe bool NeedsUpgrade
         {

@@ -7,7 +7,24 @@ namespace JalreRio.Bookshelf.Base {
   public class MQuickLookup : IDisposable {
     private readonly QuickLookupHandle fLookup;
 
+    public unsafe MQuickLookup() { fLookup = new QuickLookupHandle(Module1.NewQuickLookup(this)); }
+
     private unsafe void ReleaseLookup() { fLookup.Reset(0); }
+
+    public unsafe void SetCurrentLookupURL(string inURL) { Module1.SetLookupURL(QuickLookupHandle.op_MemberSelection(fLookup), inURL); }
+    /// <summary>The current reference's terms, null while all references are current.</summary>
+    public unsafe MTermsManager GetCurrentLookup() {
+      TermsManager* m = Module1.CurrentLookup(QuickLookupHandle.op_MemberSelection(fLookup));
+      return m == null ? null : new MTermsManager(m);
+    }
+    public MLormeFen GetBook(string inBookURL) { return MLormeFen.GetBook(inBookURL); }
+    public unsafe void Search(string inTerms) { Module1.LookupSearch(QuickLookupHandle.op_MemberSelection(fLookup), inTerms); }
+    /// <summary>MReferenceInfo of each dictionary and reference.</summary>
+    public unsafe System.Collections.ArrayList ReferenceList { get {
+      var list = new System.Collections.ArrayList();
+      foreach (string[] r in Module1.LookupReferences(QuickLookupHandle.op_MemberSelection(fLookup))) list.Add(new MReferenceInfo(r[2], r[1], r[0]));
+      return list;
+    } }
 
     public unsafe void SetAllReferencesLookupCurrent() { NativeMethods.setAllReferencesLookupCurrent(QuickLookupHandle.op_MemberSelection(fLookup)); }
     public unsafe void UpdateReferenceList() { NativeMethods.updateReferenceList(QuickLookupHandle.op_MemberSelection(fLookup)); }

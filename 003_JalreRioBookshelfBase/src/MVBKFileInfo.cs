@@ -13,6 +13,17 @@ namespace JalreRio.Bookshelf.Base
         private readonly FileInfoHandle fInfo;
         private string fURL;
 
+        /// <summary>
+        /// The book file of a URL or path, found through the library folders.
+        /// </summary>
+        public unsafe MVBKFileInfo(string inURL)
+        {
+            fURL = inURL;
+            MOFileRef file = MAssetManager.Instance.GetFileReference(inURL);
+            fInfo = new FileInfoHandle();
+            fInfo.Reset(Module1.NewFileInfo(file != null ? file.FullPath : inURL));
+        }
+
         internal unsafe VBKFileInfo* Get() => fInfo.Get();
 
         private unsafe void ReleaseInfo() { fInfo.Reset(0); }

@@ -119,6 +119,7 @@ namespace JalreRio.Bookshelf.Base
 		internal unsafe MLormeFen(boost.NativeBook* inBook)
 		{
 			fInfo = new BookInfoHandle(Module1.NewBookInfo(inBook));
+			fHasPageNumbers = Module1.BookHasPages(LormeFenRef());
 		}
 
 		/// <summary>

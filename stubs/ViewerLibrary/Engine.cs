@@ -9,7 +9,7 @@ using System.Linq;
 internal static class MarkerStore
 {
 	internal static int Active;
-	internal sealed class Note { internal int Marker, ElementID; internal bool Visible = true, WindowRect, Subscribed; internal string Text = ""; internal DateTime Modified = DateTime.Now; }
+	internal sealed class Note { internal int Marker, ElementID; internal bool Visible = true, WindowRect, Subscribed; internal string Text = "", ISBN = "", Passage = ""; internal DateTime Modified = DateTime.Now; }
 	internal static readonly Dictionary<int, Note> Highlights = new Dictionary<int, Note>();
 	internal static List<Note> HighlightsOf(int marker) { lock (Highlights) return Highlights.Values.Where(n => n.Marker == marker).ToList(); }
 	/// <summary>Sharing conflicts: id → (local, server) highlight blocks; the winner replaces the local one.</summary>
@@ -55,7 +55,7 @@ internal unsafe struct LormeFen
 	internal BookFile fFile;
 	internal sealed class S
 	{
-		internal string Path; internal bool ShowOutline = true, QuickRef; internal int PrintLimit, CopyLimit, Version = 1, RequiredVersion = 1;
+		internal string Path, Title = ""; internal bool ShowOutline = true, QuickRef; internal int PrintLimit, CopyLimit, Version = 1, RequiredVersion = 1;
 		internal readonly Dictionary<int, int> SectionOfElement = new Dictionary<int, int>();
 		/// <summary>Elements in book order: id → attributes ("kind" is the element's kind).</summary>
 		internal readonly SortedDictionary<int, Dictionary<string, string>> Elements = new SortedDictionary<int, Dictionary<string, string>>();
@@ -73,7 +73,7 @@ internal unsafe struct LormeFen
 	internal static readonly Dictionary<string, S> Opened = new Dictionary<string, S>(StringComparer.OrdinalIgnoreCase);
 	/// <summary>
 	/// Reads the engine's plain book file: "key=value" metadata lines (version, requires, printlimit,
-	/// copylimit, showoutline, quickref), "#" comments, and element lines "id|kind|attr=value|...".
+	/// copylimit, showoutline, quickref, title), "#" comments, and element lines "id|kind|attr=value|...".
 	/// Kinds: section (outline=, title=), p (text=), figure (fig=, title=, image=, movie=, caption=,
 	/// markup=), term (term=, text=); any element may carry id= (its anchor) and page= (a page starts there).
 	/// </summary>
@@ -92,7 +92,7 @@ internal unsafe struct LormeFen
 				string k = line.Substring(0, i).Trim().ToLowerInvariant(), v = line.Substring(i + 1).Trim();
 				int.TryParse(v, out int n); bool.TryParse(v, out bool b);
 				if (k == "version") s.Version = n; else if (k == "requires") s.RequiredVersion = n; else if (k == "printlimit") s.PrintLimit = n;
-				else if (k == "copylimit") s.CopyLimit = n; else if (k == "showoutline") s.ShowOutline = b; else if (k == "quickref") s.QuickRef = b;
+				else if (k == "copylimit") s.CopyLimit = n; else if (k == "showoutline") s.ShowOutline = b; else if (k == "quickref") s.QuickRef = b; else if (k == "title") s.Title = v;
 				continue;
 			}
 			if (f.Length < 2 || !int.TryParse(f[0], out int id)) continue;
@@ -146,13 +146,13 @@ internal unsafe struct LormeFen
 internal unsafe struct BookItemsManager
 {
 	internal int h;
-	internal sealed class Item { internal int Kind, ElementID; internal string Text = "", Icon = ""; internal bool Hit; internal DateTime Modified; }
-	internal sealed class S { internal readonly List<Item> Items = new List<Item>(); internal bool Smart, Available; internal JalreRioNative.eNotesSort Order; }
+	internal sealed class Item { internal int Kind, ElementID, HighlightID; internal string Text = "", Icon = ""; internal bool Hit; internal DateTime Modified; }
+	internal sealed class S { internal readonly List<Item> Items = new List<Item>(); internal bool Smart, Available; internal JalreRioNative.eNotesSort Order; internal string ISBN = "", NoteTerms = ""; internal readonly List<string> Shown = new List<string>(); }
 	S M => NativeHeap.Of<S>(ref h);
 	Item At(uint i) => i < M.Items.Count ? M.Items[(int)i] : new Item();
 	internal bool GetHasSmartResults() => M.Smart;
 	internal bool GetBookAvailable() => M.Available;
-	internal void Reset() { M.Items.RemoveAll(i => i.Hit); M.Smart = false; }
+	internal void Reset() { M.Items.RemoveAll(i => i.Hit); M.Smart = false; M.NoteTerms = ""; fixed (BookItemsManager* p = &this) Module1.RefillBookItems(p); }
 	/// <summary>Lines of 7-pixel characters in the cell width, 16 pixels a line, plus padding.</summary>
 	internal int GetResultHeight(uint i, int maxWidth, bool full) => 4 + 16 * Math.Max(1, (At(i).Text.Length * 7 + Math.Max(maxWidth, 1) - 1) / Math.Max(maxWidth, 1));
 	internal int GetItemType(uint i) => At(i).Kind;

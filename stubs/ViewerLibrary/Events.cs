@@ -50,7 +50,7 @@ internal static unsafe partial class Module1
 	/// <summary>The added notes, one paragraph each, as RTF or as plain text.</summary>
 	internal static string RtfText(RtfExporter* r, bool rtf)
 	{
-		var notes = NativeHeap.Of<List<int>>(r).Select(id => { lock (MarkerStore.Highlights) return MarkerStore.Highlights.TryGetValue(id, out var n) ? n.Text : ""; }).ToList();
+		var notes = NativeHeap.Of<List<int>>(r).Select(id => Highlight(id)).Where(n => n != null).Select(n => n.Text.Length == 0 ? n.Passage : n.Passage.Length == 0 ? n.Text : n.Passage + Environment.NewLine + n.Text).ToList();
 		if (!rtf) return string.Join(Environment.NewLine, notes);
 		var sb = new StringBuilder(@"{\rtf1\ansi\deff0{\fonttbl{\f0 Times New Roman;}}");
 		foreach (var t in notes)

@@ -53,7 +53,7 @@ internal static unsafe partial class Module1
 		Activity("Note sharing", hyk(ian(d)) ? "Success" : "Skipped", hyk(ian(d)) ? "" : "Syncing is off");
 	}
 	internal static void hzd(MarkersDatabase* d) { var s = Db(d); s.Quit = true; s.TasksReady = false; }
-	internal static void ial(MarkersDatabase* d) => Db(d).FriendsSynced = hyk(ian(d));
+	internal static void ial(MarkersDatabase* d) { Db(d).FriendsSynced = hyk(ian(d)); SyncFriendAccounts(); }
 	/// <summary>True when any marker is a subscription.</summary>
 	internal static bool hzc(MarkersDatabase* d) { lock (MarkerStore.Highlights) foreach (var n in MarkerStore.Highlights.Values) if (n.Subscribed) return true; return false; }
 	internal static bool iad(MarkersDatabase* d) => Db(d).Busy;
@@ -103,8 +103,16 @@ internal static unsafe partial class Module1
 	internal static void hob(DashView* m) => Select(m, false);
 	internal static bool hnz(DashView* m) => V(m).HasSelection;
 	internal static void hoa(DashView* m) => Select(m, V(m).Book != null);
-	internal static void hoe(DashView* m) { if (V(m).HasSelection) { V(m).Highlights++; Select(m, false); } }
-	internal static void hof(DashView* m) => hoe(m);
+	/// <summary>Highlights the selected element with the active highlighter; hof then asks the view to edit its note.</summary>
+	internal static void hoe(DashView* m) => MakeHighlight(m);
+	internal static void hof(DashView* m) { int id = MakeHighlight(m); if (id == 0) return; var h = HighlightRef(id); try { Owner(m)?.DoSendEditNote((Highlight*)h); } finally { NativeHeap.Free(h); } }
+	static int MakeHighlight(DashView* m)
+	{
+		var s = V(m); if (!s.HasSelection) return 0;
+		s.Highlights++; Select(m, false);
+		var a = s.Book != null && s.Book.Elements.TryGetValue(s.ElementID, out var e) ? e : null;
+		return AddHighlight(s.Book == null ? "" : System.IO.Path.GetFileNameWithoutExtension(s.Book.Path ?? ""), s.ElementID, a != null && a.TryGetValue("text", out var t) ? t : "", "");
+	}
 	internal static void hoh(DashView* m) => V(m).SearchShown = false;
 	internal static void hoi(DashView* m, bool on) => V(m).FastHighlight = on;
 	internal static bool hkc(DashView* m) => V(m).FastHighlight;
@@ -121,7 +129,7 @@ internal static unsafe partial class Module1
 	internal static bool hop(DashView* m) => V(m).HasSelection && hor(m) && !hoo(m);
 	internal static bool hoq(DashView* m) => V(m).HasSelection && hos(m);
 	internal static bool hoo(DashView* m) { var s = V(m); return (s.Book?.CopyLimit ?? 0) > 0 && s.CopiedChars >= s.Book.CopyLimit; }
-	internal static void hoc(DashView* m) { if (hop(m)) V(m).CopiedChars += 1; }
+	internal static void hoc(DashView* m) { if (hop(m)) { V(m).CopiedChars += 1; if (hoo(m)) Owner(m)?.DoSendCopyDRMStateChanged(true); } }
 	internal static bool hor(DashView* m) => (V(m).Book?.CopyLimit ?? 0) >= 0;
 	internal static bool hos(DashView* m) => (V(m).Book?.PrintLimit ?? 0) >= 0;
 	internal static bool hoz(DashView* m) => V(m).TextSize < MaxTextSize;
@@ -133,7 +141,7 @@ internal static unsafe partial class Module1
 	internal static LormeFen* gyx(boost.NativeBook* b) => b == null ? null : b->Get();
 
 	static JalreRio.Bookshelf.Base.MDashView Owner(DashView* m) => V(m).Owner as JalreRio.Bookshelf.Base.MDashView;
-	static void Scrolled(DashView* m) => Owner(m)?.DoScrollInfoChanged();
+	static void Scrolled(DashView* m) { Owner(m)?.DoScrollInfoChanged(); Located(m); }
 	static void Layout(DashView* m) { var s = V(m); s.VPos = Clamp(s.VPos, s.LayoutHeight - s.ViewHeight); Owner(m)?.DoSendViewLayoutChanged(); Scrolled(m); }
 	static void SetMode(DashView* m, int mode) { V(m).Mode = mode; Layout(m); }
 	static void Select(DashView* m, bool on) { V(m).HasSelection = on; Owner(m)?.DoSendSelectionChanged(on); }
@@ -143,7 +151,7 @@ internal static unsafe partial class Module1
 
 	#region highlights, tooltips, hits, bookmarks, collections, RTF
 	static MarkerStore.Note Note(void* h) { lock (MarkerStore.Highlights) return h != null && MarkerStore.Highlights.TryGetValue(*(int*)h, out var n) ? n : new MarkerStore.Note(); }
-	internal static bool gsn(dorrezo.Highlight* h) => Note(h).Visible;
+	internal static bool gsn(dorrezo.Highlight* h) => Note(h).Visible && (MS(Note(h).Marker)?.Visible ?? true);
 	internal static bool gsi(dorrezo.Highlight* h) => Note(h).Text.Length > 0;
 	internal static bool gsk(dorrezo.Highlight* h) => Note(h).WindowRect;
 	internal static bool gsw(dorrezo.Highlight* h) => Note(h).Subscribed;
@@ -185,11 +193,11 @@ internal static unsafe partial class Module1
 	internal static int gwn(AssetDownload* a) => AD(a).Queue.Count + AD(a).History.Count;
 	internal static int gwo(AssetDownload* a) => AD(a).Queue.Count;
 	internal static void gwu(AssetDownload* a) { AD(a).Paused = true; PostTexts(1042, "", ""); }
-	internal static void gwv(AssetDownload* a) { AD(a).Paused = false; PostTexts(1043, "", ""); }
+	internal static void gwv(AssetDownload* a) { AD(a).Paused = false; PostTexts(1043, "", ""); NextDownload(a); }
 	/// <summary>Cancels every queued download: each moves to the history.</summary>
 	internal static void gww(AssetDownload* a)
 	{
-		var d = AD(a); var all = d.Queue.ToArray(); d.History.AddRange(all); d.Queue.Clear();
+		StopDownload(); var d = AD(a); var all = d.Queue.ToArray(); d.History.AddRange(all); d.Queue.Clear();
 		foreach (var u in all) { PostTexts(1049, u, ""); Activity("Download " + u, "Canceled"); }
 		PostTexts(1041, "", ""); PostTexts(1040, "", "");
 	}
@@ -211,7 +219,7 @@ internal static unsafe partial class Module1
 	internal static bool ide(NoteUpgrade* u) => NU(u).From < NU(u).To;
 	internal static bool idf(NoteUpgrade* u) => NU(u).To - NU(u).From > 1;
 	internal static float idh(NoteUpgrade* u) => NU(u).Progress;
-	internal static void idg(NoteUpgrade* u) { var s = NU(u); while (s.From < s.To) { s.From++; s.Progress = (float)s.From / s.To; } s.Progress = 1f; }
+	internal static void idg(NoteUpgrade* u) { var s = NU(u); PostTexts(5070); while (s.From < s.To) { s.From++; s.Progress = (float)s.From / s.To; PostTexts(5071); } s.Progress = 1f; PrefsStore.Set("NotesDatabaseVersion", s.To.ToString()); PostTexts(5072); }
 	#endregion
 
 	#region viewer prefs, file info

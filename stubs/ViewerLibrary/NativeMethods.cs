@@ -8,17 +8,17 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 internal struct RtfExporter { internal int h; }
-internal struct LicenseUpdate { internal int h; internal sealed class S { internal bool Canceled, FullMetadataImport; internal readonly List<string> NewAssets = new List<string>(); } }
+internal struct LicenseUpdate { internal int h; internal sealed class S { internal bool Canceled, FullMetadataImport; internal string Credentials = ""; internal readonly List<string> NewAssets = new List<string>(); } }
 internal struct NoteUpgrade { internal int h; internal sealed class S { internal int From, To; internal float Progress; } }
-internal struct RangeChooser { internal int h; internal sealed class S { internal int PageLimit, From, To, IndexMax; } }
+internal struct RangeChooser { internal int h; internal sealed class S { internal int PageLimit, From, To, IndexMax; internal bool Selection, PrintSelection; internal List<string> Labels; internal int[] PageRect; } }
 internal struct QTController { internal int h; internal sealed class S { internal bool Playing; internal int Position; internal double Height = 16; } }
 /// <summary>A movie window's info block; the controller's shared_ptr sits at +48.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 56)] internal struct WindowInfo { [FieldOffset(0)] internal int h; [FieldOffset(48)] internal boost.NativeWindowInfo Controller; internal sealed class S { internal float Width, Height; } }
-internal struct QuickLookup { internal int h; internal sealed class S { internal readonly List<string> References = new List<string>(); internal bool AllCurrent, Cached; } }
+internal struct QuickLookup { internal int h; internal sealed class S { internal readonly List<string> References = new List<string>(); internal bool AllCurrent, Cached; internal Module1.Lookup Lookup; } }
 internal struct TermsManager { internal int h; }
 internal struct GlobalCollection { internal int h; }
 internal struct ReadStream { internal int h; }
-internal struct FigureManager { internal int h; internal sealed class S { internal readonly List<IntPtr> Figures = new List<IntPtr>(); internal int ScopeID; } }
+internal struct FigureManager { internal int h; internal sealed class S { internal readonly List<IntPtr> Figures = new List<IntPtr>(), All = new List<IntPtr>(); internal int ScopeID; } }
 
 internal static unsafe class NativeMethods
 {
@@ -139,18 +139,21 @@ internal static unsafe class NativeMethods
 /// <summary>HTTP request records: {id, state, response location, resume, progress}.</summary>
 internal static unsafe class hreq
 {
-	internal sealed class S { internal int ID; internal short State, Location; internal bool AllowResume; internal int Pos, Max; internal string Url; }
+	internal sealed class S { internal int ID; internal short State, Location; internal bool AllowResume; internal int Pos, Max; internal string Url, Asset; internal Action<S> Done; internal readonly Dictionary<string, string> Text = new Dictionary<string, string>(); }
 	static int sNextID;
 	static S R(HttpRequest* r) => NativeHeap.Of<S>(r);
 	internal static HttpRequest* dr(NativeRequestHandle* p) => (HttpRequest*)NativeHeap.Target(p);
 	internal static int gRequestID(HttpRequest* r) => R(r).ID;
+	internal static string gURL(HttpRequest* r) => R(r).Url ?? "";
 	internal static short gGetState(HttpRequest* r) => R(r).State;
-	internal static void sSetState(HttpRequest* r, short s, bool notify) => R(r).State = s;
+	internal static void sSetState(HttpRequest* r, short s, bool notify) { R(r).State = s; if (notify) Module1.RequestChanged(R(r)); }
+	internal static string gText(HttpRequest* r, string k) => R(r).Text.TryGetValue(k, out var v) ? v : "";
+	internal static void sText(HttpRequest* r, string k, string v) => R(r).Text[k] = v ?? "";
 	internal static short gResponseLocation(HttpRequest* r) => R(r).Location;
 	internal static void sResponseLocation(HttpRequest* r, short l) => R(r).Location = l;
 	internal static bool gAllowResume(HttpRequest* r) => R(r).AllowResume;
 	internal static void sAllowResume(HttpRequest* r, bool v) => R(r).AllowResume = v;
-	internal static void sProgress(HttpRequest* r, int pos, int max) { R(r).Pos = pos; R(r).Max = max; }
+	internal static void sProgress(HttpRequest* r, int pos, int max) { R(r).Pos = pos; R(r).Max = max; Module1.RequestProgress(R(r)); }
 	internal static float gProgress(HttpRequest* r) => R(r).Max > 0 ? (float)R(r).Pos / R(r).Max : 0f;
 	internal static int gProgressPos(HttpRequest* r) => R(r).Pos;
 	internal static int gProgressMax(HttpRequest* r) => R(r).Max;

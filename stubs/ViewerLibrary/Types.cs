@@ -28,7 +28,7 @@ namespace boost
 	internal unsafe struct SharedHandle
 	{
 		internal int px, pn;
-		internal sealed class S { internal int MetaAssetID, CollectionsAssetID; internal string Title = "", Author = "", Kind = ""; }
+		internal class S { internal int MetaAssetID, CollectionsAssetID; internal string Title = "", Author = "", Kind = ""; }
 		S Item => NativeHeap.State<S>(NativeHeap.Target(px)) ?? new S();
 		/// <summary>A new shared_ptr to a bookshelf item.</summary>
 		internal static SharedHandle* New(int metaAssetID, int collectionsAssetID, string title, string author, string kind)
@@ -63,8 +63,8 @@ namespace dorrezo
 		internal void Unshare() { M.Type = ViewLib.MarkerType.NORMAL; Changed(); }
 		internal void Unsubscribe() { if (M.Type == ViewLib.MarkerType.SUBSCRIBED) { M.Type = ViewLib.MarkerType.OLD_IMPORT; Changed(); } }
 		internal uint GetHighlightCount() => (uint)MarkerStore.HighlightsOf(h).Count;
-		internal bool IsActive() => MarkerStore.Active == h;
-		internal void Activate() { MarkerStore.Active = h; Changed(); }
+		internal bool IsActive() => Module1.ActiveMarker() == h;
+		internal void Activate() => Module1.SetActiveMarker(h);
 		internal bool IsVisible() => M.Visible;
 		internal bool IsFriendsOnly() => M.FriendsOnly;
 		internal void SetFriendsOnly(bool v) { M.FriendsOnly = v; Changed(); }
