@@ -56,7 +56,7 @@ namespace JalreRio.Bookshelf.Base
 		}
 	}
 
-	public sealed class MColor
+	public sealed partial class MColor
 	{
 		private byte fR;
 

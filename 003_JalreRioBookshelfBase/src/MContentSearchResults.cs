@@ -7,7 +7,7 @@ namespace JalreRio.Bookshelf.Base
 	/// The search hits of a book as rows for the contents pane: one row a page with hits, in page
 	/// order.
 	/// </summary>
-	public class MContentSearchResults
+	public partial class MContentSearchResults
 	{
 		private readonly ArrayList fResults = new ArrayList();
 		private bool fShowOutline;

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace JalreRio.Bookshelf.Base;
 
-public class MDashView : IDisposable
+public partial class MDashView : IDisposable
 {
 	private MDashView.LocationChangedHandler NotifyLocationChangedDel;
 

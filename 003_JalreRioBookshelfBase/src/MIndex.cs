@@ -8,5 +8,13 @@ namespace JalreRio.Bookshelf.Base
         private MIndex()
         {
         }
+
+        /// <summary>
+        /// The book's back-of-book index: entries A–Z with their sub-entries, separators between letters.
+        /// </summary>
+        public static unsafe MNavTreeItem BuildTree(MLormeFen inBook)
+        {
+            return new MNavTreeItem(Module1.IndexTree(inBook.LormeFenRef(), inBook.URL).Share());
+        }
     }
 }

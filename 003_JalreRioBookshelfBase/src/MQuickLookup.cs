@@ -32,6 +32,8 @@ namespace JalreRio.Bookshelf.Base {
     public event EventHandler<QuickLookupSearchEventArgs> SearchResultsChanged;
     public event EventHandler<EventArgs> ReferenceListChanged;
     public unsafe void ClearCachedMemory() { NativeMethods.clearCachedMemory(QuickLookupHandle.op_MemberSelection(fLookup)); }
+    /// <summary>The message shown when the last search found nothing.</summary>
+    public unsafe MXMLElement CreateNoResultsMessageXML() { return new MXMLElement(Module1.NoResultsMessage(QuickLookupHandle.op_MemberSelection(fLookup))); }
 
     /// <summary>
     /// Copying the handler to a local means an unsubscribe after the null check cannot leave a null

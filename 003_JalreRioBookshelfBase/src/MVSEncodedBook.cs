@@ -225,7 +225,7 @@ namespace JalreRio.Bookshelf.Base
 
 
 
-	public class MSearchResults : System.IDisposable
+	public partial class MSearchResults : System.IDisposable
 	{
 		private readonly SearchResultsHandle fSearchResults;
 		unsafe internal LormeFen.SearchResults* SearchResultsRef()
@@ -350,7 +350,7 @@ namespace JalreRio.Bookshelf.Base
 	};
 
 
-	public class MTableOfContents : IDisposable
+	public partial class MTableOfContents : IDisposable
 	{
 		private readonly TocHandle fTOC;
 		MLormeFen fBook;

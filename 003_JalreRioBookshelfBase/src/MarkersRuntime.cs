@@ -90,7 +90,14 @@ namespace JalreRio.Bookshelf.Base
 
 		public DateTime LastModified { get { return Note.Modified; } }
 
-		public unsafe MMarker Marker { get { int h = Note.Marker; return Module1.MS(h) == null ? null : new MMarker(Module1.MarkerRef(h)); } }
+		/// <summary>
+		/// Setting it moves the highlight to another highlighter.
+		/// </summary>
+		public unsafe MMarker Marker
+		{
+			get { int h = Note.Marker; return Module1.MS(h) == null ? null : new MMarker(Module1.MarkerRef(h)); }
+			set { if (value != null) Module1.SetHighlightMarker(HighlightID, value.MarkerID); }
+		}
 
 		public void Delete() { Module1.DeleteHighlight(HighlightID); }
 
@@ -295,7 +302,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			fResults = new ArrayList();
 			IEnumerable<int> cats = (Categories ?? new ArrayList()).Cast<object>().Select(o => o is MNavTreeItem ? ((MNavTreeItem)o).CategoryID : Convert.ToInt32(o));
-			foreach (NavNode n in Module1.BookList(cats, null))
+			foreach (NavNode n in Module1.BookList(cats, fManager.HasRef() ? Module1.BookListTerms(BookListManagerRef.op_MemberSelection(fManager)) : null))
 				fResults.Add(new MNavTreeItem(n.Share()));
 			return fResults;
 		}
@@ -355,7 +362,7 @@ namespace JalreRio.Bookshelf.Base
 		public string Author { get { return Node.Author; } }
 		public string FolderPath { get { return Node.Folder; } }
 		public int CategoryID { get { return Node.Category; } }
-		public int ElementID { get { return -1; } }
+		public int ElementID { get { return Node.ElementID; } }
 		public NavTreeIcon IconType { get { return (NavTreeIcon)Node.Icon; } }
 		public string SummaryText { get { return Node.Children.Count > 0 ? string.Format("{0} items", Node.Children.Count) : Node.Author; } }
 		public bool HasChildren { get { return Node.Children.Count > 0; } }

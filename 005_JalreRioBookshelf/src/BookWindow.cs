@@ -159,10 +159,10 @@ namespace JalreRio.Bookshelf
 
 				// At most one sort item is checked, the one matching NotesSortOrder; any other
 				// order leaves all four unchecked.
-				fBookOrderMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.BOOK);
-				fLastModifiedMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.LASTMODIFIED);
-				fHighlightOrderMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.HIGHLIGHTED);
-				fNoteOrderMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.NOTED);
+				fBookOrderMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.ByBookOrder);
+				fLastModifiedMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.ByLastModified);
+				fHighlightOrderMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.ByMarker);
+				fNoteOrderMI.IsChecked = (bvm.NotesListVM.NotesSortOrder == NotesSort.ByNote);
 			}
 		}
 

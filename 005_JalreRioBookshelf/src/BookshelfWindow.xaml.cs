@@ -11,7 +11,6 @@ namespace JalreRio.Bookshelf
 	using Microsoft.Win32;
 	using JalreRio.Bookshelf.Base;
 	using JalreRio.Bookshelf.Commands;
-	using JalreRio.Bookshelf.Delegates;
 	using JalreRio.Bookshelf.View;
 	using JalreRio.Bookshelf.ViewModel;
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using JalreRio.Bookshelf.Base;
 using JalreRio.Bookshelf.View;
 using JalreRio.Bookshelf.ViewModel;
-using JalreRio.Utility;
 using JalreRio.Controls;
 
 namespace JalreRio.Bookshelf

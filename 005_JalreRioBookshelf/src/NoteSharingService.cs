@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Threading;
 
 using JalreRio.Bookshelf.Base;
-using JalreRio.Bookshelf.PublicShelf;
-using JalreRio.Base;
 using JalreRio.Mvvm.WeakEvents;
 
 namespace JalreRio.Bookshelf

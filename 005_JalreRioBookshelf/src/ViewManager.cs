@@ -22,7 +22,6 @@ using JalreRio.Bookshelf.Commands;
 using JalreRio.Bookshelf.ViewModel;
 using JalreRio.Bookshelf.View;
 
-using Campari.Software.Core;
 
 namespace JalreRio.Bookshelf
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using JalreRio.Bookshelf.ViewModel.Commands;
  
 namespace JalreRio.Bookshelf
 {

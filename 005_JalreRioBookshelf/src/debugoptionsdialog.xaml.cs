@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using JalreRio.Bookshelf.ViewModel;
-using JalreRio.LormeFens.ViewerWPF;
 
 namespace JalreRio.Bookshelf
 {

@@ -9,11 +9,9 @@ using System.Windows.Media.Animation;
 using System.Xml.XPath;
 using Microsoft.Win32;
 
-using JalreRio.LormeFens.ViewerWPF;
 using JalreRio.Bookshelf.View;
 using JalreRio.Bookshelf.ViewModel;
 using JalreRio.Bookshelf.Base;
-using JalreRio.Telemetry;
 using System.Windows.Automation.Peers;
 
 namespace JalreRio.Bookshelf

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows;
 
 using JalreRio.Bookshelf.ViewModel;
-using JalreRio.Bookshelf.ViewModel.Commands;
 
 #endregion
 

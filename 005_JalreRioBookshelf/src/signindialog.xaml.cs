@@ -6,7 +6,6 @@ using System.Diagnostics;
 
 using JalreRio.Bookshelf.Base;
 using JalreRio.Bookshelf.ViewModel;
-using JalreRio.LormeFens.ViewerWPF;
 
 namespace JalreRio.Bookshelf
 {

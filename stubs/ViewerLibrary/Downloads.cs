@@ -48,9 +48,11 @@ internal static unsafe partial class Module1
 		var doc = new XmlDocument { XmlResolver = null };
 		doc.LoadXml(xml);
 		foreach (XmlElement e in doc.GetElementsByTagName("asset"))
-			if (e.GetAttribute("url").Length > 0) { lock (sHref) sHref[e.GetAttribute("url")] = e.GetAttribute("href"); AssetDownloadAdd(a, e.GetAttribute("url")); }
+			if (e.GetAttribute("url").Length > 0) AssetDownloadAdd(a, e.GetAttribute("url"), e.GetAttribute("href"));
 		NextDownload(a);
 	}
+	/// <summary>Queues the asset to be fetched from href.</summary>
+	internal static void AssetDownloadAdd(AssetDownload* a, string url, string href) { lock (sHref) sHref[url] = href ?? ""; AssetDownloadAdd(a, url); }
 	internal static bool AssetDownloadPending(AssetDownload* a, string url) => AD(a).Queue.Contains(url);
 	/// <summary>The first queued asset is fetched into the default library folder.</summary>
 	internal static void NextDownload(AssetDownload* a)

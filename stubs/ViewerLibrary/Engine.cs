@@ -75,7 +75,7 @@ internal unsafe struct LormeFen
 	/// Reads the engine's plain book file: "key=value" metadata lines (version, requires, printlimit,
 	/// copylimit, showoutline, quickref, title), "#" comments, and element lines "id|kind|attr=value|...".
 	/// Kinds: section (outline=, title=), p (text=), figure (fig=, title=, image=, movie=, caption=,
-	/// markup=), term (term=, text=); any element may carry id= (its anchor) and page= (a page starts there).
+	/// markup=), term (term=, text=), index (term=, sub=, at=); any element may carry id= (its anchor) and page= (a page starts there).
 	/// </summary>
 	internal static S Load(string path)
 	{

@@ -11,7 +11,7 @@ using JalreRioNative;
 internal sealed class NavNode : boost.SharedHandle.S
 {
 	internal string NodeKind = "collection", URL = "", Folder = "";
-	internal int Category, Icon, Marker;
+	internal int Category, Icon, Marker, ElementID = -1;
 	internal NavNode Parent;
 	internal readonly List<NavNode> Children = new List<NavNode>();
 	static int sNextCategory = 100;

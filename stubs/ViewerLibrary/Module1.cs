@@ -15,6 +15,7 @@ internal struct DashView
 		internal bool PageNumbers = true, OutlineNumbers, HasSelection, FastHighlight, Printing, SearchShown;
 		internal int Mode, TextSize = 3, VPos, HPos, ViewHeight = 600, ViewWidth = 800, ElementID, Highlights, CopiedChars, PrintTiles;
 		internal LormeFen.S Book;
+		internal List<int> Hits = new List<int>();
 		internal object Owner;
 		internal IntPtr Window;
 		internal int LayoutHeight => ViewHeight * 10 * (TextSize + 2) / 5;

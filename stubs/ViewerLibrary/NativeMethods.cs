@@ -13,7 +13,7 @@ internal struct NoteUpgrade { internal int h; internal sealed class S { internal
 internal struct RangeChooser { internal int h; internal sealed class S { internal int PageLimit, From, To, IndexMax; internal bool Selection, PrintSelection; internal List<string> Labels; internal int[] PageRect; } }
 internal struct QTController { internal int h; internal sealed class S { internal bool Playing; internal int Position; internal double Height = 16; } }
 /// <summary>A movie window's info block; the controller's shared_ptr sits at +48.</summary>
-[StructLayout(LayoutKind.Explicit, Size = 56)] internal struct WindowInfo { [FieldOffset(0)] internal int h; [FieldOffset(48)] internal boost.NativeWindowInfo Controller; internal sealed class S { internal float Width, Height; } }
+[StructLayout(LayoutKind.Explicit, Size = 56)] internal struct WindowInfo { [FieldOffset(0)] internal int h; [FieldOffset(48)] internal boost.NativeWindowInfo Controller; internal sealed class S { internal float Width, Height; internal string Path = ""; internal IntPtr Window; } }
 internal struct QuickLookup { internal int h; internal sealed class S { internal readonly List<string> References = new List<string>(); internal bool AllCurrent, Cached; internal Module1.Lookup Lookup; } }
 internal struct TermsManager { internal int h; }
 internal struct GlobalCollection { internal int h; }

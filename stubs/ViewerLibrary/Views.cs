@@ -23,17 +23,7 @@ internal static unsafe partial class Module1
 	internal static int PageOf(LormeFen.S b, int id) => Math.Max(0, Pages(b).Count(p => p <= id) - 1);
 	internal static List<string> PageLabels(LormeFen.S b) => Pages(b).Select(p => A(b, p, "page")).ToList();
 	/// <summary>Case-insensitive occurrences of the terms in each element's text, as the page of each hit.</summary>
-	internal static List<int> Hits(LormeFen.S b, string terms)
-	{
-		var hits = new List<int>();
-		if (b == null || string.IsNullOrWhiteSpace(terms)) return hits;
-		terms = terms.Trim();
-		foreach (var e in b.Elements)
-			if (e.Value.TryGetValue("text", out var t))
-				for (int i = t.IndexOf(terms, StringComparison.CurrentCultureIgnoreCase); i >= 0; i = t.IndexOf(terms, i + terms.Length, StringComparison.CurrentCultureIgnoreCase))
-					hits.Add(PageOf(b, e.Key));
-		return hits;
-	}
+	internal static List<int> Hits(LormeFen.S b, string terms) => HitElements(b, terms).Select(id => PageOf(b, id)).ToList();
 	internal static VBKPictureBook.SearchResults* SearchPictureBook(SharedObject* p, string terms) => NativeMethods.NewPictureBookHits(Hits(PB(p), terms));
 	#endregion
 
@@ -142,10 +132,17 @@ internal static unsafe partial class Module1
 	static void Located(DashView* m)
 	{
 		var s = V(m); if (s.Book == null || s.Owner == null || s.Book.Elements.Count == 0) return;
-		int line = s.VPos / Math.Max(1, hjg(m)), id = s.Book.Elements.Keys.Where(k => k <= line).DefaultIfEmpty(s.Book.Elements.Keys.First()).Max();
-		var b = (DashBookmark*)NativeHeap.Alloc(sizeof(DashBookmark));
-		b->ItemElementID = id; b->SectionElementID = s.Book.SectionOfElement.TryGetValue(id, out int sec) ? sec : id;
+		var b = ViewBookmark(m);
 		try { Owner(m)?.DoSendLocationChanged(b); } finally { NativeHeap.Free(b); }
+	}
+	/// <summary>A new bookmark of the view's location (empty without a book); the caller frees it.</summary>
+	internal static DashBookmark* ViewBookmark(DashView* m)
+	{
+		var s = V(m); var b = (DashBookmark*)NativeHeap.Alloc(sizeof(DashBookmark));
+		if (s.Book == null || s.Book.Elements.Count == 0) return b;
+		int line = s.VPos / Math.Max(1, hjg(m)), id = s.Book.Elements.Keys.Where(k => k <= line).DefaultIfEmpty(s.Book.Elements.Keys.First()).Max();
+		b->ItemElementID = id; b->SectionElementID = s.Book.SectionOfElement.TryGetValue(id, out int sec) ? sec : id;
+		return b;
 	}
 	/// <summary>A chooser over the view's pages (as laid out for printing) within the book's print limit.</summary>
 	internal static boost.NativeSharedPointer* NewRangeChooser(DashView* m)

@@ -59,3 +59,11 @@ namespace JalreRio.Bookshelf.View
 		}
 	}
 }
+
+namespace JalreRio.Bookshelf.View.AutomationPeers
+{
+	public class BusyAnimationAutomationPeer : ViewAutomationPeer
+	{
+		public BusyAnimationAutomationPeer(BusyAnimation view) : base(view, "BusyAnimation", AutomationControlType.ProgressBar, true) { }
+	}
+}

@@ -21,3 +21,11 @@ namespace JalreRio.Bookshelf.View
         }
     }
 }
+
+namespace JalreRio.Bookshelf.View
+{
+    public class CopyInfoViewAutomationPeer : ViewAutomationPeer
+    {
+        public CopyInfoViewAutomationPeer(CopyInfoView view) : base(view, "CopyInfoView") { }
+    }
+}

@@ -155,3 +155,11 @@ namespace JalreRio.Bookshelf.View
 		#endregion
 	}
 }
+
+namespace JalreRio.Bookshelf.Base.UIAutomation
+{
+	public class EditableTextBlockAutomationPeer : JalreRio.Bookshelf.View.ViewAutomationPeer
+	{
+		public EditableTextBlockAutomationPeer(JalreRio.Bookshelf.View.EditableTextBlock view) : base(view, "EditableTextBlock", AutomationControlType.Text, true) { }
+	}
+}

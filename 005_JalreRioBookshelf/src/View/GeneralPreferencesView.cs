@@ -41,7 +41,7 @@ namespace JalreRio.Bookshelf.View {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/ViewerWPF;component/view/generalpreferencesview.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/JalreRio.Bookshelf;component/view/generalpreferencesview.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\view\GeneralPreferencesView.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
@@ -58,5 +58,11 @@ namespace JalreRio.Bookshelf.View {
             // the call only marks the content loaded.
             this._contentLoaded = true;
         }
+    }
+}
+
+namespace JalreRio.Bookshelf.View {
+    public class GeneralPreferencesViewAutomationPeer : ViewAutomationPeer {
+        public GeneralPreferencesViewAutomationPeer(GeneralPreferencesView view) : base(view, "GeneralPreferencesView") { }
     }
 }

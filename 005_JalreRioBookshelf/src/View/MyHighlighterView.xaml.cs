@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using JalreRio.Bookshelf.Services.BookDisplay;
 using JalreRio.Bookshelf.ViewModel;
 using System.Windows.Automation.Peers;
 
@@ -28,4 +27,12 @@ namespace JalreRio.Bookshelf.View
     }
 
 
+}
+
+namespace JalreRio.Bookshelf.View
+{
+    public class MyHighlighterViewAutomationPeer : ViewAutomationPeer
+    {
+        public MyHighlighterViewAutomationPeer(MyHighlighterView view) : base(view, "MyHighlighterView") { }
+    }
 }

@@ -19,12 +19,6 @@ namespace JalreRio.Bookshelf.View
 {
 #region Public Methods
 
-  public enum SearchMode
-  {
-    Instant,
-    Delayed
-  };
-
   /// <summary>
   /// A variation of the standard WPF TextBox that incorporates support for labelling and search modes.
   /// This class represents a search box based on the one used in Vista's Explorer

@@ -272,7 +272,7 @@ namespace JalreRio.Bookshelf.ViewModel
 		/// </summary>
 		private void SortByLastModified()
 		{
-			fItemsMgr.SetNotesOrderBy(NotesSort.LastModifiedFirst);
+			fItemsMgr.SetNotesOrderBy(NotesSort.ByLastModified);
 			LoadDetailList();
 		}
 
@@ -293,7 +293,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
 		private void SortByBookOrder()
 		{
-			fItemsMgr.SetNotesOrderBy(NotesSort.BookOrder);
+			fItemsMgr.SetNotesOrderBy(NotesSort.ByBookOrder);
 			LoadDetailList();
 		}
 
@@ -314,7 +314,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
 		private void SortByHighlighter()
 		{
-			fItemsMgr.SetNotesOrderBy(NotesSort.BookMarkLabel);
+			fItemsMgr.SetNotesOrderBy(NotesSort.ByMarker);
 			LoadDetailList();
 		}
 
@@ -335,7 +335,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
 		private void SortByNote()
 		{
-			fItemsMgr.SetNotesOrderBy(NotesSort.NoteText);
+			fItemsMgr.SetNotesOrderBy(NotesSort.ByNote);
 			LoadDetailList();
 		}
 
@@ -691,16 +691,16 @@ namespace JalreRio.Bookshelf.ViewModel
 
 				List<MenuItemViewModel> sublist = new List<MenuItemViewModel>();
 				MenuItemViewModel child = new MenuItemViewModel(UIAssets.GetString("LastModifiedMenu"), SortByLastModifiedCommand);
-				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.LastModifiedFirst;
+				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.ByLastModified;
 				sublist.Add(child);
 				child = new MenuItemViewModel(UIAssets.GetString("BookOrderMenu"), SortByBookOrderCommand);
-				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.BookOrder;
+				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.ByBookOrder;
 				sublist.Add(child);
 				child = new MenuItemViewModel(UIAssets.GetString("MarkerMenu"), SortByHighlighterCommand);
-				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.BookMarkLabel;
+				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.ByMarker;
 				sublist.Add(child);
 				child = new MenuItemViewModel(UIAssets.GetString("NoteMenu"), SortByNoteCommand);
-				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.NoteText;
+				child.IsChecked = fItemsMgr.GetNotesOrderBy() == NotesSort.ByNote;
 				sublist.Add(child);
 
 				// The first entry is always the sort submenu; the sort options are attached to it

@@ -11,6 +11,8 @@ namespace JalreRio.Bookshelf.ViewModel
 		{
             fAssetListVM = new AssetTitlesViewModel ();
             fAssetDetailsVM = new AssetDetailsViewModel ();
+            // A title chosen in the list shows its highlights and notes in the details.
+            fAssetListVM.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentItem") fAssetDetailsVM.SetCurrentAsset(fAssetListVM.CurrentItem, fAssetListVM.SearchIsSet, fAssetListVM.Filter); };
 		}
 
 

@@ -6,11 +6,9 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
-using Campari.Software.Core;
 using JalreRio.Bookshelf.Base;
 using JalreRio.Bookshelf.Commands;
-using JalreRio.Bookshelf.Commands.AppCommand;
-using JalreRio.Bookshelf.Commands.AppCommand.UpdateLicense;
+using static JalreRio.Bookshelf.Commands.AppCommand;
 using JalreRio.Mvvm;
 using JalreRio.Mvvm.WeakEvents;
 using VSCONST = JalreRio.Bookshelf.Base.Constants;
@@ -60,12 +58,12 @@ namespace JalreRio.Bookshelf.ViewModel
 			MMarkerDatabase.Instance.WebServiceFailed += EventHandlerUtils.MakeWeak<WebServiceFailedEventArgs>(OnSyncingFailed,
 				eh => MMarkerDatabase.Instance.WebServiceFailed -= eh);
 
-			UpdateLicenseVM.LicenseUpdateStarted += EventHandlerUtils.MakeWeak<EventArgs>(OnLicenseUpdateStarted,
-				eh => UpdateLicenseVM.LicenseUpdateStarted -= eh);
-			UpdateLicenseVM.LicenseUpdateFinished += EventHandlerUtils.MakeWeak<EventArgs>(OnLicenseUpdateFinished,
-				eh => UpdateLicenseVM.LicenseUpdateFinished -= eh);
-			UpdateLicenseVM.LicenseUpdateDone += EventHandlerUtils.MakeWeak<EventArgs>(OnLicenseUpdateDone,
-				eh => UpdateLicenseVM.LicenseUpdateDone -= eh);
+			UpdateLicense.UpdateLicenseVM.LicenseUpdateStarted += EventHandlerUtils.MakeWeak<EventArgs>(OnLicenseUpdateStarted,
+				eh => UpdateLicense.UpdateLicenseVM.LicenseUpdateStarted -= eh);
+			UpdateLicense.UpdateLicenseVM.LicenseUpdateFinished += EventHandlerUtils.MakeWeak<EventArgs>(OnLicenseUpdateFinished,
+				eh => UpdateLicense.UpdateLicenseVM.LicenseUpdateFinished -= eh);
+			UpdateLicense.UpdateLicenseVM.LicenseUpdateDone += EventHandlerUtils.MakeWeak<EventArgs>(OnLicenseUpdateDone,
+				eh => UpdateLicense.UpdateLicenseVM.LicenseUpdateDone -= eh);
 
 			Register.Register += EventHandlerUtils.MakeWeak<EventArgs>(OnRegister,
 				eh => Register.Register -= eh);

@@ -37,7 +37,7 @@ namespace JalreRio.Bookshelf.ViewModel
 			Label = UIAssets.GetString("Friends");
 
 			/* wait for the web service to become available */
-			MMarkerDatabase.Instance.WebServiceReady += EventHandlerUtils.MakeWeak(OnWebServiceReady, eh => MMarkerDatabase.Instance.WebServiceReady -= eh);
+			MMarkerDatabase.Instance.WebServiceReady += EventHandlerUtils.MakeWeak<EventArgs>(OnWebServiceReady, eh => MMarkerDatabase.Instance.WebServiceReady -= eh);
 		}	
 
 		/// <summary>

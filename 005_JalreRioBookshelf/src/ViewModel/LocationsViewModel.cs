@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-using JalreRio.Bookshelf.Base.Constants;
+using static JalreRio.Bookshelf.Base.Constants;
 using JalreRio.Bookshelf.Base;
 using JalreRio.Mvvm;
 

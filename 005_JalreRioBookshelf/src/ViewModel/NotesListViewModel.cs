@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using Campari.Software.Core;
 
 using JalreRio.Bookshelf.Base;
 using JalreRio.Bookshelf.Commands;
@@ -29,7 +28,7 @@ namespace JalreRio.Bookshelf.ViewModel
             fISBN = inISBN;
             fCollection = new MSingleBookCollection(inISBN);
             fNotes = new ObservableCollection<NoteItemViewModel>();
-            fNotesSort = NotesSort.BookOrder;
+            fNotesSort = NotesSort.ByBookOrder;
 
             // The list is loaded before the event handlers are attached, so the first fill cannot
             // be triggered twice by an event arriving during construction.
@@ -193,7 +192,7 @@ namespace JalreRio.Bookshelf.ViewModel
         private void SortByLastModified()
         {
             // The "last modified" command uses the DateAdded sort key.
-            fNotesSort = NotesSort.DateAdded;
+            fNotesSort = NotesSort.ByLastModified;
             LoadList();
         }
 
@@ -211,7 +210,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
         private void SortByBookOrder()
         {
-            fNotesSort = NotesSort.BookOrder;
+            fNotesSort = NotesSort.ByBookOrder;
             LoadList();
         }
 
@@ -229,7 +228,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
         private void SortByHighlighter()
         {
-            fNotesSort = NotesSort.Marker;
+            fNotesSort = NotesSort.ByMarker;
             LoadList();
         }
 
@@ -247,7 +246,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
         private void SortByNote()
         {
-            fNotesSort = NotesSort.Note;
+            fNotesSort = NotesSort.ByNote;
             LoadList();
         }
         #endregion
@@ -576,16 +575,16 @@ namespace JalreRio.Bookshelf.ViewModel
                 menuItems.Add(new MenuItemViewModel(UIAssets.GetString("SortNotesByMenu")));
                 List<MenuItemViewModel> sortMenuItems = new List<MenuItemViewModel>();
                 MenuItemViewModel menuItem = new MenuItemViewModel(UIAssets.GetString("LastModifiedMenu"), SortByLastModifiedCommand);
-                menuItem.IsChecked = (fNotesSort == NotesSort.DateAdded);
+                menuItem.IsChecked = (fNotesSort == NotesSort.ByLastModified);
                 sortMenuItems.Add(menuItem);
                 menuItem = new MenuItemViewModel(UIAssets.GetString("BookOrderMenu"), SortByBookOrderCommand);
-                menuItem.IsChecked = (fNotesSort == NotesSort.BookOrder);
+                menuItem.IsChecked = (fNotesSort == NotesSort.ByBookOrder);
                 sortMenuItems.Add(menuItem);
                 menuItem = new MenuItemViewModel(UIAssets.GetString("MarkerMenu"), SortByHighlighterCommand);
-                menuItem.IsChecked = (fNotesSort == NotesSort.Marker);
+                menuItem.IsChecked = (fNotesSort == NotesSort.ByMarker);
                 sortMenuItems.Add(menuItem);
                 menuItem = new MenuItemViewModel(UIAssets.GetString("NoteMenu"), SortByNoteCommand);
-                menuItem.IsChecked = (fNotesSort == NotesSort.Note);
+                menuItem.IsChecked = (fNotesSort == NotesSort.ByNote);
                 sortMenuItems.Add(menuItem);
                 // Index 0 is always the "sort by" header, because it is the first item added when
                 // a current item exists.

@@ -9,7 +9,7 @@ using System.Xml;
 
 using JalreRio.Mvvm;
 using JalreRio.Bookshelf.Base;
-using JalreRio.Bookshelf.Base.Constants;
+using static JalreRio.Bookshelf.Base.Constants;
 
 
 namespace JalreRio.Bookshelf.ViewModel {

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Windows;
 using JalreRio.Bookshelf.Base;
-using JalreRio.Bookshelf.Base.Utils;
-using JalreRio.Bookshelf.ConsumerAPI;
 
 namespace JalreRio.Bookshelf.ViewModel {
     /// <summary>
