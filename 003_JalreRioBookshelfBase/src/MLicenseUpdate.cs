@@ -53,7 +53,8 @@ namespace JalreRio.Bookshelf.Base
             DateTime activated;
             if (!System.IO.File.Exists(MOFileRef.LicenseFile))
                 return true;
-            return DateTime.TryParse(inLastActivation, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out activated)
+            return (DateTime.TryParseExact(inLastActivation, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out activated)
+                || DateTime.TryParse(inLastActivation, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out activated))
                 && activated > System.IO.File.GetLastWriteTimeUtc(MOFileRef.LicenseFile);
         }
 

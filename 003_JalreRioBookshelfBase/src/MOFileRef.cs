@@ -137,10 +137,8 @@ namespace JalreRio.Bookshelf.Base
 
 		public static void BackupNotes(string inFile)
 		{
-			if (File.Exists(NotesFile))
-				File.Copy(NotesFile, inFile, true);
-			else
-				File.WriteAllText(inFile, NotesFileHeader + Environment.NewLine);
+			Module1.SaveNotes(NotesFile, NotesFileHeader);
+			File.Copy(NotesFile, inFile, true);
 		}
 
 		/// <summary>
@@ -151,6 +149,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (!IsNotesFile(inFile))
 				return -1;
+			Module1.SaveNotes(NotesFile, NotesFileHeader);
 			return CountNotes(NotesFile);
 		}
 
@@ -158,9 +157,10 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (!IsNotesFile(inFile))
 				throw new InvalidDataException(inFile);
-			if (File.Exists(NotesFile))
-				File.Copy(NotesFile, NotesFile + ".bak", true);
+			Module1.SaveNotes(NotesFile, NotesFileHeader);
+			File.Copy(NotesFile, NotesFile + ".bak", true);
 			File.Copy(inFile, NotesFile, true);
+			Module1.LoadNotes(NotesFile);
 		}
 
 		private static bool IsNotesFile(string inFile)

@@ -1,5 +1,5 @@
 // Stand-in for the native viewer library (the engine that lays out, renders, searches and annotates books):
-// the user's highlighters (markers) and their colours, highlights per book, the note collections and
+// the user's highlighters (markers) and their colours, highlights per book and their notes database file, the note collections and
 // item lists built from them, note sharing (friends, published and subscribed highlighters), the
 // collections tree of the bookshelf, book lists and autocomplete.
 using System;
@@ -91,6 +91,22 @@ internal static unsafe partial class Module1
 	internal static int HighlightID(dorrezo.Highlight* h) => h == null ? 0 : h->h;
 	internal static void SetNote(int id, string text) { var n = Highlight(id); if (n == null) return; n.Text = text ?? ""; Touch(n); PostTexts(1020, id.ToString()); }
 	internal static void DeleteHighlight(int id) { lock (MarkerStore.Highlights) if (!MarkerStore.Highlights.Remove(id)) return; PostTexts(1022, id.ToString()); }
+	/// <summary>Writes the notes database: the header, then one line per highlight (highlighter, book, element, time, note, passage).</summary>
+	internal static void SaveNotes(string file, string header)
+	{
+		var lines = new List<string> { header };
+		lock (MarkerStore.Highlights) lines.AddRange(MarkerStore.Highlights.Values.Select(n => string.Join("\t", new[] { MS(n.Marker)?.ID ?? "", n.ISBN, n.ElementID.ToString(), n.Modified.Ticks.ToString(), n.Text, n.Passage }.Select(Uri.EscapeDataString))));
+		System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+		System.IO.File.WriteAllLines(file, lines);
+		PrefsStore.Set("NotesDatabaseVersion", NotesVersion.ToString());
+	}
+	/// <summary>Replaces every highlight with those of the notes database; a highlighter no longer there gives the active one.</summary>
+	internal static void LoadNotes(string file)
+	{
+		foreach (int id in HighlightIDs(n => true)) DeleteHighlight(id);
+		foreach (var f in System.IO.File.ReadAllLines(file).Skip(1).Select(l => l.Split('\t').Select(Uri.UnescapeDataString).ToArray()).Where(f => f.Length == 6))
+			Highlight(AddHighlight(f[1], int.Parse(f[2]), f[5], f[4], FindMarker(f[0]))).Modified = new DateTime(long.Parse(f[3]));
+	}
 	static bool Matches(MarkerStore.Note n, string terms) => string.IsNullOrWhiteSpace(terms) || terms.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
 		.All(t => (n.Passage + " " + n.Text).IndexOf(t, StringComparison.CurrentCultureIgnoreCase) >= 0);
 	#endregion
@@ -252,12 +268,19 @@ internal static unsafe partial class Module1
 		}
 		return root;
 	}
-	/// <summary>Books of the given categories (collection ids; all collections when none) whose title or author holds the terms.</summary>
+	/// <summary>Books of the given categories (collection ids, the library's installed books; all when none) whose title or author holds the terms.</summary>
 	internal static List<NavNode> BookList(IEnumerable<int> categories, string terms)
 	{
 		var cats = new HashSet<int>(categories);
 		var all = SourceTree().Children.First(c => c.NodeKind == "bookshelf").Children.Where(c => cats.Count == 0 || cats.Contains(c.Category)).SelectMany(c => c.Children);
+		if (cats.Count == 0 || SourceTree().Children.Any(c => c.NodeKind == "library" && cats.Contains(c.Category)))
+			all = all.Concat(InstalledBooks()).GroupBy(b => b.URL, StringComparer.OrdinalIgnoreCase).Select(g => g.First());
 		return all.Where(b => string.IsNullOrWhiteSpace(terms) || (b.Title + " " + b.Author).IndexOf(terms.Trim(), StringComparison.CurrentCultureIgnoreCase) >= 0).ToList();
+	}
+	static IEnumerable<NavNode> InstalledBooks()
+	{
+		var am = JalreRio.Bookshelf.Base.MAssetManager.Instance;
+		for (int i = 0; am.GetURL(i).Length > 0; i++) { string u = am.GetURL(i); yield return new NavNode("book", am.GetTitle(u), 1) { URL = u, Author = am.GetAuthor(u) }; }
 	}
 	/// <summary>Words of the book's elements that start with the last term, sent one by one to the job's owner.</summary>
 	internal static List<string> Autocomplete(string bookPath, string terms)

@@ -171,6 +171,6 @@ internal static unsafe class unsafeFigureManager
 	internal static uint gFigureCount(JalreRio.Bookshelf.Base.NativeFigureManager m) => (uint)Scoped(m).Count;
 	internal static int gScopeID(JalreRio.Bookshelf.Base.NativeFigureManager m) => FM(m).ScopeID;
 	internal static void sScopeID(JalreRio.Bookshelf.Base.NativeFigureManager m, int id) => FM(m).ScopeID = id;
-	internal static Figure* gFigure(JalreRio.Bookshelf.Base.NativeFigureManager m, uint i) { var l = Scoped(m); return i < l.Count ? (Figure*)l[(int)i] : null; }
+	internal static Figure* gFigure(JalreRio.Bookshelf.Base.NativeFigureManager m, uint i) { var l = Scoped(m); return i >= 1 && i <= l.Count ? (Figure*)l[(int)i - 1] : null; }
 	internal static int gElementID(JalreRio.Bookshelf.Base.NativeFigureManager m, uint i) { var f = gFigure(m, i); return f == null ? 0 : NativeHeap.State<Figure.S>(f)?.ElementID ?? 0; }
 }

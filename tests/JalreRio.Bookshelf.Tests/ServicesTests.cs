@@ -1,15 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Xml;
 using JalreRio.Bookshelf.Base;
 using JalreRio.Bookshelf.Stubs;
+using JalreRio.Bookshelf.ViewModel;
 using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
 	// J5–J10, J31–J33: the web service jobs against the local stand-in for the remote services.
+	// HttpServiceCall can't be built under Mono (its AsyncTask base takes Application.Current's dispatcher),
+	// so the view models that call it directly (sign-in, registration, pick lists, licence check, version
+	// checks) and HttpRequestService are followed through the code; what runs is tested here.
 	public class ServicesTests : IDisposable
 	{
+		const string kEmail = "licensee@example.org", kPassword = "pass word";
 		readonly ServiceStandIn fServer = new ServiceStandIn();
 		readonly string fOldBase = Constants.DORREZOServiceBaseHREF;
 
@@ -24,31 +30,89 @@ namespace JalreRio.Bookshelf.Tests
 			fServer.Stop();
 		}
 
-		static XmlElement Answer(string url, string post = null)
+		static string Answer(string url, string post = null)
 		{
-			using (var web = new WebClient()) {
-				var doc = new XmlDocument();
-				doc.LoadXml(post == null ? web.DownloadString(url) : web.UploadString(url, post));
-				return doc.DocumentElement;
-			}
+			using (var web = new WebClient())
+				return post == null ? web.DownloadString(url) : web.UploadString(url, post);
+		}
+
+		void Register()
+		{
+			Answer(DORREZOServices.RegisterHREF, "<user><email>" + kEmail + "</email><password>" + kPassword + "</password><first-name>R</first-name>"
+				+ "<last-name>S</last-name><question-id>1</question-id><question-response>blue</question-response></user>");
+		}
+
+		static WebGetLocations SignIn(string answer)
+		{
+			var locations = new WebGetLocations();
+			locations.Parse(answer);
+			return locations;
 		}
 
 		[Fact]
-		public void RegisteredAccountSignsInAtTheServiceAddressesAndTheLicenceIsRefused()
+		public void SignInAnswersGiveTheLicenceAddressOnlyForTheRightPassword()
 		{
-			Assert.StartsWith(fServer.BaseURL + "users?api_key=", DORREZOServices.RegisterHREF);
-			Assert.Equal("user", Answer(DORREZOServices.RegisterHREF,
-				"<user><email>reader@example.org</email><password>pass word</password><first-name>R</first-name>"
-				+ "<last-name>S</last-name><question-id>1</question-id><question-response>blue</question-response></user>").Name);
+			Register();
+			// J5: SignInViewModel takes an empty LicenseURL as failure, with the message and error code from Error.
+			WebGetLocations wrong = SignIn(Answer(DORREZOServices.AuthenticateHREF + LicenseService.Instance.GetCredentials(kEmail, "nope")));
+			Assert.Equal(string.Empty, wrong.LicenseURL);
+			Assert.Equal("466", wrong.Error.Data["error-code"]);
+			Assert.Contains("password", wrong.Error.Message);
 
-			XmlElement wrong = Answer(DORREZOServices.AuthenticateHREF + LicenseService.Instance.GetCredentials("reader@example.org", "nope"));
-			Assert.Equal("466", wrong["error-code"].InnerText);
+			WebGetLocations right = SignIn(Answer(DORREZOServices.AuthenticateHREF + LicenseService.Instance.GetCredentials(kEmail, kPassword)));
+			Assert.Equal(fServer.BaseURL + "license", right.LicenseURL);
+			Assert.Equal(kEmail, fServer.SignedInEmail);
+			// J9: without credentials, the addresses LocationsViewModel applies to DORREZOServices and Brand.
+			WebGetLocations open = SignIn(Answer(DORREZOServices.LocationsHREF));
+			Assert.Equal(string.Empty, open.LicenseURL);
+			Assert.Equal(fServer.CrashURL, open.CrashURL);
+			Assert.Equal(fServer.BaseURL + "notes/", open.NotesURL);
 
-			XmlElement right = Answer(DORREZOServices.AuthenticateHREF + LicenseService.Instance.GetCredentials("reader@example.org", "pass word"));
-			Assert.Equal("reader@example.org", fServer.SignedInEmail);
-			var refused = Assert.Throws<WebException>(() => Answer(right["license"].InnerText));
-			Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
-			Assert.Equal(fServer.CrashURL, right["crash"].InnerText);
+			WebGetLocations malformed = SignIn("<locations><license>");
+			Assert.Equal(string.Empty, malformed.LicenseURL);
+			Assert.IsAssignableFrom<XmlException>(malformed.Error);
+		}
+
+		[Fact]
+		public void LicenceUpdateSignsInThenReportsTheLicenceServersRefusal()
+		{
+			Register();
+			LicenseService.Instance.SaveCredentials(kEmail, kPassword);
+			// The engine hands each request over (note 5100); HttpRequestService would run it through HttpServiceCall.
+			var handed = new Queue<MHttpRequest>();
+			EventHandler<HttpRequestEventArgs> take = (s, e) => handed.Enqueue(e.RequestData);
+			MHttpRequestObserver.Instance.ExecRequest += take;
+			var update = new UpdateLicenseViewModel();
+			int started = 0, done = 0;
+			update.LicenseUpdateStarted += (s, e) => started++;
+			update.LicenseUpdateDone += (s, e) => done++;
+			try
+			{
+				update.GetLicense();
+				Assert.True(update.IsBusy);
+				Assert.Equal(1, started);
+				while (handed.Count > 0)
+				{
+					MHttpRequest r = handed.Dequeue();
+					try
+					{
+						r.ResponseString = Answer(r.URL, r.IsPost ? r.GetPostData() : null);
+						r.RequestState = MHttpRequestState.Success;
+					}
+					catch (WebException ex)
+					{
+						r.Error = ex.Message;
+						r.RequestState = MHttpRequestState.Error;
+					}
+				}
+			}
+			finally { MHttpRequestObserver.Instance.ExecRequest -= take; }
+			Assert.Equal(new[] { "GET /locations", "POST /license" }, new List<string>(fServer.Requests).GetRange(1, 2));
+			Assert.Equal(1, done);
+			Assert.False(update.IsBusy);
+			Assert.Equal(UIAssets.GetString("NetworkErrorCaption"), update.Title);
+			Assert.Contains("403", update.Message);
+			Assert.False(LicenseService.Instance.Licensed);
 		}
 	}
 }

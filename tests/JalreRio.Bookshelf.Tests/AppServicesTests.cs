@@ -1,0 +1,60 @@
+using System;
+using System.Windows.Threading;
+using JalreRio.Bookshelf.Base;
+using Xunit;
+
+// The program's services are process-wide singletons (service addresses, credentials, engine state).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JalreRio.Bookshelf.Tests
+{
+	// The shell services App starts (issue 6). CrashReportService (J32) and HttpRequestService (J33) can't run
+	// under Mono: ExitOnError and DoPostCrashReport use MessageBox/App, and HttpServiceCall's base takes
+	// Application.Current's dispatcher; they are followed through the code instead.
+	public class AppServicesTests
+	{
+		/// <summary>Runs this thread's dispatcher until done or the time is up.</summary>
+		static void Pump(int ms, Func<bool> done = null)
+		{
+			var frame = new DispatcherFrame();
+			DateTime until = DateTime.Now.AddMilliseconds(ms);
+			var check = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
+			check.Tick += (s, e) => frame.Continue = !(done != null && done() || DateTime.Now > until);
+			check.Start();
+			Dispatcher.PushFrame(frame);
+			check.Stop();
+		}
+
+		[Fact]
+		public void SharingTimerRunsTheNotesTasksOnTheEnginesRequestButNeverForAnUnregisteredUser()
+		{
+			NoteSharingService sharing = NoteSharingService.Instance;	// its timer ticks on this thread's dispatcher
+			MMarkerDatabase db = MMarkerDatabase.Instance;
+			int ready = 0, started = 0;
+			EventHandler<EventArgs> onReady = (s, e) => ready++, onStarted = (s, e) => started++;
+			db.WebServiceReady += onReady;
+			db.WebServiceStarted += onStarted;
+			try
+			{
+				Assert.False(LicenseService.Instance.RegisteredWithAuthToken);
+				sharing.CheckSharingTimer();
+				Pump(1200);
+				Assert.Equal(0, ready);		// no licence: the timer stays off
+
+				db.InitSharingTasks();
+				db.RunSharingTasks();		// the engine's run asks for another (WebServiceRunTasks)
+				Assert.Equal(1, started);
+				Pump(8000, () => started == 2);
+				// The first tick initialises the tasks, the one 5 s later runs them.
+				Assert.Equal(2, ready);
+				Assert.Equal(2, started);
+			}
+			finally
+			{
+				db.WebServiceReady -= onReady;
+				db.WebServiceStarted -= onStarted;
+				db.Quit();
+			}
+		}
+	}
+}
