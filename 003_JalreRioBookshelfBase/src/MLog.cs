@@ -5,8 +5,8 @@ using System.IO;
 namespace JalreRio.Bookshelf.Base
 {
 	/// <summary>
-	/// Usage log: while the Logging preference is on, one tab-separated line an event is appended
-	/// to Usage.log in the user data folder.
+	/// Usage log: each event goes to the viewer library's log (MOLog.LogEvent), and while the Logging
+	/// preference is on, one tab-separated line an event is appended to Usage.log in the user data folder.
 	/// </summary>
 	public static class MLog
 	{
@@ -27,6 +27,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			string line = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\t" + string.Join("\t", inFields);
 			Trace.WriteLineIf(Constants.TSwitch.TraceVerbose, line, Constants.OLog);
+			Module1.PostTexts(Notes.LogMessage, line);
 			try
 			{
 				if (MViewerPrefs.Instance.Logging)

@@ -68,10 +68,11 @@ internal static unsafe partial class Module1
 	internal static RecentlyViewed* RecentlyViewedList()
 		=> sRecent != null ? sRecent : (sRecent = NativeHeap.New<RecentlyViewed>(PrefsStore.Get("RecentlyViewed", "").Split('\n').Where(s => s.Length > 0).ToList()));
 	internal static List<string> RecentlyViewedItems(RecentlyViewed* r) => NativeHeap.Of<List<string>>(r);
-	/// <summary>Most recent first, at most 10.</summary>
+	/// <summary>Most recent first, at most MaxRecentlyViewed (preference, 10 by default).</summary>
 	internal static void AddRecentlyViewed(RecentlyViewed* r, string path)
 	{
-		var l = RecentlyViewedItems(r); l.Remove(path); l.Insert(0, path); if (l.Count > 10) l.RemoveAt(10);
+		int max = int.TryParse(PrefsStore.Get("MaxRecentlyViewed", null), out int m) ? m : 10;
+		var l = RecentlyViewedItems(r); l.Remove(path); l.Insert(0, path); if (l.Count > max) l.RemoveRange(max, l.Count - max);
 		PrefsStore.Set("RecentlyViewed", string.Join("\n", l));
 		EventObserver.Post(kRecentItemsChanged, null);
 	}

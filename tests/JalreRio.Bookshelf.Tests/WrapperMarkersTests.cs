@@ -149,8 +149,10 @@ namespace JalreRio.Bookshelf.Tests
 		{
 			MMarkerDatabase db = MMarkerDatabase.Instance;
 			int runs = 0, changed = 0;
+			var logged = new List<string>();
 			EventHandler<EventArgs> onRun = (s, e) => runs++, onChanged = (s, e) => changed++;
-			db.WebServiceRunTasks += onRun; MActivityList.Instance.ActivityListChanged += onChanged;
+			LogEventHandler onLog = logged.Add;
+			db.WebServiceRunTasks += onRun; MActivityList.Instance.ActivityListChanged += onChanged; MOLog.Instance.LogEvent += onLog;
 			try {
 				int before = MActivityList.Instance.ActivityInfoList.Count;
 				db.InitSharingTasks();
@@ -160,8 +162,10 @@ namespace JalreRio.Bookshelf.Tests
 				var last = (MActivityInfo)MActivityList.Instance.ActivityInfoList[before];
 				Assert.Equal("Note sharing", last.Desc);
 				Assert.False(db.Busy);
+				MLog.SingleQuery("9780000000001", 3);
+				Assert.EndsWith("\tSingleQuery\t9780000000001\t3", Assert.Single(logged));
 			} finally {
-				db.WebServiceRunTasks -= onRun; MActivityList.Instance.ActivityListChanged -= onChanged;
+				db.WebServiceRunTasks -= onRun; MActivityList.Instance.ActivityListChanged -= onChanged; MOLog.Instance.LogEvent -= onLog;
 			}
 		}
 
@@ -207,6 +211,26 @@ namespace JalreRio.Bookshelf.Tests
 				Assert.Equal(0, recent.BookCount);
 			} finally {
 				recent.RecentSearchesChanged -= onChanged;
+			}
+		}
+
+		[Fact]
+		public void RecentlyViewedKeepsTheNewestUpToItsLimit()
+		{
+			MRecentlyViewed recent = MRecentlyViewed.Instance;
+			int changed = 0;
+			EventHandler onChanged = (s, e) => changed++;
+			recent.RecentItemsChanged += onChanged;
+			MViewerPrefs.Instance.MaxRecentlyViewed = 2;
+			try {
+				foreach (string url in new[] { "vbk:111", "vbk:222", "vbk:333", "vbk:222" })
+					recent.AddRecentItem(url);
+				Assert.Equal(new[] { "vbk:222", "vbk:333" }, recent.ItemsList.Cast<MRecentItem>().Select(i => i.fURL).ToArray());
+				Assert.Equal(2, recent.Count);
+				Assert.Equal(4, changed);
+			} finally {
+				recent.RecentItemsChanged -= onChanged;
+				MViewerPrefs.Instance.MaxRecentlyViewed = 10;
 			}
 		}
 
