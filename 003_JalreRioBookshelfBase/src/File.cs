@@ -18,22 +18,22 @@ namespace JalreRio.Bookshelf.Base
 {
 	public enum NavTreeIcon
 	{
-		None,				//	0
+		NoIcon,				//	0
 		BookIcon,			//	1
-		CHAPTER,			//	2
+		ChapterIcon,		//	2
 		LevelIcon,			//	3
-		PAGE,				//	4
+		PageIcon,			//	4
 		FigureIcon,			//	5
 		TableIcon,			//	6
 		MediaIcon,			//	7
 		ListingIcon,		//	8
 		SectionIcon,		//	9
 		WebSiteIcon,		//	10
-		BookShelf,			//	11	Bookshelf icon
+		BookshelfIcon,		//	11	Bookshelf icon
 		RecentIcon,			//	12
-		Note,				//	13
+		NoteIcon,			//	13
 		NoteGroupIcon,		//	14
-		PDF,				//	15
+		PDFIcon,			//	15
 		LocalHTMLIcon,		//	16
 		PowerPointIcon,		//	17
 		WordIcon,			//	18
@@ -72,7 +72,7 @@ namespace JalreRio.Bookshelf.Base
 		/// Values from 1000 upward form a separate range from the book-content icons, so new
 		/// entries must not collide with them.
 		/// </summary>
-		Folder			= 1000,	//	1000
+		FolderIcon		= 1000,	//	1000
 		FolderOpenIcon,			//	1001
 		NetworkDriveIcon= 1005,	//	1005
 		HardDriveIcon	= 1006,	//	1006
@@ -99,11 +99,7 @@ namespace JalreRio.Bookshelf.Base
 		HighlightItem,
 		LevelItem,
 		FigureItem,
-		TermItem,
-		Note = HighlightItem,
-		Bookmark = LevelItem,
-		Table = FigureItem,
-		SearchResult = TermItem
+		TermItem
 	}
 }
 
@@ -118,10 +114,7 @@ namespace JalreRio.Bookshelf.Base
 		Success,			//	The request did not fail
 		Suspended,			//	The HTTP pump is working on it but it has timed out (i.e. is stallled)
 		Canceled,			//	Canceled prior to being issued.  Check the WasStarted member for startus...
-		Failed,				//	The request failed, use GetErrorMessage() to get details.
-		Running = Active,
-		Cancel = Canceled,
-		Error = Failed
+		Failed				//	The request failed, use GetErrorMessage() to get details.
 	}
 }
 
@@ -133,9 +126,6 @@ namespace JalreRio.Bookshelf.Base
 		POINTER,	//	A reference to a text element.
 		URL,		//	A reference to an external URL.
 		ELEMENT,	//	A reference to and element in a specified target resource;  a more compact representation of a pointer.
-		XREF_INTERNAL = POINTER,
-		XREF_EXTERNAL = URL,
-		XREF_XML = ELEMENT
 	}
 }
 
@@ -145,9 +135,7 @@ namespace JalreRio.Bookshelf.Base
 	{
 		Memory,
 		TempFile,
-		File,
-		None = Memory,
-		LocalFile = File
+		File
 	}
 }
 
@@ -207,12 +195,7 @@ namespace JalreRio.Bookshelf.Base
 		ByBookOrder,
 		ByMarker,
 		ByNote,
-		ByPage,
-		// The names the application's menus use for the same orders.
-		LastModifiedFirst = ByLastModified, LASTMODIFIED = ByLastModified, DateAdded = ByLastModified,
-		BookOrder = ByBookOrder, BOOK = ByBookOrder,
-		Marker = ByMarker, HIGHLIGHTED = ByMarker, BookMarkLabel = ByMarker,
-		Note = ByNote, NOTED = ByNote, NoteText = ByNote
+		ByPage
 	}
 }
 
@@ -267,8 +250,7 @@ namespace JalreRio.Bookshelf.Base
 	{
 		Book = 0,
 		Fragment = 1,
-		Caption = 2,
-		DVK_Browser = Book
+		Caption = 2
 	}
 }
 
@@ -297,11 +279,7 @@ namespace JalreRio.Bookshelf.Base
 		Part,
 		Chapter,
 		Page,
-		Appendix,
-		PRODUCT = Book,
-		PART = Part,
-		CHAPTER = Chapter,
-		LEAF = Page
+		Appendix
 	}
 }
 

@@ -78,22 +78,22 @@ namespace JalreRio.Bookshelf.Base
 			int colon = fHREF.IndexOf(':');
 			if (hash == 0)
 			{
-				fType = XREFType.XREF_INTERNAL;
+				fType = XREFType.POINTER;
 				fID = fHREF.Substring(1);
 			}
 			else if (colon > 1 && (hash < 0 || colon < hash))
 			{
-				fType = XREFType.XREF_EXTERNAL;
+				fType = XREFType.URL;
 			}
 			else if (hash > 0 && int.TryParse(fHREF.Substring(hash + 1), out fElementID))
 			{
-				fType = XREFType.XREF_XML;
+				fType = XREFType.ELEMENT;
 			}
 			else
 			{
 				fElementID = -1;
 				if (fHREF.Length > 0)
-					fType = XREFType.XREF_EXTERNAL;
+					fType = XREFType.URL;
 			}
 		}
 

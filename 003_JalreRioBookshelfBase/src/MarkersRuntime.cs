@@ -389,7 +389,7 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe MNavTreeItem AddCollection()
 		{
-			NavNode c = Node.Add(new NavNode("collection", "New Collection", (int)NavTreeIcon.BookShelf));
+			NavNode c = Node.Add(new NavNode("collection", "New Collection", (int)NavTreeIcon.BookshelfIcon));
 			Module1.SaveCollections();
 			return new MNavTreeItem(c.Share());
 		}

@@ -84,7 +84,7 @@ namespace JalreRio.Bookshelf {
 		public void Exec(BinaryWriter writer) {
 			fWriter						= writer;
 			Trace.WriteLineIf(Constants.TSwitch.TraceVerbose, "Run http request for " + fReq.URL , Constants.Verbose);
-			fReq.RequestState			= MHttpRequestState.Running;
+			fReq.RequestState			= MHttpRequestState.Active;
 			Start();
 		}
 
@@ -95,11 +95,11 @@ namespace JalreRio.Bookshelf {
 		/// </summary>
 		protected BinaryWriter GetWriter(bool bCanAppend) {
 			BinaryWriter	writer 	= null;
-			if (fReq.ResponseLocation == MHttpResponseLocation.None) {
+			if (fReq.ResponseLocation == MHttpResponseLocation.Memory) {
 				return writer;
 			}
 			try {
-				if (fReq.ResponseLocation == MHttpResponseLocation.LocalFile) {
+				if (fReq.ResponseLocation == MHttpResponseLocation.File) {
 					try {
 						// Appending keeps earlier bytes for a resumed download; bCanAppend false
 						// forces truncation after an ETag mismatch.
@@ -436,7 +436,7 @@ namespace JalreRio.Bookshelf {
 						if (fWriter != null) {						
 							String etag			= String.Empty;
 							if (fReq.AllowResume
-							&& fReq.ResponseLocation != MHttpResponseLocation.None) {
+							&& fReq.ResponseLocation != MHttpResponseLocation.Memory) {
 								etag			= httpResp.Headers["ETag"];
 								if (etag == null) {
 									etag			= String.Empty;
@@ -515,7 +515,7 @@ namespace JalreRio.Bookshelf {
 		}
 
 		private void CloseStream(bool inDelete) {
-			if (fWriter != null && fReq.ResponseLocation != MHttpResponseLocation.None) {
+			if (fWriter != null && fReq.ResponseLocation != MHttpResponseLocation.Memory) {
 				try {
 					fWriter.Flush();
 					fWriter.Close();	
@@ -538,7 +538,7 @@ namespace JalreRio.Bookshelf {
 			if (fCanceled) {
 				return true;
 			}
-			if (fReq.RequestState == MHttpRequestState.Cancel) {
+			if (fReq.RequestState == MHttpRequestState.Canceled) {
 				CancelAsyncTask();
 				return true;
 			}
@@ -739,14 +739,14 @@ namespace JalreRio.Bookshelf {
 			
 			SetError(ex);
 
-			fReq.RequestState			= MHttpRequestState.Error;
+			fReq.RequestState			= MHttpRequestState.Failed;
 			base.OnNotifyError(ex);
 		}
 
 		protected override void OnNotifyStart() {
 			if (IsCanceled()) { return; }
 
-			fReq.RequestState			= MHttpRequestState.Running;
+			fReq.RequestState			= MHttpRequestState.Active;
 			base.OnNotifyStart();
 		}
 		
@@ -773,7 +773,7 @@ namespace JalreRio.Bookshelf {
 		
 		protected override void OnNotifyCanceled() {
 			try {
-				fReq.RequestState			= MHttpRequestState.Cancel;
+				fReq.RequestState			= MHttpRequestState.Canceled;
 			    base.OnNotifyCanceled();
 			}
 			catch (Exception ex) {

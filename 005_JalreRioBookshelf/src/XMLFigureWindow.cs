@@ -18,7 +18,7 @@ namespace JalreRio.Bookshelf
 			DataContext = new XMLFigureViewModel(inBook, inFigure);
 			fHost = new DashBookHost(inBook, MDashViewKind.Fragment);
 			fHost.Loaded += (s, e) => fHost.ShowFigure(inFigure);
-			fHost.ActivateLink += (s, x) => { if (x.GetXREFType() == XREFType.XREF_EXTERNAL) ViewManager.ActivateLink(x.HREF, null); };
+			fHost.ActivateLink += (s, x) => { if (x.GetXREFType() == XREFType.URL) ViewManager.ActivateLink(x.HREF, null); };
 			Content = fHost;
 			Width = 600;
 			Height = 450;

@@ -64,7 +64,7 @@ namespace JalreRio.Bookshelf.Tests
 			string isbn = "97812" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			string book = Path.Combine(Path.GetTempPath(), isbn + ".vbk"), backup = Path.Combine(Path.GetTempPath(), isbn + ".notes");
 			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Lungs", "2|p|text=Alveoli exchange gases." });
-			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.DVK_Browser, 0);
+			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
 			try {
 				view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
 				Func<MAnnotation> note = () => new MSingleBookCollection(isbn).Annotations.Cast<MAnnotation>().Single();

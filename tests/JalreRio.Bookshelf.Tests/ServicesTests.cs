@@ -102,7 +102,7 @@ namespace JalreRio.Bookshelf.Tests
 					catch (WebException ex)
 					{
 						r.Error = ex.Message;
-						r.RequestState = MHttpRequestState.Error;
+						r.RequestState = MHttpRequestState.Failed;
 					}
 				}
 			}

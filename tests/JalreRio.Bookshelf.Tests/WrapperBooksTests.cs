@@ -136,7 +136,7 @@ namespace JalreRio.Bookshelf.Tests
 							r.ResponseString = r.IsPost ? web.UploadString(r.URL, r.GetPostData()) : web.DownloadString(r.URL);
 						r.RequestState = MHttpRequestState.Success;
 					}
-					catch (WebException ex) { r.Error = ex.Message; r.RequestState = MHttpRequestState.Error; }
+					catch (WebException ex) { r.Error = ex.Message; r.RequestState = MHttpRequestState.Failed; }
 				};
 				MHttpRequestObserver.Instance.ExecRequest += exec;
 				string error = null;

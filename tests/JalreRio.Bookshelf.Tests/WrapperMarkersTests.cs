@@ -58,7 +58,7 @@ namespace JalreRio.Bookshelf.Tests
 				var collection = new MSingleBookCollection(isbn);
 				int added = 0;
 				collection.HighlightAdded += (s, e) => added++;
-				var view = new MDashView(MLormeFen.GetBook(file), MDashViewKind.DVK_Browser, 0);
+				var view = new MDashView(MLormeFen.GetBook(file), MDashViewKind.Book, 0);
 				yellow.Active = true;
 				view.ShowElement(3); view.SelectAll(); view.MakeHighlight();
 				green.Active = true;
@@ -69,12 +69,12 @@ namespace JalreRio.Bookshelf.Tests
 				at(2).NoteText = "alpha";
 				at(3).NoteText = "zeta";
 				Func<NotesSort, string> order = s => { collection.Sort(s); return string.Join(",", collection.Annotations.Cast<MAnnotation>().Select(a => a.NoteText)); };
-				Assert.Equal("alpha,zeta", order(NotesSort.BookOrder));
-				Assert.Equal("zeta,alpha", order(NotesSort.LastModifiedFirst));
-				Assert.Equal("zeta,alpha", order(NotesSort.Marker));
-				Assert.Equal("alpha,zeta", order(NotesSort.NoteText));
+				Assert.Equal("alpha,zeta", order(NotesSort.ByBookOrder));
+				Assert.Equal("zeta,alpha", order(NotesSort.ByLastModified));
+				Assert.Equal("zeta,alpha", order(NotesSort.ByMarker));
+				Assert.Equal("alpha,zeta", order(NotesSort.ByNote));
 				collection.Filter(new MSearchTerms { Note = "valves" });
-				Assert.Equal("zeta", order(NotesSort.BookOrder));
+				Assert.Equal("zeta", order(NotesSort.ByBookOrder));
 				collection.Filter(null);
 				Assert.Equal(yellow.ID, at(3).Marker.ID);
 				Assert.Equal(isbn, at(3).ISBN);
@@ -280,7 +280,7 @@ namespace JalreRio.Bookshelf.Tests
 		{
 			var collection = new MSingleBookCollection("no-such-isbn");
 			collection.Filter(new MSearchTerms());
-			collection.Sort(NotesSort.Note);
+			collection.Sort(NotesSort.ByNote);
 			Assert.Empty(collection.Annotations);
 			using (var rtf = new MAnnotationToRTF())
 				Assert.True(rtf.Empty());

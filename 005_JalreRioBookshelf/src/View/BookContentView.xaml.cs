@@ -390,15 +390,15 @@ namespace JalreRio.Bookshelf.View
 
             switch (xi.GetXREFType())
             {
-                case XREFType.XREF_INTERNAL:  // href="#foo"
+                case XREFType.POINTER:  // href="#foo"
                 GoToID( xi.ID );
                 break;
 
-                case XREFType.XREF_EXTERNAL:  // vital.href="http://foo.com/bar"
+                case XREFType.URL:  // vital.href="http://foo.com/bar"
                     ViewManager.ActivateLink( xi.HREF, null );
                 break;
 
-                case XREFType.XREF_XML:     // vital.href="RHO.xml#178"
+                case XREFType.ELEMENT:     // vital.href="RHO.xml#178"
                 GoToElement( xi.ElementID );
                 break;
 
@@ -2064,7 +2064,7 @@ namespace JalreRio.Bookshelf.View
                 if (fVM.IsLormeFen)
                 {
                     fDashBookHost = new DashBookHost( fVM.LormeFen,
-                                                      MDashViewKind.DVK_Browser );
+                                                      MDashViewKind.Book );
                     fDashBookHost.Name = "BookContentDashView";
 
                     // The host must be in the tree before its Loaded event can fire and apply

@@ -33,7 +33,7 @@ namespace JalreRio.Bookshelf.ViewModel
 		{
 			get
 			{
-				if (ItemType != BookItemType.Note)
+				if (ItemType != BookItemType.HighlightItem)
 					return String.Empty;
 				using (MAnnotation annotation = fMgr.GetAnnotation((uint)fIndex))
 					return annotation != null ? annotation.AccessibilityText : String.Empty;

@@ -364,7 +364,7 @@ namespace JalreRio.Bookshelf.ViewModel
 			{
 				uint r = (uint)CurrentItem.ItemIndex;
 				BookItemType item = fItemsMgr.GetItemType(r);
-				if (item == BookItemType.Note)
+				if (item == BookItemType.HighlightItem)
 				{
 					MAnnotation annotation = fItemsMgr.GetAnnotation(r);
 					if (annotation != null)
@@ -372,9 +372,9 @@ namespace JalreRio.Bookshelf.ViewModel
 						ViewManager.ShowAnnotation(annotation, fTerms);
 					}
 				}
-				else if ((item == BookItemType.Bookmark) ||
-						 (item == BookItemType.Table) ||
-						 (item == BookItemType.SearchResult))
+				else if ((item == BookItemType.LevelItem) ||
+						 (item == BookItemType.FigureItem) ||
+						 (item == BookItemType.TermItem))
 				{
 					int eid = fItemsMgr.GetElementID(r);
 					if (eid >= 0)
@@ -462,7 +462,7 @@ namespace JalreRio.Bookshelf.ViewModel
 					if (item.IsSelected == true)
 					{
 						BookItemType itemType = fItemsMgr.GetItemType((uint)item.ItemIndex);
-						if (itemType == BookItemType.Note)
+						if (itemType == BookItemType.HighlightItem)
 						{
 							MAnnotation annotation = fItemsMgr.GetAnnotation((uint)item.ItemIndex);
 							if (annotation != null)
@@ -514,7 +514,7 @@ namespace JalreRio.Bookshelf.ViewModel
 				foreach (AssetDetailItemViewModel item in Items)
 				{
 					BookItemType itemType = fItemsMgr.GetItemType((uint)item.ItemIndex);
-					if (itemType == BookItemType.Note)
+					if (itemType == BookItemType.HighlightItem)
 					{
 						MAnnotation annotation = fItemsMgr.GetAnnotation((uint)item.ItemIndex);
 						if (annotation != null)
@@ -561,7 +561,7 @@ namespace JalreRio.Bookshelf.ViewModel
 					if (item.IsSelected == true)
 					{
 						BookItemType itemType = fItemsMgr.GetItemType((uint)item.ItemIndex);
-						if (itemType == BookItemType.Note)
+						if (itemType == BookItemType.HighlightItem)
 						{
 							MAnnotation annotation = fItemsMgr.GetAnnotation((uint)item.ItemIndex);
 							if (annotation != null)
@@ -609,7 +609,7 @@ namespace JalreRio.Bookshelf.ViewModel
 				foreach (AssetDetailItemViewModel item in Items)
 				{
 					BookItemType itemType = fItemsMgr.GetItemType((uint)item.ItemIndex);
-					if (itemType == BookItemType.Note)
+					if (itemType == BookItemType.HighlightItem)
 					{
 						MAnnotation annotation = fItemsMgr.GetAnnotation((uint)item.ItemIndex);
 						if (annotation != null)
@@ -709,7 +709,7 @@ namespace JalreRio.Bookshelf.ViewModel
 
 				// The copy, export and hide entries appear only when the right-clicked row is a
 				// note.
-				if (fItemsMgr.GetItemType(r) == BookItemType.Note)
+				if (fItemsMgr.GetItemType(r) == BookItemType.HighlightItem)
 				{
 					list.Add(new MenuItemViewModel(UIAssets.GetString("GoToHighlight"), ActivateCommand));
 					// A MenuItemViewModel built without arguments acts as the separator between

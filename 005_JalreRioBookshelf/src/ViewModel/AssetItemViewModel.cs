@@ -355,9 +355,9 @@ namespace JalreRio.Bookshelf.ViewModel
 			fThumbnail = null;
 			
 			// Check for Folders here so that the call to MAssetManager.Instance.AssetExists doesn't happen -until we hit the else
-			if (fItem.IconType == NavTreeIcon.Folder)
+			if (fItem.IconType == NavTreeIcon.FolderIcon)
 				fThumbnail = ImageResource.Instance.FolderIcon32;
-			else if (fItem.IconType == NavTreeIcon.BookShelf)
+			else if (fItem.IconType == NavTreeIcon.BookshelfIcon)
 				fThumbnail = ImageResource.Instance.BookshelfGroupIcon32;
 			else if (fItem.IconType == NavTreeIcon.STILibrary)
 				fThumbnail = ImageResource.Instance.GetImage(fItem.IconType, IconSize.LARGE);
@@ -373,7 +373,7 @@ namespace JalreRio.Bookshelf.ViewModel
 						fThumbnail = coverImage;
 						fBadge = ImageResource.Instance.GetImage(NavTreeIcon.AssetExpired, IconSize.LARGE);
 					}
-					else if (fItem.IconType == NavTreeIcon.PDF)
+					else if (fItem.IconType == NavTreeIcon.PDFIcon)
 					{
 						fThumbnail = ImageResource.Instance.GetImage(fItem.URL, fItem.IconType, IconSize.LARGE);
 					}
@@ -391,7 +391,7 @@ namespace JalreRio.Bookshelf.ViewModel
 							}
 						}
 					}
-					else if (fItem.IconType == NavTreeIcon.PDF)
+					else if (fItem.IconType == NavTreeIcon.PDFIcon)
 					{
 						fThumbnail = ImageResource.Instance.GetImage(fItem.URL, fItem.IconType, IconSize.LARGE);
 					}

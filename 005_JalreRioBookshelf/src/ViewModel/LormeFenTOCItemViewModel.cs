@@ -15,7 +15,7 @@ namespace JalreRio.Bookshelf.ViewModel
 		{
 			AllowDrag = true;
 			fItem = inItem;
-			fImage = ImageResource.Instance.GetImage(inItem.HasChildren ? NavTreeIcon.CHAPTER : NavTreeIcon.PAGE, IconSize.SMALL);
+			fImage = ImageResource.Instance.GetImage(inItem.HasChildren ? NavTreeIcon.ChapterIcon : NavTreeIcon.PageIcon, IconSize.SMALL);
 			if (inItem.HasChildren)
 				fChildren.Add(TreeItemViewModel.Placeholder);
 		}

@@ -116,8 +116,8 @@ namespace JalreRio.Bookshelf.ViewModel
 		void LoadImage()
         {
 			// Items without an icon get the Note icon.
-			if ( fItem.IconType == NavTreeIcon.None )
-				fImage = ImageResource.Instance.GetImage(NavTreeIcon.Note, IconSize.SMALL);
+			if ( fItem.IconType == NavTreeIcon.NoIcon )
+				fImage = ImageResource.Instance.GetImage(NavTreeIcon.NoteIcon, IconSize.SMALL);
 			else
 				fImage = ImageResource.Instance.GetImage(fItem.IconType, IconSize.SMALL);
         }

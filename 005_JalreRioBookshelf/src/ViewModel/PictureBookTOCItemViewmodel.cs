@@ -83,7 +83,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                         item.IsExpandedChanged += NotifyIsExpandedChanged;
                         this.fChildren.Add(item);
                         // if node contains PART roletype then expand it
-                        if (item.HasChildren && child.GetRoleType() == MPDFOutlineRole.PART) {
+                        if (item.HasChildren && child.GetRoleType() == MPDFOutlineRole.Part) {
                             // HasChildren condition is needed to ensure UI is updated
                             // otherwise the top-level part is not exanded by default 
                             item.IsExpanded = true;
@@ -109,15 +109,15 @@ namespace JalreRio.Bookshelf.ViewModel {
             // PRODUCT and CHAPTER share the chapter icon. Any role not listed gets the UNKNOWN
             // icon rather than none.
             switch (fNode.GetRoleType()) {
-                case MPDFOutlineRole.PRODUCT:
-                case MPDFOutlineRole.CHAPTER:
-                    fImage = ImageResource.Instance.GetImage(NavTreeIcon.CHAPTER, IconSize.SMALL);
+                case MPDFOutlineRole.Book:
+                case MPDFOutlineRole.Chapter:
+                    fImage = ImageResource.Instance.GetImage(NavTreeIcon.ChapterIcon, IconSize.SMALL);
                     break;
-                case MPDFOutlineRole.PART:
+                case MPDFOutlineRole.Part:
                     fImage = ImageResource.Instance.GetImage(NavTreeIcon.CLOSED_CHAPTER, IconSize.SMALL);
                     break;
-                case MPDFOutlineRole.LEAF:
-                    fImage = ImageResource.Instance.GetImage(NavTreeIcon.PAGE, IconSize.SMALL);
+                case MPDFOutlineRole.Page:
+                    fImage = ImageResource.Instance.GetImage(NavTreeIcon.PageIcon, IconSize.SMALL);
                     break;
                 default:
                     fImage = ImageResource.Instance.GetImage(NavTreeIcon.UNKNOWN, IconSize.SMALL);
