@@ -172,16 +172,18 @@ namespace JalreRio.Bookshelf.Base
 		}
 
 		/// <summary>
-		/// Every line after the header is one highlight or note.
+		/// Every line of six fields after the header is one highlight or note (the others are highlighters).
 		/// </summary>
 		private static int CountNotes(string inFile)
 		{
 			if (!IsNotesFile(inFile))
 				return 0;
-			int count = -1;
+			int count = 0;
+			string line;
 			using (StreamReader reader = new StreamReader(inFile))
-				while (reader.ReadLine() != null)
-					count++;
+				while ((line = reader.ReadLine()) != null)
+					if (line.Split('\t').Length == 6)
+						count++;
 			return count;
 		}
 

@@ -62,9 +62,7 @@ namespace JalreRio.Bookshelf.Base
 			// DBT_DEVICEREMOVECOMPLETE; every other event type is ignored.
 			if (msg.Msg == 537)
 			{
-				// ToInt32 truncates the pointer, so this cast is only correct where pointers fit
-				// in 32 bits.
-				DevBroadcastVolume* lParam = (DevBroadcastVolume*)msg.LParam.ToInt32();
+				DevBroadcastVolume* lParam = (DevBroadcastVolume*)msg.LParam.ToPointer();
 				int num = msg.WParam.ToInt32();
 				if (num != 32768)
 				{

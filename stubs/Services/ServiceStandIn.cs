@@ -181,6 +181,7 @@ namespace JalreRio.Bookshelf.Stubs
 				case "crash-submit": if (post) return CrashSubmit(Parse(body)); break;
 				case "notes/highlights": return post ? Publish(q, body) : Subscribed(q);
 				case "notes/subscriptions": if (post) return Subscribe(q); break;
+				case "notes/friends": return Friends(q);
 			}
 			string rest;
 			Asset a = null;
@@ -338,6 +339,15 @@ namespace JalreRio.Bookshelf.Stubs
 				return Error(404, "There is no other account " + publisher + " to subscribe to.");
 			a.Subscriptions.Add(publisher);
 			return new XElement("subscription", new XAttribute("publisher", publisher));
+		}
+
+		/// <summary>Which of the comma-separated addresses in "emails" have an account.</summary>
+		XElement Friends(Dictionary<string, string> q)
+		{
+			if (Find(q) == null)
+				return Error(466, "The e-mail address or password is not valid.");
+			return new XElement("friends", Value(q, "emails").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(e =>
+				new XElement("friend", new XAttribute("email", e), new XAttribute("valid", fAccounts.ContainsKey(e.Trim()) ? "yes" : "no"))));
 		}
 
 		/// <summary>The asset's bytes; "Range: bytes=N-" resumes from N while If-Range (if sent) still names this edition.</summary>

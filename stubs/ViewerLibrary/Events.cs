@@ -25,6 +25,7 @@ internal unsafe struct EventObserver
 	{
 		IntPtr[] all; lock (sObservers) all = sObservers.ToArray();
 		foreach (var p in all) (NativeHeap.State<IEventObserver>((void*)p))?.Notify(note, param);
+		if (note >= 1020 && note <= 1032) Module1.NotesChanged();
 	}
 }
 

@@ -1,10 +1,13 @@
 // Stand-in for the native viewer library (the engine that lays out, renders, searches and annotates books):
 // the user's highlighters (markers) and their colours, highlights per book and their notes database file, the note collections and
-// item lists built from them, note sharing (friends, published and subscribed highlighters), the
+// item lists built from them, note sharing with the notes web service (friends, published and subscribed highlighters), the
 // collections tree of the bookshelf, book lists and autocomplete.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using JalreRio.Bookshelf.Base;
 using JalreRioNative;
 
 /// <summary>A node of the collections tree (also a highlighter or a separator).</summary>
@@ -30,10 +33,11 @@ internal static unsafe partial class Module1
 	internal static dorrezo.Marker.S MS(int h) => NativeHeap.Get(h) as dorrezo.Marker.S;
 	internal static string Me() => PrefsStore.Get("email", "") is var e && e.Length > 0 ? e : Environment.UserName;
 	/// <summary>The highlighters; the user always starts with one.</summary>
-	internal static List<int> Markers() { lock (sMarkers) { if (sMarkers.Count == 0) NewMarker("Highlighter", null, ViewLib.MarkerType.NORMAL, null, false); return sMarkers.ToList(); } }
-	internal static int NewMarker(string label, string owner, ViewLib.MarkerType type, byte[] color, bool post = true)
+	internal static List<int> Markers() { LoadOnce(); lock (sMarkers) { if (sMarkers.Count == 0) NewMarker("Highlighter", null, ViewLib.MarkerType.NORMAL, null, false); return sMarkers.ToList(); } }
+	internal static int NewMarker(string label, string owner, ViewLib.MarkerType type, byte[] color, bool post = true, string id = null)
 	{
-		int h = NativeHeap.Put(new dorrezo.Marker.S { Label = label ?? "", Owner = owner ?? Me(), Type = type });
+		var m = new dorrezo.Marker.S { Label = label ?? "", Owner = owner ?? Me(), Type = type };
+		int h = NativeHeap.Put(m); if (id != null) m.ID = id;
 		lock (sMarkers) { sColors[h] = color ?? kPalette[sMarkers.Count % kPalette.Length]; sMarkers.Add(h); }
 		if (post) PostMarker(1031, h);
 		return h;
@@ -41,7 +45,7 @@ internal static unsafe partial class Module1
 	/// <summary>A new block referring to marker h; the wrapper frees it.</summary>
 	internal static dorrezo.Marker* MarkerRef(int h) { var p = (dorrezo.Marker*)NativeHeap.Alloc(sizeof(dorrezo.Marker)); p->h = h; return p; }
 	internal static void PostMarker(int note, int h) { var p = MarkerRef(h); try { EventObserver.Post(note, p); } finally { NativeHeap.Free(p); } }
-	internal static int FindMarker(string id) => Markers().FirstOrDefault(h => MS(h)?.ID == id);
+	internal static int FindMarker(string id) { LoadOnce(); lock (sMarkers) return sMarkers.FirstOrDefault(h => MS(h)?.ID == id); }
 	/// <summary>The active highlighter: the one the preferences name, else the first of the user's own.</summary>
 	internal static int ActiveMarker()
 	{
@@ -74,8 +78,8 @@ internal static unsafe partial class Module1
 	#region highlights
 	static DateTime sLastStamp;
 	static void Touch(MarkerStore.Note n) { var t = DateTime.Now; lock (sMarkers) n.Modified = sLastStamp = t > sLastStamp ? t : sLastStamp.AddTicks(1); }
-	internal static MarkerStore.Note Highlight(int id) { lock (MarkerStore.Highlights) return MarkerStore.Highlights.TryGetValue(id, out var n) ? n : null; }
-	internal static List<int> HighlightIDs(Func<MarkerStore.Note, bool> which) { lock (MarkerStore.Highlights) return MarkerStore.Highlights.Where(p => which(p.Value)).Select(p => p.Key).OrderBy(i => i).ToList(); }
+	internal static MarkerStore.Note Highlight(int id) { LoadOnce(); lock (MarkerStore.Highlights) return MarkerStore.Highlights.TryGetValue(id, out var n) ? n : null; }
+	internal static List<int> HighlightIDs(Func<MarkerStore.Note, bool> which) { LoadOnce(); lock (MarkerStore.Highlights) return MarkerStore.Highlights.Where(p => which(p.Value)).Select(p => p.Key).OrderBy(i => i).ToList(); }
 	/// <summary>A highlight of the passage at an element of a book, with the active highlighter.</summary>
 	internal static int AddHighlight(string isbn, int elementID, string passage, string note, int marker = 0)
 	{
@@ -91,21 +95,55 @@ internal static unsafe partial class Module1
 	internal static int HighlightID(dorrezo.Highlight* h) => h == null ? 0 : h->h;
 	internal static void SetNote(int id, string text) { var n = Highlight(id); if (n == null) return; n.Text = text ?? ""; Touch(n); PostTexts(1020, id.ToString()); }
 	internal static void DeleteHighlight(int id) { lock (MarkerStore.Highlights) if (!MarkerStore.Highlights.Remove(id)) return; PostTexts(1022, id.ToString()); }
-	/// <summary>Writes the notes database: the header, then one line per highlight (highlighter, book, element, time, note, passage).</summary>
+	static bool sLoaded, sLoading;
+	static string NotesFile => MOFileRef.NotesFile;
+	/// <summary>The notes database is read when the highlighters or highlights are first asked for.</summary>
+	static void LoadOnce()
+	{
+		lock (sMarkers) { if (sLoaded) return; sLoaded = true; }
+		if (System.IO.File.Exists(NotesFile)) LoadNotes(NotesFile);
+	}
+	/// <summary>Every change of a highlight or highlighter (notes 1020-1032) is written to the notes database.</summary>
+	internal static void NotesChanged()
+	{
+		if (!sLoaded || sLoading) return;
+		try { SaveNotes(NotesFile, MOFileRef.NotesFileHeader); } catch (System.IO.IOException) { } catch (UnauthorizedAccessException) { }
+	}
+	static string Line(params string[] f) => string.Join("\t", f.Select(Uri.EscapeDataString));
+	static string Hex(byte[] c) => string.Concat(c.Select(b => b.ToString("x2")));
+	static byte[] Rgb(string hex) => hex?.Length == 6 ? Enumerable.Range(0, 3).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray() : null;
+	/// <summary>Writes the notes database: the header, a "#" line per highlighter (id, label, owner, type, colour, visible, published id
+	/// of a subscription), then one line per highlight (highlighter, book, element, time, note, passage).</summary>
 	internal static void SaveNotes(string file, string header)
 	{
 		var lines = new List<string> { header };
-		lock (MarkerStore.Highlights) lines.AddRange(MarkerStore.Highlights.Values.Select(n => string.Join("\t", new[] { MS(n.Marker)?.ID ?? "", n.ISBN, n.ElementID.ToString(), n.Modified.Ticks.ToString(), n.Text, n.Passage }.Select(Uri.EscapeDataString))));
-		System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
-		System.IO.File.WriteAllLines(file, lines);
+		lines.AddRange(Markers().Select(h => Line("#", MS(h).ID, MS(h).Label, MS(h).Owner, ((int)MS(h).Type).ToString(), Hex(MarkerColor(h)), MS(h).Visible ? "1" : "0", sSources.TryGetValue(h, out var src) ? src : "")));
+		lock (MarkerStore.Highlights) lines.AddRange(MarkerStore.Highlights.Values.Select(n => Line(MS(n.Marker)?.ID ?? "", n.ISBN, n.ElementID.ToString(), n.Modified.Ticks.ToString(), n.Text, n.Passage)));
+		lock (typeof(MarkerStore))
+		{
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+			System.IO.File.WriteAllLines(file, lines);
+		}
 		PrefsStore.Set("NotesDatabaseVersion", NotesVersion.ToString());
 	}
-	/// <summary>Replaces every highlight with those of the notes database; a highlighter no longer there gives the active one.</summary>
+	/// <summary>Replaces every highlight with those of the notes database, adding its highlighters not here yet; a highlighter no longer there gives the active one.</summary>
 	internal static void LoadNotes(string file)
 	{
-		foreach (int id in HighlightIDs(n => true)) DeleteHighlight(id);
-		foreach (var f in System.IO.File.ReadAllLines(file).Skip(1).Select(l => l.Split('\t').Select(Uri.UnescapeDataString).ToArray()).Where(f => f.Length == 6))
-			Highlight(AddHighlight(f[1], int.Parse(f[2]), f[5], f[4], FindMarker(f[0]))).Modified = new DateTime(long.Parse(f[3]));
+		var lines = System.IO.File.ReadAllLines(file).Skip(1).Select(l => l.Split('\t').Select(Uri.UnescapeDataString).ToArray()).ToList();
+		sLoading = true;
+		try
+		{
+			foreach (int id in HighlightIDs(n => true)) DeleteHighlight(id);
+			foreach (var f in lines.Where(f => f.Length == 8 && f[0] == "#" && FindMarker(f[1]) == 0))
+			{
+				int h = NewMarker(f[2], f[3], (ViewLib.MarkerType)int.Parse(f[4]), Rgb(f[5]), true, f[1]);
+				MS(h).Visible = f[6] == "1";
+				if (f[7].Length > 0) sSources[h] = f[7];
+			}
+			foreach (var f in lines.Where(f => f.Length == 6))
+				Highlight(AddHighlight(f[1], int.Parse(f[2]), f[5], f[4], FindMarker(f[0]))).Modified = new DateTime(long.Parse(f[3]));
+		}
+		finally { sLoading = false; }
 	}
 	static bool Matches(MarkerStore.Note n, string terms) => string.IsNullOrWhiteSpace(terms) || terms.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
 		.All(t => (n.Passage + " " + n.Text).IndexOf(t, StringComparison.CurrentCultureIgnoreCase) >= 0);
@@ -181,56 +219,108 @@ internal static unsafe partial class Module1
 	}
 	internal static void DeleteFriend(string email) { Friends().RemoveAll(f => string.Equals(f.Email, email, StringComparison.OrdinalIgnoreCase)); SaveFriends(); }
 	internal static List<string[]> FriendList() => Friends().Select(f => new[] { f.Name, f.Email, f.Valid ? "1" : "" }).ToList();
-	/// <summary>A friend has a valid account once the sharing service holds highlighters published under that address.</summary>
-	internal static void SyncFriendAccounts() { foreach (var f in Friends()) lock (sPublished) f.Valid = sPublished.Keys.Any(k => string.Equals(k, f.Email, StringComparison.OrdinalIgnoreCase)); SaveFriends(); }
-	/// <summary>The sharing service's copy: owner → published highlighters (id, label, colour, notes).</summary>
-	sealed class Published { internal string ID, Label; internal byte[] Color; internal List<MarkerStore.Note> Notes; }
-	static readonly Dictionary<string, List<Published>> sPublished = new Dictionary<string, List<Published>>(StringComparer.OrdinalIgnoreCase);
-	static void Service(Action run)
+	/// <summary>Asks the notes service which friends have an account.</summary>
+	internal static void SyncFriendAccounts()
 	{
-		EventObserver.Post(1060, null);
-		try { run(); EventObserver.Post(1061, null); }
-		catch (InvalidOperationException e) { PostTexts(1063, e.Message); }
+		if (Friends().Count == 0) return;
+		Begin();
+		NotesRequest("friends", "&emails=" + Uri.EscapeDataString(string.Join(",", Friends().Select(f => f.Email))), null, (x, error) =>
+		{
+			if (x != null)
+			{
+				foreach (var f in Friends()) f.Valid = x.Elements("friend").Any(e => Same((string)e.Attribute("email"), f.Email) && (string)e.Attribute("valid") == "yes");
+				SaveFriends();
+			}
+			End(error);
+		});
 	}
+	static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+	static int sJobs;
+	/// <summary>A sharing job starts (Busy, WebServiceStarted) and ends in WebServiceReady, or WebServiceFailed with the error.</summary>
+	static void Begin() { Db(iac()).Busy = ++sJobs > 0; EventObserver.Post(1060, null); }
+	static void End(string error) { Db(iac()).Busy = --sJobs > 0; if (error == null) EventObserver.Post(1061, null); else PostTexts(1063, error); }
+	/// <summary>
+	/// A request to the notes service (the locations' notes address, else the one under the service base) with the
+	/// signed-in account's credentials; answer gets the parsed answer, or null and the error of a failed request or error-response.
+	/// </summary>
+	static void NotesRequest(string path, string query, string post, Action<XElement, string> answer)
+	{
+		string home = DORREZOServices.NotesBaseHREF.Length > 0 ? DORREZOServices.NotesBaseHREF : Constants.DORREZOServiceBaseHREF + "notes/";
+		Request(home + path + "?" + LicenseService.Instance.Credentials.TrimStart('&') + query, post, r =>
+		{
+			if (r.State != kSuccess) { answer(null, Get(r, "error") is var e && e.Length > 0 ? e : Localize("NetworkErrorCaption")); return; }
+			XElement x;
+			try { x = XElement.Parse(Get(r, "response")); }
+			catch (XmlException ex) { answer(null, ex.Message); return; }
+			if (x.Name == "error-response") answer(null, (string)x.Element("error-text") ?? ""); else answer(x, null);
+		}, r => { if (post?.StartsWith("<") == true) r.Text["type"] = "text/xml"; });
+	}
+	/// <summary>The published form of a highlighter (no book) or of one of its highlights (book, element, time, passage; the note as text).</summary>
+	static XElement Published(int h, MarkerStore.Note n = null) => new XElement("highlight",
+		new XAttribute("id", n == null ? MS(h).ID : MS(h).ID + "/" + n.ISBN + "/" + n.ElementID), new XAttribute("marker", MS(h).ID), new XAttribute("label", MS(h).Label), new XAttribute("color", Hex(MarkerColor(h))),
+		n == null ? null : new object[] { new XAttribute("isbn", n.ISBN), new XAttribute("element", n.ElementID), new XAttribute("modified", n.Modified.Ticks), new XAttribute("passage", n.Passage), n.Text });
+	/// <summary>Ids last published per highlighter, so that highlights removed since are withdrawn.</summary>
+	static readonly Dictionary<int, HashSet<string>> sSent = new Dictionary<int, HashSet<string>>();
 	/// <summary>Publishes one of the user's highlighters with its highlights; it becomes shared.</summary>
-	internal static void PublishMarker(int h) => Service(() =>
+	internal static void PublishMarker(int h)
 	{
 		var m = MS(h);
-		if (m == null || m.Type == ViewLib.MarkerType.SUBSCRIBED) throw new InvalidOperationException("Only your own highlighters can be published");
-		var notes = HighlightIDs(n => n.Marker == h).Select(id => { var n = Highlight(id); return new MarkerStore.Note { ElementID = n.ElementID, Text = n.Text, ISBN = n.ISBN, Passage = n.Passage }; }).ToList();
-		lock (sPublished)
+		Begin();
+		if (m == null || m.Type == ViewLib.MarkerType.SUBSCRIBED) { End("Only your own highlighters can be published"); return; }
+		var now = new[] { Published(h) }.Concat(HighlightIDs(n => n.Marker == h).Select(id => Published(h, Highlight(id)))).ToList();
+		var ids = new HashSet<string>(now.Select(e => (string)e.Attribute("id")));
+		HashSet<string> sent; lock (sSent) sSent.TryGetValue(h, out sent);
+		var body = new XElement("highlights", now, (sent ?? ids).Except(ids).Select(id => new XElement("highlight", new XAttribute("id", id), new XAttribute("deleted", "yes"))));
+		NotesRequest("highlights", "", body.ToString(SaveOptions.DisableFormatting), (x, error) =>
 		{
-			if (!sPublished.TryGetValue(m.Owner, out var l)) sPublished[m.Owner] = l = new List<Published>();
-			l.RemoveAll(p => p.ID == m.ID);
-			l.Add(new Published { ID = m.ID, Label = m.Label, Color = MarkerColor(h), Notes = notes });
-		}
-		if (m.Type == ViewLib.MarkerType.NORMAL) { m.Type = ViewLib.MarkerType.SHARED; PostMarker(1030, h); }
-	});
-	sealed class Source { internal string Owner, ID; }
-	static readonly Dictionary<int, Source> sSources = new Dictionary<int, Source>();
-	/// <summary>Subscribes to every highlighter published under the address.</summary>
+			if (x != null)
+			{
+				lock (sSent) sSent[h] = ids;
+				if (m.Type == ViewLib.MarkerType.NORMAL) { m.Type = ViewLib.MarkerType.SHARED; PostMarker(1030, h); }
+			}
+			End(error);
+		});
+	}
+	/// <summary>Subscribed highlighter → the id its publisher (its owner) gave it.</summary>
+	static readonly Dictionary<int, string> sSources = new Dictionary<int, string>();
+	/// <summary>Subscribes to the highlighters published under the address, then fetches them.</summary>
 	internal static void Subscribe(string email)
 	{
-		List<Published> l;
-		lock (sPublished) l = sPublished.TryGetValue(email ?? "", out var x) ? x.ToList() : null;
-		if (l == null || l.Count == 0) { PostTexts(1064, "No shared highlighters for " + email); return; }
-		foreach (var p in l)
+		Begin();
+		NotesRequest("subscriptions", "&publisher=" + Uri.EscapeDataString(email ?? ""), "publisher=" + Uri.EscapeDataString(email ?? ""), (x, error) =>
 		{
-			if (sSources.Any(s => s.Value.ID == p.ID && string.Equals(s.Value.Owner, email, StringComparison.OrdinalIgnoreCase) && Markers().Contains(s.Key))) continue;
-			int h = NewMarker(p.Label, email, ViewLib.MarkerType.SUBSCRIBED, p.Color);
-			sSources[h] = new Source { Owner = email, ID = p.ID };
-			SyncMarker(h);
-		}
-		EventObserver.Post(1065, null);
+			if (x == null) { PostTexts(1064, error); End(error); return; }
+			Fetch(0, email, e => { if (e == null) EventObserver.Post(1065, null); else PostTexts(1064, e); End(e); });
+		});
 	}
-	/// <summary>Replaces a subscribed highlighter's highlights with the published ones.</summary>
-	internal static void SyncMarker(int h) => Service(() =>
+	/// <summary>Brings a subscribed highlighter (every one when h is 0) up to date with the service.</summary>
+	internal static void SyncMarker(int h) => SyncMarker(h, null);
+	internal static void SyncMarker(int h, Action<string> then)
 	{
-		if (!sSources.TryGetValue(h, out var src)) throw new InvalidOperationException("Not a subscription");
-		Published p; lock (sPublished) p = sPublished.TryGetValue(src.Owner, out var l) ? l.FirstOrDefault(x => x.ID == src.ID) : null;
-		if (p == null) throw new InvalidOperationException("The highlighter is no longer shared");
-		foreach (int id in HighlightIDs(n => n.Marker == h)) DeleteHighlight(id);
-		foreach (var n in p.Notes) AddHighlight(n.ISBN, n.ElementID, n.Passage, n.Text, h);
+		Begin();
+		if (h != 0 && !sSources.ContainsKey(h)) { End("Not a subscription"); return; }
+		Fetch(h, null, e => { End(e); then?.Invoke(e); });
+	}
+	/// <summary>
+	/// Fetches the highlights of the accounts subscribed to. A highlighter published by the given publisher (any when null) that
+	/// is not here yet is added; the subscribed highlighter's highlights are replaced by the published ones.
+	/// </summary>
+	static void Fetch(int only, string publisher, Action<string> done) => NotesRequest("highlights", "", null, (x, error) =>
+	{
+		bool found = only == 0;
+		foreach (var g in x?.Elements("highlight").GroupBy(e => ((string)e.Attribute("publisher") ?? "", (string)e.Attribute("marker") ?? "")) ?? Enumerable.Empty<IGrouping<(string, string), XElement>>())
+		{
+			int h = Markers().FirstOrDefault(m => sSources.TryGetValue(m, out var id) && id == g.Key.Item2 && Same(MS(m).Owner, g.Key.Item1));
+			if (only != 0 ? h != only : h == 0 && publisher != null && !Same(publisher, g.Key.Item1)) continue;
+			found = true;
+			var head = g.First();
+			if (h == 0) { h = NewMarker((string)head.Attribute("label"), g.Key.Item1, ViewLib.MarkerType.SUBSCRIBED, Rgb((string)head.Attribute("color"))); sSources[h] = g.Key.Item2; }
+			else if (MS(h).Label != (string)head.Attribute("label")) SetMarkerLabel(h, (string)head.Attribute("label"));
+			foreach (int id in HighlightIDs(n => n.Marker == h)) DeleteHighlight(id);
+			foreach (var e in g.Where(e => e.Attribute("isbn") != null))
+				Highlight(AddHighlight((string)e.Attribute("isbn"), (int)e.Attribute("element"), (string)e.Attribute("passage"), e.Value, h)).Modified = new DateTime((long)e.Attribute("modified"));
+		}
+		done(error ?? (found ? null : "The highlighter is no longer shared"));
 	});
 	#endregion
 

@@ -53,9 +53,8 @@ namespace dorrezo
 		S M => NativeHeap.Of<S>(ref h);
 		internal sealed class S
 		{
-			static int sNext;
 			internal ViewLib.MarkerType Type; internal bool Visible = true, FriendsOnly; internal int Rating;
-			internal string ID = System.Threading.Interlocked.Increment(ref sNext).ToString(), Label = "", Owner = Environment.UserName;
+			internal string ID = Guid.NewGuid().ToString("N"), Label = "", Owner = Environment.UserName;
 		}
 		/// <summary>Tells the observers that this marker changed (note 1030).</summary>
 		void Changed() { fixed (Marker* p = &this) EventObserver.Post(1030, p); }

@@ -41,13 +41,12 @@ namespace JalreRio.Bookshelf.Tests
 				Pump(1200);
 				Assert.Equal(0, ready);		// no licence: the timer stays off
 
-				db.InitSharingTasks();
-				db.RunSharingTasks();		// the engine's run asks for another (WebServiceRunTasks)
-				Assert.Equal(1, started);
-				Pump(8000, () => started == 2);
+				db.SyncingOn = true;		// each change of the setting makes the engine ask for a run (WebServiceRunTasks)
+				db.SyncingOn = false;
+				Pump(8000, () => started == 1);
 				// The first tick initialises the tasks, the one 5 s later runs them.
-				Assert.Equal(2, ready);
-				Assert.Equal(2, started);
+				Assert.Equal(1, ready);
+				Assert.Equal(1, started);
 			}
 			finally
 			{

@@ -36,9 +36,25 @@ namespace JalreRio.Bookshelf.Tests
 				return post == null ? web.DownloadString(url) : web.UploadString(url, post);
 		}
 
-		void Register()
+		/// <summary>Carries out a request the engine handed over (note 5100) as HttpRequestService does: the answer, then the end state.</summary>
+		internal static void Carry(MHttpRequest r)
 		{
-			Answer(DORREZOServices.RegisterHREF, "<user><email>" + kEmail + "</email><password>" + kPassword + "</password><first-name>R</first-name>"
+			try
+			{
+				r.ResponseString = Answer(r.URL, r.IsPost ? r.GetPostData() : null);
+				r.RequestState = MHttpRequestState.Success;
+			}
+			catch (WebException ex)
+			{
+				r.Error = ex.Message;
+				r.RequestState = MHttpRequestState.Failed;
+			}
+		}
+		internal static readonly EventHandler<HttpRequestEventArgs> CarryOut = (s, e) => Carry(e.RequestData);
+
+		internal static void Register(string email = kEmail, string password = kPassword)
+		{
+			Answer(DORREZOServices.RegisterHREF, "<user><email>" + email + "</email><password>" + password + "</password><first-name>R</first-name>"
 				+ "<last-name>S</last-name><question-id>1</question-id><question-response>blue</question-response></user>");
 		}
 
@@ -92,19 +108,7 @@ namespace JalreRio.Bookshelf.Tests
 				Assert.True(update.IsBusy);
 				Assert.Equal(1, started);
 				while (handed.Count > 0)
-				{
-					MHttpRequest r = handed.Dequeue();
-					try
-					{
-						r.ResponseString = Answer(r.URL, r.IsPost ? r.GetPostData() : null);
-						r.RequestState = MHttpRequestState.Success;
-					}
-					catch (WebException ex)
-					{
-						r.Error = ex.Message;
-						r.RequestState = MHttpRequestState.Failed;
-					}
-				}
+					Carry(handed.Dequeue());
 			}
 			finally { MHttpRequestObserver.Instance.ExecRequest -= take; }
 			Assert.Equal(new[] { "GET /locations", "POST /license" }, new List<string>(fServer.Requests).GetRange(1, 2));

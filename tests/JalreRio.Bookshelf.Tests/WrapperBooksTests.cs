@@ -127,18 +127,7 @@ namespace JalreRio.Bookshelf.Tests
 					web.UploadString(baseURL + "users?api_key=k", "<user><email>lic@example.org</email><password>pw</password><first-name>L</first-name>"
 						+ "<last-name>U</last-name><question-id>1</question-id><question-response>x</question-response></user>");
 				// The application's HTTP service runs each request the engine hands over.
-				EventHandler<HttpRequestEventArgs> exec = (s, e) =>
-				{
-					MHttpRequest r = e.RequestData;
-					try
-					{
-						using (var web = new WebClient())
-							r.ResponseString = r.IsPost ? web.UploadString(r.URL, r.GetPostData()) : web.DownloadString(r.URL);
-						r.RequestState = MHttpRequestState.Success;
-					}
-					catch (WebException ex) { r.Error = ex.Message; r.RequestState = MHttpRequestState.Failed; }
-				};
-				MHttpRequestObserver.Instance.ExecRequest += exec;
+				MHttpRequestObserver.Instance.ExecRequest += ServicesTests.CarryOut;
 				string error = null;
 				bool finished = false;
 				try
@@ -150,7 +139,7 @@ namespace JalreRio.Bookshelf.Tests
 						update.Start(baseURL + "locations?api_key=k", baseURL + "metadata/");
 					}
 				}
-				finally { MHttpRequestObserver.Instance.ExecRequest -= exec; }
+				finally { MHttpRequestObserver.Instance.ExecRequest -= ServicesTests.CarryOut; }
 				Assert.Contains("403", error);
 				Assert.False(finished);
 				Assert.True(MLicenseUpdate.UpdateNeeded);

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JalreRio.Bookshelf.Base;
+using JalreRio.Bookshelf.Stubs;
+using JalreRio.Bookshelf.ViewModel;
 using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
@@ -108,43 +110,6 @@ namespace JalreRio.Bookshelf.Tests
 		}
 
 		[Fact]
-		public void PublishedHighlighterCanBeSubscribedToByItsOwnersAddress()
-		{
-			MMarkerDatabase db = MMarkerDatabase.Instance;
-			var mine = new MMarker { Label = "Shared " + Guid.NewGuid().ToString("N") };
-			int ready = 0, success = 0; string failure = null;
-			EventHandler<EventArgs> onReady = (s, e) => ready++, onSuccess = (s, e) => success++;
-			EventHandler<WebServiceFailedEventArgs> onFail = (s, e) => failure = e.Message;
-			db.WebServiceReady += onReady; db.SubscribeSuccess += onSuccess; db.SubscribeFailed += onFail;
-			try {
-				db.PublishHighlights(mine);
-				Assert.True(ready > 0);
-				Assert.True(Find(mine.ID).IsShared);
-
-				db.SubscribeWithEmail(mine.Owner);
-				Assert.Equal(1, success);
-				MMarker copy = MMarker.GetMarkers().Cast<MMarker>().Single(m => m.IsSubscribed && m.Label == mine.Label);
-				Assert.False(copy.IsMine);
-				Assert.Contains(MMarker.GetGroupedMarkers().Items.Cast<MNavTreeItem>(), i => i.IsMarkerGroupCategory && i.Title == mine.Owner);
-
-				db.AddFriend(new MFriend("Owner", mine.Owner, false));
-				db.AddFriend(new MFriend("Nobody", "nobody@example.org", false));
-				db.SyncFriends();
-				var friends = db.GetFriends().Cast<MFriend>().ToList();
-				Assert.True(friends.Single(f => f.Email == mine.Owner).HasValidAccount);
-				Assert.False(friends.Single(f => f.Email == "nobody@example.org").HasValidAccount);
-				db.DeleteFriendEmail("nobody@example.org");
-				Assert.DoesNotContain(db.GetFriends().Cast<MFriend>(), f => f.Email == "nobody@example.org");
-
-				db.SubscribeWithEmail("nobody@example.org");
-				Assert.Contains("nobody@example.org", failure);
-				copy.Delete(); mine.Delete();
-			} finally {
-				db.WebServiceReady -= onReady; db.SubscribeSuccess -= onSuccess; db.SubscribeFailed -= onFail;
-			}
-		}
-
-		[Fact]
 		public void SharingTasksRunAndAreLoggedInTheActivityList()
 		{
 			MMarkerDatabase db = MMarkerDatabase.Instance;
@@ -152,7 +117,7 @@ namespace JalreRio.Bookshelf.Tests
 			var logged = new List<string>();
 			EventHandler<EventArgs> onRun = (s, e) => runs++, onChanged = (s, e) => changed++;
 			LogEventHandler onLog = logged.Add;
-			db.WebServiceRunTasks += onRun; MActivityList.Instance.ActivityListChanged += onChanged; MOLog.Instance.LogEvent += onLog;
+			db.WebServiceStarted += onRun; MActivityList.Instance.ActivityListChanged += onChanged; MOLog.Instance.LogEvent += onLog;
 			try {
 				int before = MActivityList.Instance.ActivityInfoList.Count;
 				db.InitSharingTasks();
@@ -165,7 +130,7 @@ namespace JalreRio.Bookshelf.Tests
 				MLog.SingleQuery("9780000000001", 3);
 				Assert.EndsWith("\tSingleQuery\t9780000000001\t3", Assert.Single(logged));
 			} finally {
-				db.WebServiceRunTasks -= onRun; MActivityList.Instance.ActivityListChanged -= onChanged; MOLog.Instance.LogEvent -= onLog;
+				db.WebServiceStarted -= onRun; MActivityList.Instance.ActivityListChanged -= onChanged; MOLog.Instance.LogEvent -= onLog;
 			}
 		}
 
@@ -254,24 +219,34 @@ namespace JalreRio.Bookshelf.Tests
 			}
 		}
 
-		static void ReadPreferenceInNewDomain()
+		static void ReadBackInNewDomain()
 		{
-			AppDomain.CurrentDomain.SetData("value", MViewerPrefs.Instance.GetStringValue((string)AppDomain.CurrentDomain.GetData("key"), "missing"));
+			AppDomain d = AppDomain.CurrentDomain;
+			d.SetData("value", MViewerPrefs.Instance.GetStringValue((string)d.GetData("key"), "missing"));
+			MAnnotation note = new MSingleBookCollection((string)d.GetData("key")).Annotations.Cast<MAnnotation>().Single();
+			d.SetData("note", note.Marker.Label + ": " + note.NoteText);
 		}
 
 		[Fact]
-		public void PreferenceSavedIsReadBackOnTheNextStart()
+		public void PreferencesAndNotesAreReadBackOnTheNextStart()
 		{
-			string key = "Restart" + Guid.NewGuid().ToString("N");
+			string key = "Restart" + Guid.NewGuid().ToString("N"), book = Path.Combine(Path.GetTempPath(), key + ".vbk");
 			MViewerPrefs.Instance.SetValue(key, "kept value");
 			MViewerPrefs.Instance.Save();
+			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Liver", "2|p|text=Bile emulsifies fats." });
+			var marker = new MMarker { Label = "Digestion" };
+			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
 			AppDomain next = AppDomain.CreateDomain("next start", null, AppDomain.CurrentDomain.SetupInformation);
 			try {
+				marker.Active = true;
+				view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
+				new MSingleBookCollection(key).Annotations.Cast<MAnnotation>().Single().NoteText = "exam";
 				next.SetData("key", key);
-				next.DoCallBack(ReadPreferenceInNewDomain);
+				next.DoCallBack(ReadBackInNewDomain);
 				Assert.Equal("kept value", next.GetData("value"));
+				Assert.Equal("Digestion: exam", next.GetData("note"));
 			} finally {
-				AppDomain.Unload(next);
+				AppDomain.Unload(next); view.Dispose(); marker.Delete(); File.Delete(book);
 			}
 		}
 
@@ -311,6 +286,101 @@ namespace JalreRio.Bookshelf.Tests
 			marker.Delete();
 			marker.Dispose();
 			Assert.Throws<ObjectDisposedException>(() => marker.Label);
+		}
+	}
+
+	// J31: note sharing with the notes service of the services stand-in; each request the engine hands over is carried out.
+	public class NoteSharingTests : IDisposable
+	{
+		readonly ServiceStandIn fServer = new ServiceStandIn();
+		readonly string fOldBase = Constants.DORREZOServiceBaseHREF, fTag = Guid.NewGuid().ToString("N").Substring(0, 8);
+		readonly List<string> fFailures = new List<string>();
+		readonly EventHandler<WebServiceFailedEventArgs> fOnFail;
+
+		public NoteSharingTests()
+		{
+			Constants.DORREZOServiceBaseHREF = fServer.Start();
+			MHttpRequestObserver.Instance.ExecRequest += ServicesTests.CarryOut;
+			MMarkerDatabase.Instance.WebServiceFailed += fOnFail = (s, e) => fFailures.Add(e.Message);
+		}
+
+		public void Dispose()
+		{
+			MMarkerDatabase.Instance.WebServiceFailed -= fOnFail;
+			MHttpRequestObserver.Instance.ExecRequest -= ServicesTests.CarryOut;
+			Constants.DORREZOServiceBaseHREF = fOldBase;
+			fServer.Stop();
+		}
+
+		string SignIn(string name)
+		{
+			string email = name + fTag + "@example.org";
+			ServicesTests.Register(email, "pw");
+			LicenseService.Instance.SaveCredentials(email, "pw");
+			return email;
+		}
+
+		[Fact]
+		public void HighlighterPublishedByOneAccountIsSubscribedToAndSyncedByAnother()
+		{
+			MMarkerDatabase db = MMarkerDatabase.Instance;
+			string isbn = "97813" + fTag, book = Path.Combine(Path.GetTempPath(), isbn + ".vbk");
+			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Kidney", "2|p|text=Nephrons filter blood." });
+			var mine = new MMarker { Label = "Shared " + fTag };
+			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
+			Func<MMarker, MAnnotation> note = m => new MSingleBookCollection(isbn).Annotations.Cast<MAnnotation>().Single(a => a.Marker.ID == m.ID);
+			try {
+				mine.Active = true;
+				view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
+				note(mine).NoteText = "see figure 2";
+				string publisher = SignIn("pub");
+				db.PublishHighlights(mine);
+				Assert.True(mine.IsShared);
+
+				SignIn("sub");
+				var subscribe = new SubscribeViewModel { Email = publisher };
+				subscribe.SubscribeCommand.Execute(null);
+				Assert.True(subscribe.SubscribeSuccess);
+				MMarker copy = MMarker.GetMarkers().Cast<MMarker>().Single(m => m.IsSubscribed && m.Label == mine.Label);
+				Assert.Equal("see figure 2", note(copy).NoteText);
+				Assert.Contains(MMarker.GetGroupedMarkers().Items.Cast<MNavTreeItem>(), i => i.IsMarkerGroupCategory && i.Title == publisher);
+
+				SignIn("pub");
+				note(mine).NoteText = "see table 1";
+				db.PublishHighlights(mine);
+				SignIn("sub");
+				db.SyncHighlights(copy);
+				Assert.Equal("see table 1", note(copy).NoteText);
+
+				db.AddFriend(new MFriend("Publisher", publisher, false));
+				db.AddFriend(new MFriend("Nobody", "nobody" + fTag + "@example.org", false));
+				db.SyncFriends();
+				Assert.Equal(new[] { publisher }, db.GetFriends().Cast<MFriend>().Where(f => f.Email.Contains(fTag) && f.HasValidAccount).Select(f => f.Email));
+				Assert.Empty(fFailures);
+				copy.Delete();
+			} finally {
+				view.Dispose(); mine.Delete(); File.Delete(book);
+			}
+		}
+
+		[Fact]
+		public void SubscribingToAnUnknownAddressOrSyncingWithTheServiceDownFails()
+		{
+			MMarkerDatabase db = MMarkerDatabase.Instance;
+			SignIn("reader");
+			var subscribe = new SubscribeViewModel { Email = "nobody" + fTag + "@example.org" };
+			subscribe.SubscribeCommand.Execute(null);
+			Assert.False(subscribe.SubscribeSuccess);
+			Assert.Contains("nobody" + fTag, subscribe.Message);
+
+			fServer.Stop();
+			fFailures.Clear();
+			db.SyncingOn = true;
+			try { db.InitSharingTasks(); db.RunSharingTasks(); }
+			finally { db.SyncingOn = false; db.Quit(); }
+			Assert.Single(fFailures);
+			Assert.False(db.Busy);
+			Assert.Equal("Failed", ((MActivityInfo)MActivityList.Instance.ActivityInfoList[MActivityList.Instance.ActivityInfoList.Count - 1]).Status);
 		}
 	}
 }
