@@ -9,11 +9,13 @@ using System.Linq;
 internal static class MarkerStore
 {
 	internal static int Active;
-	internal sealed class Note { internal int Marker, ElementID; internal bool Visible = true, WindowRect, Subscribed; internal string Text = "", ISBN = "", Passage = ""; internal DateTime Modified = DateTime.Now; }
+	internal sealed class Note { internal int Marker, ElementID; internal bool Visible = true, WindowRect, Subscribed; internal string Text = "", ISBN = "", Passage = ""; internal DateTime Modified = DateTime.Now, Synced; }
 	internal static readonly Dictionary<int, Note> Highlights = new Dictionary<int, Note>();
 	internal static List<Note> HighlightsOf(int marker) { lock (Highlights) return Highlights.Values.Where(n => n.Marker == marker).ToList(); }
 	/// <summary>Sharing conflicts: id → (local, server) highlight blocks; the winner replaces the local one.</summary>
 	internal static readonly Dictionary<int, (IntPtr Local, IntPtr Server)> Conflicts = new Dictionary<int, (IntPtr, IntPtr)>();
+	/// <summary>The service's versions of conflicting highlights, kept out of the highlight lists.</summary>
+	internal static readonly Dictionary<int, Note> ServerVersions = new Dictionary<int, Note>();
 	internal sealed class Db { internal bool TasksReady, Running, Quit, Busy, DiscussedRequested, FriendsSynced; internal DateTime LastRun; }
 }
 

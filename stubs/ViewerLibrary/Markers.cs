@@ -78,7 +78,7 @@ internal static unsafe partial class Module1
 	#region highlights
 	static DateTime sLastStamp;
 	static void Touch(MarkerStore.Note n) { var t = DateTime.Now; lock (sMarkers) n.Modified = sLastStamp = t > sLastStamp ? t : sLastStamp.AddTicks(1); }
-	internal static MarkerStore.Note Highlight(int id) { LoadOnce(); lock (MarkerStore.Highlights) return MarkerStore.Highlights.TryGetValue(id, out var n) ? n : null; }
+	internal static MarkerStore.Note Highlight(int id) { LoadOnce(); lock (MarkerStore.Highlights) return MarkerStore.Highlights.TryGetValue(id, out var n) || MarkerStore.ServerVersions.TryGetValue(id, out n) ? n : null; }
 	internal static List<int> HighlightIDs(Func<MarkerStore.Note, bool> which) { LoadOnce(); lock (MarkerStore.Highlights) return MarkerStore.Highlights.Where(p => which(p.Value)).Select(p => p.Key).OrderBy(i => i).ToList(); }
 	/// <summary>A highlight of the passage at an element of a book, with the active highlighter.</summary>
 	internal static int AddHighlight(string isbn, int elementID, string passage, string note, int marker = 0)
@@ -303,11 +303,13 @@ internal static unsafe partial class Module1
 	}
 	/// <summary>
 	/// Fetches the highlights of the accounts subscribed to. A highlighter published by the given publisher (any when null) that
-	/// is not here yet is added; the subscribed highlighter's highlights are replaced by the published ones.
+	/// is not here yet is added; the subscribed highlighter's highlights are replaced by the published ones, except those changed
+	/// here since the last sync: kept, and when also changed on the service, listed as conflicts (note 1066, after the sync) to be settled.
 	/// </summary>
 	static void Fetch(int only, string publisher, Action<string> done) => NotesRequest("highlights", "", null, (x, error) =>
 	{
 		bool found = only == 0;
+		var conflicts = new List<int>();
 		foreach (var g in x?.Elements("highlight").GroupBy(e => ((string)e.Attribute("publisher") ?? "", (string)e.Attribute("marker") ?? "")) ?? Enumerable.Empty<IGrouping<(string, string), XElement>>())
 		{
 			int h = Markers().FirstOrDefault(m => sSources.TryGetValue(m, out var id) && id == g.Key.Item2 && Same(MS(m).Owner, g.Key.Item1));
@@ -316,12 +318,54 @@ internal static unsafe partial class Module1
 			var head = g.First();
 			if (h == 0) { h = NewMarker((string)head.Attribute("label"), g.Key.Item1, ViewLib.MarkerType.SUBSCRIBED, Rgb((string)head.Attribute("color"))); sSources[h] = g.Key.Item2; }
 			else if (MS(h).Label != (string)head.Attribute("label")) SetMarkerLabel(h, (string)head.Attribute("label"));
-			foreach (int id in HighlightIDs(n => n.Marker == h)) DeleteHighlight(id);
-			foreach (var e in g.Where(e => e.Attribute("isbn") != null))
-				Highlight(AddHighlight((string)e.Attribute("isbn"), (int)e.Attribute("element"), (string)e.Attribute("passage"), e.Value, h)).Modified = new DateTime((long)e.Attribute("modified"));
+			var got = g.Where(e => e.Attribute("isbn") != null).ToList();
+			foreach (int id in HighlightIDs(n => n.Marker == h))
+			{
+				var n = Highlight(id);
+				var e = got.FirstOrDefault(s => (string)s.Attribute("isbn") == n.ISBN && (int)s.Attribute("element") == n.ElementID);
+				if (e == null || n.Synced == default(DateTime) || n.Modified == n.Synced) { DeleteHighlight(id); continue; }
+				got.Remove(e);
+				if ((long)e.Attribute("modified") != n.Synced.Ticks && e.Value != n.Text) conflicts.Add(AddConflict(id, new MarkerStore.Note { Marker = h, ElementID = n.ElementID, ISBN = n.ISBN, Passage = n.Passage, Text = e.Value, Subscribed = true, Modified = new DateTime((long)e.Attribute("modified")) }));
+			}
+			foreach (var e in got)
+			{
+				var n = Highlight(AddHighlight((string)e.Attribute("isbn"), (int)e.Attribute("element"), (string)e.Attribute("passage"), e.Value, h));
+				n.Modified = n.Synced = new DateTime((long)e.Attribute("modified"));
+			}
 		}
 		done(error ?? (found ? null : "The highlighter is no longer shared"));
+		if (conflicts.Count > 0) EventObserver.Post(1066, NativeMethods.NewConflictList(conflicts.ToArray()));
 	});
+	/// <summary>Holds the service's version of a highlight changed on both sides aside till the conflict (the local highlight's id) is settled.</summary>
+	static int AddConflict(int local, MarkerStore.Note server)
+	{
+		int s = ++sNextHighlight;
+		lock (MarkerStore.Highlights) MarkerStore.ServerVersions[s] = server;
+		(IntPtr, IntPtr) old; bool had;
+		lock (MarkerStore.Conflicts) { had = MarkerStore.Conflicts.TryGetValue(local, out old); MarkerStore.Conflicts[local] = ((IntPtr)HighlightRef(local), (IntPtr)HighlightRef(s)); }
+		if (had) DropConflict(old);
+		return local;
+	}
+	static void DropConflict((IntPtr Local, IntPtr Server) c)
+	{
+		lock (MarkerStore.Highlights) MarkerStore.ServerVersions.Remove(((dorrezo.Highlight*)c.Server)->h);
+		NativeHeap.Free((void*)c.Local); NativeHeap.Free((void*)c.Server);
+	}
+	/// <summary>
+	/// Settles a conflict: when the service's version wins the local highlight takes its note, else the local note stays; either way
+	/// it counts as synced with that version, so the next sync keeps a local winner (a subscriber cannot publish to the owner's highlighter).
+	/// </summary>
+	internal static void SettleConflict(int local, bool serverWins)
+	{
+		(IntPtr Local, IntPtr Server) c;
+		lock (MarkerStore.Conflicts) { if (!MarkerStore.Conflicts.TryGetValue(local, out c)) return; MarkerStore.Conflicts.Remove(local); }
+		MarkerStore.Note n = Highlight(local), s = Highlight(((dorrezo.Highlight*)c.Server)->h);
+		DropConflict(c);
+		if (n == null) return;
+		n.Synced = s.Modified;
+		if (serverWins) { n.Text = s.Text; n.Modified = s.Modified; }
+		PostTexts(1020, local.ToString());
+	}
 	#endregion
 
 	#region collections tree, book lists, autocomplete

@@ -155,7 +155,7 @@ internal static unsafe partial class Module1
 	#endregion
 
 	#region highlights, tooltips, hits, bookmarks, collections, RTF
-	static MarkerStore.Note Note(void* h) { lock (MarkerStore.Highlights) return h != null && MarkerStore.Highlights.TryGetValue(*(int*)h, out var n) ? n : new MarkerStore.Note(); }
+	static MarkerStore.Note Note(void* h) => (h == null ? null : Highlight(*(int*)h)) ?? new MarkerStore.Note();
 	internal static bool gsn(dorrezo.Highlight* h) => Note(h).Visible && (MS(Note(h).Marker)?.Visible ?? true);
 	internal static bool gsi(dorrezo.Highlight* h) => Note(h).Text.Length > 0;
 	internal static bool gsk(dorrezo.Highlight* h) => Note(h).WindowRect;

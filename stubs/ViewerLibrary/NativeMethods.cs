@@ -46,19 +46,8 @@ internal static unsafe class NativeMethods
 	internal static void* ConflictAt(std.fw* l, uint i) => (int*)NativeHeap.State<IdList>(l).Items + i;
 	internal static JalreRioNative.Highlight* GetLocalHighlight(int id) { lock (MarkerStore.Conflicts) return MarkerStore.Conflicts.TryGetValue(id, out var c) ? (JalreRioNative.Highlight*)c.Local : null; }
 	internal static JalreRioNative.Highlight* GetServerHighlight(int id) { lock (MarkerStore.Conflicts) return MarkerStore.Conflicts.TryGetValue(id, out var c) ? (JalreRioNative.Highlight*)c.Server : null; }
-	/// <summary>The winner's note replaces the local one and the conflict is settled.</summary>
-	internal static void SetConflictWinner(int id, JalreRioNative.Highlight* winner)
-	{
-		(IntPtr Local, IntPtr Server) c;
-		lock (MarkerStore.Conflicts)
-		{
-			if (!MarkerStore.Conflicts.TryGetValue(id, out c)) return;
-			MarkerStore.Conflicts.Remove(id);
-			lock (MarkerStore.Highlights)
-				if (winner != null && MarkerStore.Highlights.TryGetValue(winner->h, out var w)) MarkerStore.Highlights[((JalreRioNative.Highlight*)c.Local)->h] = w;
-		}
-		Module1.PostTexts(1020, ((JalreRioNative.Highlight*)c.Local)->h.ToString());
-	}
+	/// <summary>The winner's note becomes the local one and the conflict is settled.</summary>
+	internal static void SetConflictWinner(int id, JalreRioNative.Highlight* winner) => Module1.SettleConflict(id, winner != null && winner->h != id);
 	/// <summary>A conflict list holding the given conflict ids.</summary>
 	internal static std.fw* NewConflictList(int[] ids)
 	{

@@ -118,5 +118,20 @@ namespace JalreRio.Bookshelf.Tests
 			Assert.Contains("403", update.Message);
 			Assert.False(LicenseService.Instance.Licensed);
 		}
+
+		[Fact]
+		public void RegistrationFormChecksThePasswordConfirmationAgainstThePassword()
+		{
+			// J6: the form's own rules, before anything is posted to the register service.
+			var form = new RegistrationViewModel { Password = "secret", PasswordConfirm = "secrets" };
+			Assert.False(form.PasswordConfirmIsValid);
+			Assert.Equal(UIAssets.GetString("RegistrationValidationPassMismatch"), form.PasswordConfirmMessage);
+			form.Password = "secrets ";		// a changed password re-checks the confirmation; both are trimmed
+			Assert.True(form.PasswordConfirmIsValid);
+			form.PasswordConfirm = "   ";
+			Assert.Equal(UIAssets.GetString("RegistrationValidationPassConfirm"), form.PasswordConfirmMessage);
+			form.Password = "";
+			Assert.False(form.PasswordIsValid);
+		}
 	}
 }

@@ -364,6 +364,56 @@ namespace JalreRio.Bookshelf.Tests
 		}
 
 		[Fact]
+		public void NoteChangedHereAndByThePublisherIsAConflictTheServersVersionCanWin()
+		{
+			MMarkerDatabase db = MMarkerDatabase.Instance;
+			string isbn = "97814" + fTag, book = Path.Combine(Path.GetTempPath(), isbn + ".vbk");
+			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Liver", "2|p|text=Hepatocytes store glycogen." });
+			var mine = new MMarker { Label = "Conflict " + fTag };
+			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
+			Func<MMarker, MAnnotation> note = m => new MSingleBookCollection(isbn).Annotations.Cast<MAnnotation>().Single(a => a.Marker.ID == m.ID);
+			var conflicts = new List<MNoteSharingConflicts>();
+			EventHandler<MNoteSharingConflicts> onConflict = (s, e) => conflicts.Add(e);
+			// NoteSharingService (once made by another test) answers with the WPF dialog, which can't load here: set it aside.
+			var app = (EventHandler<MNoteSharingConflicts>)typeof(MMarkerDatabase).GetField("fWebServiceConflict", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(db);
+			db.WebServiceConflict -= app;
+			db.WebServiceConflict += onConflict;
+			try {
+				mine.Active = true;
+				view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
+				note(mine).NoteText = "see figure 2";
+				string publisher = SignIn("pub");
+				db.PublishHighlights(mine);
+				SignIn("sub");
+				new SubscribeViewModel { Email = publisher }.SubscribeCommand.Execute(null);
+				MMarker copy = MMarker.GetMarkers().Cast<MMarker>().Single(m => m.IsSubscribed && m.Label == mine.Label);
+				note(copy).NoteText = "my reading";
+
+				SignIn("pub");
+				note(mine).NoteText = "see table 1";
+				db.PublishHighlights(mine);
+				SignIn("sub");
+				db.SyncHighlights(copy);
+				Assert.Equal("my reading", note(copy).NoteText);	// kept, and the server's version is not listed beside it
+				var vm = new ConflictResolutionViewModel(Assert.Single(conflicts));
+				Assert.Equal(1, vm.Count);
+				Assert.Equal("my reading", vm.LocalText);
+				Assert.Equal("see table 1", vm.ServerText);
+				bool done = false;
+				vm.Done += (s, e) => done = true;
+				vm.KeepServerCommand.Execute(null);
+				Assert.True(done);
+				Assert.Equal("see table 1", note(copy).NoteText);
+				Assert.Empty(fFailures);
+				copy.Delete();
+			} finally {
+				db.WebServiceConflict -= onConflict;
+				db.WebServiceConflict += app;
+				view.Dispose(); mine.Delete(); File.Delete(book);
+			}
+		}
+
+		[Fact]
 		public void SubscribingToAnUnknownAddressOrSyncingWithTheServiceDownFails()
 		{
 			MMarkerDatabase db = MMarkerDatabase.Instance;

@@ -46,7 +46,7 @@ namespace JalreRio.Bookshelf.ViewModel
 			if (annotation == null)
 				return String.Empty;
 			using (annotation)
-				return annotation.AccessibilityText;
+				return annotation.NoteText;
 		}
 
 		private void Resolve(bool keepLocal)
