@@ -306,6 +306,12 @@ namespace JalreRio.Bookshelf
       return result;
     }
     
+    public static bool? ShowPickList(PickListViewModel vm)
+    {
+      PickListDialog dlg = new PickListDialog(vm) { Owner = ActiveWindow };
+      return dlg.ShowDialog();
+    }
+
     public static bool? ShowSharingConflicts(MNoteSharingConflicts mwsc)
     {
       ConflictResolutionDialog dlg = new ConflictResolutionDialog { Owner = ActiveWindow, DataContext = new ConflictResolutionViewModel(mwsc) };

@@ -53,6 +53,7 @@ namespace JalreRio.Bookshelf.Commands
 				if ( fPickListVM == null )
 				{
 					fPickListVM = new PickListViewModel();
+					fPickListVM.PickListLoaded += OnPickListLoaded;
 					fPickListVM.PickListDone += OnPickListDone;
 				}
 				return fPickListVM;
@@ -116,6 +117,15 @@ namespace JalreRio.Bookshelf.Commands
 			}
 		}
 		#endregion ICommand
+
+		/// <summary>
+		/// A loaded pick list is shown to the user; submitting or canceling it ends in OnPickListDone.
+		/// </summary>
+		void OnPickListLoaded( object sender, EventArgs e )
+		{
+			if ( fPickListVM.HasPickList )
+				ViewManager.ShowPickList( fPickListVM );
+		}
 
 		private
 		void OnPickListDone( object sender, EventArgs e )
