@@ -149,7 +149,6 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (!IsNotesFile(inFile))
 				return -1;
-			Module1.SaveNotes(NotesFile, NotesFileHeader);
 			return CountNotes(NotesFile);
 		}
 

@@ -13,13 +13,12 @@ namespace JalreRio.Bookshelf.Tests
 	// (ImageSource Icon, TreeItemViewModel.fImage), so Mono can't load them; see the report.
 	public class ReadingTests
 	{
-		static string Data(string name) { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name); }
 
 		// The tiny book under a fresh ISBN, so its highlights are this test's own.
 		static MDashView TinyCopy(out string file)
 		{
 			file = Path.Combine(Path.GetTempPath(), "97822" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".vbk");
-			File.Copy(Data("tiny.vbk"), file);
+			File.Copy(WrapperBooksTests.Data("tiny.vbk"), file);
 			return new MDashView(MLormeFen.GetBook(file), MDashViewKind.Book, IntPtr.Zero);
 		}
 
@@ -28,7 +27,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void BookWithoutLicenceDoesNotPassTheOpeningCheck()
 		{
-			using (var link = new MVSTILink("vbk:" + MLormeFen.GetBook(Data("tiny.vbk")).ISBN))
+			using (var link = new MVSTILink("vbk:" + MLormeFen.GetBook(WrapperBooksTests.Data("tiny.vbk")).ISBN))
 			{
 				Assert.False(MAssetManager.Instance.HaveLicenseFor(link.BaseURL));
 				Assert.False(MAssetManager.Instance.HasExpired(link.BaseURL));
@@ -114,7 +113,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void FiguresAreNumberedFromOneAsTheFiguresListNumbersThem()
 		{
-			using (var mgr = new MFigureManager(MLormeFen.GetBook(Data("tiny.vbk"))))
+			using (var mgr = new MFigureManager(MLormeFen.GetBook(WrapperBooksTests.Data("tiny.vbk"))))
 			{
 				// FigureListViewModel.LoadList makes items 1..FigureCount and shows, copies and
 				// locates them by that number.
@@ -137,7 +136,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void PrintChooserKeepsTheRangeWithinThePageLimit()
 		{
-			var prc = new MPrintRangeChooser(new MDashView(MLormeFen.GetBook(Data("tiny.vbk")), MDashViewKind.Book, IntPtr.Zero));
+			var prc = new MPrintRangeChooser(new MDashView(MLormeFen.GetBook(WrapperBooksTests.Data("tiny.vbk")), MDashViewKind.Book, IntPtr.Zero));
 			prc.SetDefaultRange();
 			var vm = new PrintChooserViewModel(prc);
 			Assert.True(vm.HasPageLimit && vm.CanPrint);
@@ -164,7 +163,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void CopyPastTheLimitShowsTheDRMNotice()
 		{
-			MLormeFen book = MLormeFen.GetBook(Data("tiny.vbk"));
+			MLormeFen book = MLormeFen.GetBook(WrapperBooksTests.Data("tiny.vbk"));
 			var view = new MDashView(book, MDashViewKind.Book, IntPtr.Zero);
 			// As BookViewModel.DRMNotifyVM and BookContentView join them.
 			var vm = new DRMNotifyViewModel { PrintEnabled = book.PrintDRMLimit != 0, CopyEnabled = book.CopyDRMLimit != 0 };

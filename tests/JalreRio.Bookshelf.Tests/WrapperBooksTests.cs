@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Tests
 	// through the Base wrapper and the viewer library stand-in (Data/tiny.* is a book in its format).
 	public class WrapperBooksTests
 	{
-		static string Data(string name) { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name); }
+		internal static string Data(string name) { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name); }
 
 		[Fact]
 		public void OpenedBookGivesItsLimitsPagesAndSections()

@@ -320,21 +320,44 @@ namespace JalreRio.Bookshelf.Tests
 			return email;
 		}
 
+		/// <summary>A one-passage book whose passage gets a highlight of mine with a note, then published by account "pub".</summary>
+		MDashView PublishNotedPassage(string isbn, string title, string text, MMarker mine, out string book, out string publisher)
+		{
+			book = Path.Combine(Path.GetTempPath(), isbn + ".vbk");
+			File.WriteAllLines(book, new[] { "1|section|outline=1|title=" + title, "2|p|text=" + text });
+			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
+			mine.Active = true;
+			view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
+			Note(isbn, mine).NoteText = "see figure 2";
+			publisher = SignIn("pub");
+			MMarkerDatabase.Instance.PublishHighlights(mine);
+			return view;
+		}
+
+		/// <summary>The publisher changes the note and publishes again; the subscriber then syncs its copy.</summary>
+		void RepublishAndSync(string isbn, MMarker mine, MMarker copy, string text)
+		{
+			SignIn("pub");
+			Note(isbn, mine).NoteText = text;
+			MMarkerDatabase.Instance.PublishHighlights(mine);
+			SignIn("sub");
+			MMarkerDatabase.Instance.SyncHighlights(copy);
+		}
+
+		static MAnnotation Note(string isbn, MMarker m)
+		{
+			return new MSingleBookCollection(isbn).Annotations.Cast<MAnnotation>().Single(a => a.Marker.ID == m.ID);
+		}
+
 		[Fact]
 		public void HighlighterPublishedByOneAccountIsSubscribedToAndSyncedByAnother()
 		{
 			MMarkerDatabase db = MMarkerDatabase.Instance;
-			string isbn = "97813" + fTag, book = Path.Combine(Path.GetTempPath(), isbn + ".vbk");
-			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Kidney", "2|p|text=Nephrons filter blood." });
+			string isbn = "97813" + fTag, book, publisher;
 			var mine = new MMarker { Label = "Shared " + fTag };
-			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
-			Func<MMarker, MAnnotation> note = m => new MSingleBookCollection(isbn).Annotations.Cast<MAnnotation>().Single(a => a.Marker.ID == m.ID);
+			var view = PublishNotedPassage(isbn, "Kidney", "Nephrons filter blood.", mine, out book, out publisher);
+			Func<MMarker, MAnnotation> note = m => Note(isbn, m);
 			try {
-				mine.Active = true;
-				view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
-				note(mine).NoteText = "see figure 2";
-				string publisher = SignIn("pub");
-				db.PublishHighlights(mine);
 				Assert.True(mine.IsShared);
 
 				SignIn("sub");
@@ -345,11 +368,7 @@ namespace JalreRio.Bookshelf.Tests
 				Assert.Equal("see figure 2", note(copy).NoteText);
 				Assert.Contains(MMarker.GetGroupedMarkers().Items.Cast<MNavTreeItem>(), i => i.IsMarkerGroupCategory && i.Title == publisher);
 
-				SignIn("pub");
-				note(mine).NoteText = "see table 1";
-				db.PublishHighlights(mine);
-				SignIn("sub");
-				db.SyncHighlights(copy);
+				RepublishAndSync(isbn, mine, copy, "see table 1");
 				Assert.Equal("see table 1", note(copy).NoteText);
 
 				db.AddFriend(new MFriend("Publisher", publisher, false));
@@ -367,11 +386,10 @@ namespace JalreRio.Bookshelf.Tests
 		public void NoteChangedHereAndByThePublisherIsAConflictTheServersVersionCanWin()
 		{
 			MMarkerDatabase db = MMarkerDatabase.Instance;
-			string isbn = "97814" + fTag, book = Path.Combine(Path.GetTempPath(), isbn + ".vbk");
-			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Liver", "2|p|text=Hepatocytes store glycogen." });
+			string isbn = "97814" + fTag, book, publisher;
 			var mine = new MMarker { Label = "Conflict " + fTag };
-			var view = new MDashView(MLormeFen.GetBook(book), MDashViewKind.Book, 0);
-			Func<MMarker, MAnnotation> note = m => new MSingleBookCollection(isbn).Annotations.Cast<MAnnotation>().Single(a => a.Marker.ID == m.ID);
+			Func<MMarker, MAnnotation> note = m => Note(isbn, m);
+			var view = PublishNotedPassage(isbn, "Liver", "Hepatocytes store glycogen.", mine, out book, out publisher);
 			var conflicts = new List<MNoteSharingConflicts>();
 			EventHandler<MNoteSharingConflicts> onConflict = (s, e) => conflicts.Add(e);
 			// NoteSharingService (once made by another test) answers with the WPF dialog, which can't load here: set it aside.
@@ -379,21 +397,11 @@ namespace JalreRio.Bookshelf.Tests
 			db.WebServiceConflict -= app;
 			db.WebServiceConflict += onConflict;
 			try {
-				mine.Active = true;
-				view.ShowElement(2); view.SelectAll(); view.MakeHighlight();
-				note(mine).NoteText = "see figure 2";
-				string publisher = SignIn("pub");
-				db.PublishHighlights(mine);
 				SignIn("sub");
 				new SubscribeViewModel { Email = publisher }.SubscribeCommand.Execute(null);
 				MMarker copy = MMarker.GetMarkers().Cast<MMarker>().Single(m => m.IsSubscribed && m.Label == mine.Label);
 				note(copy).NoteText = "my reading";
-
-				SignIn("pub");
-				note(mine).NoteText = "see table 1";
-				db.PublishHighlights(mine);
-				SignIn("sub");
-				db.SyncHighlights(copy);
+				RepublishAndSync(isbn, mine, copy, "see table 1");
 				Assert.Equal("my reading", note(copy).NoteText);	// kept, and the server's version is not listed beside it
 				var vm = new ConflictResolutionViewModel(Assert.Single(conflicts));
 				Assert.Equal(1, vm.Count);

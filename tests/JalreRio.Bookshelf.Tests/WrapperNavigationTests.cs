@@ -9,7 +9,7 @@ namespace JalreRio.Bookshelf.Tests
 	// Contents, back-of-book index and in-book search of Data/tiny.vbk through the Base wrapper and the stand-in.
 	public class WrapperNavigationTests
 	{
-		static MLormeFen Tiny() { return MLormeFen.GetBook(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "tiny.vbk")); }
+		static MLormeFen Tiny() { return MLormeFen.GetBook(WrapperBooksTests.Data("tiny.vbk")); }
 
 		[Fact]
 		public void ContentsFollowTheOutlineNumbers()
