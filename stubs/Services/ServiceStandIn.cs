@@ -2,8 +2,9 @@
 // Constants.DORREZOServiceBaseHREF (locations and sign-in, registration, pick lists, licence, licence
 // check, version check, asset version check, metadata, note sharing) and for the crash-report address:
 // a small HTTP server on 127.0.0.1 that answers in the formats the program's own parsing code reads.
-// Accounts, pick-list selections, shared notes and crash reports are real state. The licence endpoint
-// always refuses: no licence is ever granted here.
+// Accounts, pick-list selections, shared notes and crash reports are real state; a redemption code that
+// names a served title, and the titles chosen from the pick lists, are answered with a <library> of them to
+// download. The licence endpoint always refuses: no licence is ever granted here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,7 +91,7 @@ namespace JalreRio.Bookshelf.Stubs
 
 		public void Dispose() { Stop(); }
 
-		/// <summary>Offers a pick list; a list of one item is a check box, of more a single choice.</summary>
+		/// <summary>Offers a pick list of titles (item ids are their addresses); a list of one item is a check box, of more a single choice.</summary>
 		public void AddPickList(string id, string label, params (string Id, string Name)[] items)
 		{
 			lock (fLock)
@@ -229,7 +230,8 @@ namespace JalreRio.Bookshelf.Stubs
 					fail(n, "The " + n.Replace('-', ' ') + " is required.");
 			if (f("email").Length > 0 && f("email").IndexOf('@') < 1)
 				fail("email", "The e-mail address is not valid.");
-			if (f("redemption-code").Length > 0)
+			string redeemed = f("redemption-code").Length > 0 ? Served(f("redemption-code")) : null;
+			if (f("redemption-code").Length > 0 && redeemed == null)
 				fail("redemption-code", "The redemption code is not valid.");
 			if (errors.Element("error") != null)
 				return errors;
@@ -238,7 +240,22 @@ namespace JalreRio.Bookshelf.Stubs
 			var a = new Account { Email = f("email"), Password = f("password"), FirstName = f("first-name"), LastName = f("last-name"), Activated = Now() };
 			fAccounts.Add(a.Email, a);
 			fSession = a;
-			return new XElement("user", new XElement("email", a.Email), new XElement("first-name", a.FirstName), new XElement("last-name", a.LastName));
+			return new XElement("user", new XElement("email", a.Email), new XElement("first-name", a.FirstName), new XElement("last-name", a.LastName),
+				redeemed == null ? null : Library(new[] { redeemed }));
+		}
+
+		/// <summary>The served title that a redemption code names, by its address or its title; null when none.</summary>
+		string Served(string code)
+		{
+			return fAssets.Where(p => p.Key.Equals(Key(code), StringComparison.OrdinalIgnoreCase) || string.Equals(p.Value.Title, code, StringComparison.OrdinalIgnoreCase))
+				.Select(p => p.Key).FirstOrDefault();
+		}
+
+		/// <summary>The &lt;library&gt; the program queues: each title with its download address, when it is served.</summary>
+		XElement Library(IEnumerable<string> urls)
+		{
+			return new XElement("library", urls.Select(u => new XElement("asset", new XAttribute("url", Key(u)),
+				fAssets.ContainsKey(Key(u)) ? new XAttribute("href", BaseURL + "assets/download/" + Key(u)) : null)));
 		}
 
 		/// <summary>The offered lists, with the items last chosen by the signed-in account marked default.</summary>
@@ -280,8 +297,7 @@ namespace JalreRio.Bookshelf.Stubs
 					a.BookListChanged = true;
 				a.Selections[c.Key] = c.Value;
 			}
-			return new XElement("pick-lists", chosen.Select(c => new XElement("pick-list", new XAttribute("id", c.Key),
-				c.Value.Select(i => new XElement("asset", new XAttribute("id", i))))));
+			return Library(chosen.SelectMany(c => c.Value));
 		}
 
 		object CrashSubmit(Dictionary<string, string> form)

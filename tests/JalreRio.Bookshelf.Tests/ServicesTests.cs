@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Reflection;
 using System.Xml;
 using JalreRio.Bookshelf.Base;
 using JalreRio.Bookshelf.Stubs;
@@ -12,7 +13,8 @@ namespace JalreRio.Bookshelf.Tests
 	// J5–J10, J31–J33: the web service jobs against the local stand-in for the remote services.
 	// HttpServiceCall can't be built under Mono (its AsyncTask base takes Application.Current's dispatcher),
 	// so the view models that call it directly (sign-in, registration, pick lists, licence check, version
-	// checks) and HttpRequestService are followed through the code; what runs is tested here.
+	// checks) and HttpRequestService are followed through the code; what runs is tested here (below: the
+	// registration and pick-list answer handling).
 	public class ServicesTests : IDisposable
 	{
 		const string kEmail = "licensee@example.org", kPassword = "pass word";
@@ -30,7 +32,7 @@ namespace JalreRio.Bookshelf.Tests
 			fServer.Stop();
 		}
 
-		static string Answer(string url, string post = null)
+		internal static string Answer(string url, string post = null)
 		{
 			using (var web = new WebClient())
 				return post == null ? web.DownloadString(url) : web.UploadString(url, post);
@@ -132,6 +134,77 @@ namespace JalreRio.Bookshelf.Tests
 			Assert.Equal(UIAssets.GetString("RegistrationValidationPassConfirm"), form.PasswordConfirmMessage);
 			form.Password = "";
 			Assert.False(form.PasswordIsValid);
+		}
+	}
+
+	// J6, J7: the register and pick-list answers handed to the view models' own answer handling, which the
+	// success handlers of their HttpServiceCall (not buildable under Mono) call. Alone, after the parallel tests:
+	// it saves the credentials and queues downloads.
+	[Collection("Bookshelf")]
+	public class AccountTitlesTests : IDisposable
+	{
+		readonly ServiceStandIn fServer = new ServiceStandIn();
+		readonly string fOldBase = Constants.DORREZOServiceBaseHREF;
+		readonly List<string> fQueued = new List<string>();
+		readonly EventHandler<DownloadEventArgs> fOnAdded;
+
+		public AccountTitlesTests()
+		{
+			Constants.DORREZOServiceBaseHREF = fServer.Start();
+			MAssetDownload.Instance.DownloadAdded += fOnAdded = (s, e) => fQueued.Add(e.AssetURL);
+		}
+
+		public void Dispose()
+		{
+			MAssetDownload.Instance.DownloadAdded -= fOnAdded;
+			foreach (string url in fQueued)
+				MAssetDownload.Instance.Cancel(url);
+			Constants.DORREZOServiceBaseHREF = fOldBase;
+			fServer.Stop();
+		}
+
+		string Served(string name)
+		{
+			string url = "vbk:" + name + Guid.NewGuid().ToString("N");
+			fServer.PublishAsset(url, name, DateTime.UtcNow, new byte[] { 1 });
+			return url;
+		}
+
+		static object Run(object viewModel, string method, params object[] args)
+		{
+			return viewModel.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewModel, args);
+		}
+
+		[Fact]
+		public void RedemptionCodeOfAServedTitleQueuesItsDownloadAndAnUnknownCodeIsRefused()
+		{
+			string atlas = Served("atlas");
+			var form = new RegistrationViewModel { FirstName = "R", LastName = "S", Email = "redeemer@example.org", Password = "pw", PasswordConfirm = "pw",
+				SecurityAnswer = "blue", RedemptionCode = "vbk:unknown" };
+			var refusal = new XmlDocument();
+			refusal.LoadXml(ServicesTests.Answer(DORREZOServices.RegisterHREF, (string)Run(form, "CreatePostData")));
+			// ProcessRegistrationResponse shows the message of a field with no box of its own in a dialog (WPF: followed through the code).
+			Assert.Equal("465", refusal.SelectSingleNode("error-response/error-code").InnerText);
+			Assert.Equal("redemption-code", refusal.SelectSingleNode("error-response/error/field").InnerText);
+			form.RedemptionCode = atlas;
+			Assert.True((bool)Run(form, "ProcessRegistrationResponse", ServicesTests.Answer(DORREZOServices.RegisterHREF, (string)Run(form, "CreatePostData"))));
+			Assert.Equal(new[] { atlas }, fQueued);
+			Assert.True(MAssetDownload.Instance.IsPendingOrActive(atlas));
+		}
+
+		[Fact]
+		public void PickListChoicesAreAnsweredWithTheirTitlesWhichAreQueued()
+		{
+			string cardiology = Served("cardiology"), neurology = Served("neurology"), atlas = Served("atlas");
+			fServer.AddPickList("specialty", "Specialty", (cardiology, "Cardiology"), (neurology, "Neurology"));
+			fServer.AddPickList("extra", "Extra", (atlas, "Atlas"));
+			var picks = new PickListViewModel();
+			Run(picks, "InitializePickList", ServicesTests.Answer(DORREZOServices.PickListsHREF));
+			picks.PickListGroups[0].RadioOptions[1].IsSelected = true;
+			picks.PickListGroups[1].CheckBoxOptions[0].IsSelected = true;
+			Assert.True((bool)Run(picks, "IsPickListAccepted", ServicesTests.Answer(DORREZOServices.PickListsHREF, (string)Run(picks, "CreatePostData"))));
+			Assert.Equal(new[] { neurology, atlas }, fQueued);
+			Assert.False(picks.HasError);
 		}
 	}
 }

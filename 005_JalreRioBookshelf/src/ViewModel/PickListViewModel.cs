@@ -134,6 +134,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                 // the two requests apart.
                 fWebPost = new HttpServiceCall( DORREZOServices.PickListsHREF );
                 fWebPost.AsyncTaskError += new AsyncTask.AsyncTaskErrorHandler(this.OnSubmitPickListError);
+                fWebPost.AsyncTaskSuccess += new EventHandler(this.OnSubmitPickListSuccess);
                 // The end handler raises PickListDone, which closes the pick list once the post
                 // has finished.
                 fWebPost.AsyncTaskEnd += new EventHandler(OnSubmitPickListDone);
@@ -277,8 +278,15 @@ namespace JalreRio.Bookshelf.ViewModel {
         }
 
         /// <summary>
-        /// Completion alone closes the list; the response body is not read here, and
-        /// IsPickListAccepted is not called.
+        /// The answer's library (the chosen titles) is queued for download; an error answer sets
+        /// ErrorMessage. This runs before the end handler.
+        /// </summary>
+        private void OnSubmitPickListSuccess( object sender, EventArgs e ) {
+            this.IsPickListAccepted( fWebPost.HttpRequest.ResponseString );
+        }
+
+        /// <summary>
+        /// Completion closes the list, after OnSubmitPickListSuccess has read the answer.
         /// </summary>
         private void OnSubmitPickListDone( object sender, EventArgs e ) {
             this.IsBusy = false;
