@@ -360,7 +360,7 @@ namespace JalreRio.Bookshelf.Base
 			std.SearchBucket* bucket = NativeMethods.getBucket(fRecentSearches, inKind);
 			ArrayList list = new ArrayList();
 			for (uint i = 0; i < NativeMethods.size(bucket); i++)
-				list.Add(NativeMethods.at(bucket, i));
+				list.Add(new MRecentSearch(NativeMethods.at(bucket, i)));
 			return list;
 		}
 	}

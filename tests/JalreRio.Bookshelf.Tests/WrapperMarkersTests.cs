@@ -169,8 +169,9 @@ namespace JalreRio.Bookshelf.Tests
 				recent.AddRecentlySearched("insulin", "book");
 				recent.AddRecentlySearched("glucose", "book");
 				recent.AddRecentlySearched("insulin", "book");
-				Assert.Equal(new object[] { "insulin", "glucose" }, recent.BookSearchList.Cast<object>().Take(2).ToArray());
-				Assert.DoesNotContain("insulin", recent.DictionarySearchList.Cast<string>());
+				// Read as BookViewModel.SearchHistory and QuickLookupViewModel.SearchHistory read them.
+				Assert.Equal(new[] { "insulin", "glucose" }, recent.BookSearchList.Cast<MRecentSearch>().Select(r => r.fTerms).Take(2).ToArray());
+				Assert.DoesNotContain("insulin", recent.DictionarySearchList.Cast<MRecentSearch>().Select(r => r.fTerms));
 				Assert.Equal(3, changed);
 				recent.ClearRecentlySearched("book");
 				Assert.Equal(0, recent.BookCount);
