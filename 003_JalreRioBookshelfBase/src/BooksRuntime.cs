@@ -28,6 +28,15 @@ namespace JalreRio.Bookshelf.Base
 			return new MPDFOutlineNode(Module1.PictureBookOutline(SharedPtrHandle.op_MemberSelection(fBook)), URL);
 		}
 
+		/// <summary>
+		/// Draws a page (by index) on a print device context, its origin moved by the offsets; false for a page the
+		/// book has not.
+		/// </summary>
+		public unsafe bool PrintPage(int inPrintDC, int inPage, int inXOffset, int inYOffset)
+		{
+			return Module1.PrintPictureBookPage(SharedPtrHandle.op_MemberSelection(fBook), inPrintDC, inPage, inXOffset, inYOffset);
+		}
+
 		internal unsafe SharedObject* BookRef() { return SharedPtrHandle.op_MemberSelection(fBook); }
 	}
 

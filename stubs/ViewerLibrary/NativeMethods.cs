@@ -35,9 +35,9 @@ internal static unsafe class NativeMethods
 	internal static int GetToIndex(RangeChooser* r) => RC(r).To;
 	internal static void SetToIndex(RangeChooser* r, int v) { var s = RC(r); s.To = Math.Max(s.From, Math.Min(v, s.IndexMax)); }
 	internal static int GetIndexMax(RangeChooser* r) => RC(r).IndexMax;
-	/// <summary>A chooser over pages 0..pages-1 within the book's print limit (0 = none): a new shared_ptr.</summary>
+	/// <summary>A chooser over pages 0..pages-1 within the book's print limit (0 = none), its range the first pages the limit allows: a new shared_ptr.</summary>
 	internal static boost.NativeSharedPointer* NewRangeChooser(int pages, int pageLimit)
-		=> NativeHeap.NewShared<boost.NativeSharedPointer>(NativeHeap.New<RangeChooser>(new RangeChooser.S { PageLimit = pageLimit, IndexMax = Math.Max(0, pages - 1), To = Math.Max(0, pages - 1) }));
+		=> NativeHeap.NewShared<boost.NativeSharedPointer>(NativeHeap.New<RangeChooser>(new RangeChooser.S { PageLimit = pageLimit, IndexMax = Math.Max(0, pages - 1), To = Math.Max(0, (pageLimit > 0 ? Math.Min(pages, pageLimit) : pages) - 1) }));
 	#endregion
 
 	#region note-sharing conflicts

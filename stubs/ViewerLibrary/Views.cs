@@ -1,6 +1,7 @@
 // Stand-in for the native viewer library (the engine that lays out, renders, searches and annotates books):
 // pages, search hits and outlines of books and picture books, the glossary terms, figure scopes, quick
-// lookup in the opened dictionaries, the location a book view shows, and print ranges.
+// lookup in the opened dictionaries, the location a book view shows, and print ranges. It stands in for the
+// renderer too, in the plainest drawing of a picture-book page for printing: the page's label on a blank page.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -164,6 +165,20 @@ internal static unsafe partial class Module1
 		var p = NativeMethods.NewRangeChooser(Math.Max(1, labels.Count), b?.PrintLimit ?? 0);
 		NativeHeap.Of<RangeChooser.S>(NativeHeap.Target(p)).Labels = labels;
 		return p;
+	}
+	/// <summary>Draws a picture-book page (by index) on a print device context whose origin the offsets move to the
+	/// page's corner: its label half an inch in (the renderer's stand-in); false for a page the book has not.</summary>
+	internal static bool PrintPictureBookPage(SharedObject* pb, int hdc, int page, int x, int y)
+	{
+		var labels = PageLabels(PB(pb));
+		if (page < 0 || page >= labels.Count) return false;
+		using (var g = System.Drawing.Graphics.FromHdc((IntPtr)hdc))
+		using (var font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 12))
+		{
+			g.PageUnit = System.Drawing.GraphicsUnit.Pixel;
+			g.DrawString(labels[page], font, System.Drawing.Brushes.Black, x + g.DpiX / 2, y + g.DpiY / 2);
+		}
+		return true;
 	}
 	#endregion
 }

@@ -161,6 +161,22 @@ namespace JalreRio.Bookshelf.Tests
 		}
 
 		[Fact]
+		public void PictureBookPrintRangePastTheLimitIsRefused()
+		{
+			// As PDFBookHost offers printing and PrintChooserDialog binds its DomainUpDowns (Pages, FromIndex/ToIndex, FromPage/ToPage).
+			var prc = new MPrintRangeChooser(MVBKPictureBook.GetBook(WrapperBooksTests.Data("tiny.pdf")));
+			Assert.True(prc.CanPrint);
+			var vm = new PrintChooserViewModel(prc);
+			Assert.Equal(new[] { "1", "2", "3" }, vm.Pages);
+			vm.ToPage = vm.Pages[2];
+			Assert.Equal(2, vm.ToIndex);
+			Assert.False(vm.CanPrint);
+			vm.FromPage = vm.Pages[1];
+			Assert.Equal(1, vm.FromIndex);
+			Assert.True(vm.CanPrint);
+		}
+
+		[Fact]
 		public void CopyPastTheLimitShowsTheDRMNotice()
 		{
 			MLormeFen book = MLormeFen.GetBook(WrapperBooksTests.Data("tiny.vbk"));

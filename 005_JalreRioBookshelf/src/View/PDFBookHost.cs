@@ -132,9 +132,21 @@ namespace JalreRio.Bookshelf.View
 		public void StopSpeakClick(object sender, EventArgs e) { }
 
 		/// <summary>
-		/// The page images are drawn by no part of the wrapper, so nothing is sent to the printer.
+		/// As in DashBookHost: the user picks the pages in the print range chooser, which holds them to the book's
+		/// page limit; the wrapper draws each page.
 		/// </summary>
-		public void Print() { }
+		public void Print()
+		{
+			using (MPrintRangeChooser prc = new MPrintRangeChooser(fBook))
+			{
+				if (!prc.CanPrint || new PrintChooserDialog(prc) { Owner = Window.GetWindow(this) }.ShowDialog() != true)
+					return;
+				PrintJob job = new PrintJob(prc.FromIndex, prc.ToIndex, fBook.Title);
+				job.PrintJobInit += (s, e) => e.EndPage = prc.CanPrint ? prc.NumberOfPages : 0;
+				job.PrintPageExec += (s, e) => fBook.PrintPage(e.HDC, prc.FromIndex + e.CurrentPage - 1, e.OriginOffsetX, e.OriginOffsetY);
+				job.Start();
+			}
+		}
 
 		#endregion
 
