@@ -34,6 +34,8 @@ namespace JalreRio.Bookshelf
 
 		protected override void OnStartup(StartupEventArgs e)
 		{
+			// The brand comes first: the pipe and mutex names below cache its product name.
+			Brand.Instance.BrandName = ConfigurationManager.AppSettings["Brand"] ?? Brand.JALRERIO_BOOKSHELF;
 			base.OnStartup(e);
 			DispatcherUnhandledException += CrashReportService.TheUnhandledExceptionHandler;
 			AppDomain.CurrentDomain.UnhandledException += CrashReportService.OnCurrentDomainUnhandledException;
@@ -44,7 +46,7 @@ namespace JalreRio.Bookshelf
 			fInstanceMutex = new Mutex(true, "Local\\" + Brand.Instance.ProductName.Replace(' ', '-') + ".StartupArgs", out first);
 			if (!first)
 			{
-				new BookshelfIPC().SendIPCMessage(e.Args);
+				new BookshelfIPC().SendIPCMessage(Array.ConvertAll(e.Args, a => File.Exists(a) ? Path.GetFullPath(a) : a));
 				fInstanceMutex.Dispose();
 				fInstanceMutex = null;
 				Shutdown();
@@ -421,6 +423,8 @@ namespace JalreRio.Bookshelf
 		/// </summary>
 		public void ExitApplication(bool crashed)
 		{
+			// Closing the windows must not end the program before Shutdown gives it its exit code.
+			ShutdownMode = ShutdownMode.OnExplicitShutdown;
 			if (fExiting)
 				return;
 			Stop();

@@ -5,8 +5,10 @@ using JalreRio.Bookshelf.View;
 using JalreRio.Bookshelf.ViewModel;
 using System.Windows.Input;
 using JalreRio.Mvvm;
+using JalreRio.Mvvm.AttachedBehaviors;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Markup;
 using VMD = JalreRio.Bookshelf.ViewModel;
 
@@ -20,6 +22,7 @@ namespace JalreRio.Bookshelf
 		private PersistState fStateInfo = null;
 		private int fNoteStatsDelta;
 		private int fHighlightStatsDelta;
+		private RegionNavigationFocusBehavior[] fRegionFocus;
 	
 		/// <summary>
 		/// Reached only through the public constructors, which each set DataContext and start state
@@ -28,6 +31,18 @@ namespace JalreRio.Bookshelf
 		protected BookWindow() : base()
 		{
 			InitializeComponent();
+			// F6 and Shift+F6 move the focus through the regions that BookViewModel.Regions names, in
+			// a group of this window's own; the field keeps the focus behaviours, which the group's
+			// map holds only weakly.
+			string group = "BookWindow" + GetHashCode();
+			fRegionFocus = new RegionNavigationFocusBehavior[] {
+				new RegionNavigationFocusBehavior { RegionGroupName = group, RegionName = "Navigation", AutoFocusChild = true },
+				new RegionNavigationFocusBehavior { RegionGroupName = group, RegionName = "Main", AutoFocusChild = true } };
+			fRegionFocus[0].Attach(fContentView.fNavView);
+			fRegionFocus[1].Attach(fContentView.fBookBorder);
+			RegionNavigationTriggerBehavior trigger = new RegionNavigationTriggerBehavior { RegionGroupName = group };
+			BindingOperations.SetBinding(trigger, RegionNavigationTriggerBehavior.RegionsProperty, new Binding("DataContext.Regions") { Source = this });
+			trigger.Attach(this);
 			fNoteStatsDelta = 0;	/* Count the number of notes we created or deleted */
 			fHighlightStatsDelta = 0; /* Count the number of highlights we created or deleted */
 			// The singleton's event holds this window; the handler is removed in OnClosing so a

@@ -89,7 +89,7 @@ namespace JalreRio.Bookshelf {
 		}
 
 		/// <summary>
-		/// Returns null for replies that go to a string (ResponseLocation None) and also when
+		/// Returns null for replies that go to a string (ResponseLocation Memory) and also when
 		/// opening the file fails. In that case the error is kept in fError for ExecuteTask to
 		/// throw.
 		/// </summary>

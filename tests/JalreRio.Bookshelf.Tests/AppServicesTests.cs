@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Threading;
 using JalreRio.Bookshelf.Base;
+using JalreRio.Bookshelf.ViewModel;
 using Xunit;
 
 // The program's services are process-wide singletons (service addresses, credentials, engine state).
@@ -23,6 +24,16 @@ namespace JalreRio.Bookshelf.Tests
 			check.Start();
 			Dispatcher.PushFrame(frame);
 			check.Stop();
+		}
+
+		[Fact]
+		public void ShippedEULAIsOfferedOnTheFirstRunAndNotAgainOnceAccepted()
+		{
+			EULAViewModel first = new EULAViewModel();	// App.CheckEULA shows the dialog when it exists and is not accepted
+			Assert.True(first.EULAExists);
+			Assert.False(first.EULAAccepted);
+			first.AcceptEULA();
+			Assert.True(new EULAViewModel().EULAAccepted);
 		}
 
 		[Fact]

@@ -43,12 +43,12 @@ namespace JalreRio.Bookshelf.View
 			{
 				if (this.IsBusy)
 				{
-					spin.Begin();
+					spin.Begin(this, true);
 				}
 				else
 				{ 
 					// Stopping removes the animated angle, returning the image upright.
-					spin.Stop();
+					spin.Stop(this);
 				}
 			}
 		}

@@ -25,5 +25,13 @@ namespace JalreRio.Bookshelf.View
 			else
 				vm.PasswordConfirm = fPasswordConfirm.Password;
 		}
+
+		/// <summary>
+		/// How the details the form takes are used.
+		/// </summary>
+		private void OnPrivacyPolicy(object sender, RoutedEventArgs e)
+		{
+			ViewManager.ShowPrivacyPolicy();
+		}
 	}
 }
