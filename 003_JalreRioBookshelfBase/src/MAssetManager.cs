@@ -225,8 +225,10 @@ namespace JalreRio.Bookshelf.Base
 					if ((ext != ".vbk" && ext != ".pdf") || !seen.Add(isbn.ToLowerInvariant()))
 						continue;
 					string lower = isbn.ToLowerInvariant();
-					string kind = lower.Contains("dictionar") ? "dictionary" : lower.Contains("reference") ? "reference" : ext == ".pdf" ? "pdf" : "book";
-					fAssets.Add(new Asset { URL = "vbk:" + isbn, Path = file, Title = isbn, Author = string.Empty, Kind = kind });
+					// Title, author and kind come from a book's metadata lines; the file name stands in where it has none.
+					LormeFen.S book = ext == ".vbk" ? LormeFen.Load(file, false) : new LormeFen.S();
+					string kind = book.Kind.Length > 0 ? book.Kind : lower.Contains("dictionar") ? "dictionary" : lower.Contains("reference") ? "reference" : ext == ".pdf" ? "pdf" : "book";
+					fAssets.Add(new Asset { URL = "vbk:" + isbn, Path = file, Title = book.Title.Length > 0 ? book.Title : isbn, Author = book.Author, Kind = kind });
 				}
 			}
 		}
@@ -281,7 +283,10 @@ namespace JalreRio.Bookshelf.Base
 		public string GetAuthor(string inURL)
 		{
 			Asset licensed = Licensed(inURL);
-			return licensed != null ? licensed.Author : string.Empty;
+			if (licensed != null && licensed.Author.Length > 0)
+				return licensed.Author;
+			Asset asset = Find(inURL);
+			return asset != null ? asset.Author : string.Empty;
 		}
 
 		/// <summary>

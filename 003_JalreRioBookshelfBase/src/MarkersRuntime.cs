@@ -186,12 +186,13 @@ namespace JalreRio.Bookshelf.Base
 		}
 
 		/// <summary>
-		/// Shows only the highlights of the highlighters whose IDs are listed (all for an empty list).
+		/// Shows only the highlights of the highlighters listed: IDs, MMarkers or their categories (all for none); other categories are ignored.
 		/// </summary>
 		public void FilterHighlights(ArrayList inMarkerIDs)
 		{
 			if (fManager.HasRef())
-				Module1.ShowMarkers(BookItemsHandle.op_MemberSelection(fManager), (inMarkerIDs ?? new ArrayList()).Cast<object>().Select(o => o is MMarker ? ((MMarker)o).ID : Convert.ToString(o)));
+				Module1.ShowMarkers(BookItemsHandle.op_MemberSelection(fManager), (inMarkerIDs ?? new ArrayList()).Cast<object>()
+					.Select(o => o is MMarker ? ((MMarker)o).ID : o is MNavTreeItem item ? (item.Marker != null ? item.Marker.ID : null) : Convert.ToString(o)).Where(id => id != null));
 		}
 
 		/// <summary>
@@ -303,7 +304,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			fResults = new ArrayList();
 			IEnumerable<int> cats = (Categories ?? new ArrayList()).Cast<object>().Select(o => o is MNavTreeItem ? ((MNavTreeItem)o).CategoryID : Convert.ToInt32(o));
-			foreach (NavNode n in Module1.BookList(cats, fManager.HasRef() ? Module1.BookListTerms(BookListManagerRef.op_MemberSelection(fManager)) : null))
+			foreach (NavNode n in Module1.BookList(cats, fManager.HasRef() ? BookListManagerRef.op_MemberSelection(fManager) : null))
 				fResults.Add(new MNavTreeItem(n.Share()));
 			return fResults;
 		}
@@ -311,7 +312,17 @@ namespace JalreRio.Bookshelf.Base
 
 	public partial class MBookshelfBrowse
 	{
-		public unsafe MNavTreeItem SourceItems() { return new MNavTreeItem(Module1.SourceTree().Share()); }
+		/// <summary>
+		/// The sources, with the drives' categories as they are now, less those hidden in the preferences (collection_visibility.&lt;title&gt; 0).
+		/// </summary>
+		public unsafe MNavTreeItem SourceItems()
+		{
+			NavNode root = new NavNode("root", string.Empty);
+			foreach (NavNode n in Module1.ListDrives().Children)
+				if (MViewerPrefs.Instance.GetIntValue("collection_visibility." + n.Title, 1) == 1)
+					root.Children.Add(n);
+			return new MNavTreeItem(root.Share());
+		}
 
 		/// <summary>
 		/// The fixed categories, which the reader may hide from the collections pane.
@@ -320,7 +331,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			NavNode root = new NavNode("root", string.Empty);
 			foreach (NavNode n in Module1.SourceTree().Children)
-				if (n.NodeKind != "bookshelf")
+				if (n.NodeKind != "bookshelf" && n.Folder.Length == 0)
 					root.Children.Add(n);
 			return new MNavTreeItem(root.Share());
 		}
@@ -386,11 +397,11 @@ namespace JalreRio.Bookshelf.Base
 		public bool IsRemovableDiskCategory { get { return Is("removable"); } }
 
 		/// <summary>
-		/// A new, empty collection inside this one; the collections are kept in the preferences.
+		/// A new, empty collection inside this one (in the Bookshelf when this is the top of the tree); the collections are kept in the preferences.
 		/// </summary>
 		public unsafe MNavTreeItem AddCollection()
 		{
-			NavNode c = Node.Add(new NavNode("collection", "New Collection", (int)NavTreeIcon.BookshelfIcon));
+			NavNode c = (Node.NodeKind == "root" ? Module1.SourceTree().Children.First(n => n.NodeKind == "bookshelf") : Node).Add(new NavNode("collection", "New Collection", (int)NavTreeIcon.BookshelfIcon));
 			Module1.SaveCollections();
 			return new MNavTreeItem(c.Share());
 		}
@@ -546,7 +557,7 @@ namespace JalreRio.Bookshelf.Base
 		private MSearchTerms fSearchTerms;
 
 		/// <summary>
-		/// BookList keeps the books whose title or author holds the title/author terms.
+		/// BookList keeps the books whose title or author, text or highlights' notes hold the title/author, content or note terms.
 		/// </summary>
 		public MSearchTerms SearchTerms
 		{
@@ -555,7 +566,7 @@ namespace JalreRio.Bookshelf.Base
 			{
 				fSearchTerms = value;
 				if (fManager.HasRef())
-					Module1.SetBookListTerms(BookListManagerRef.op_MemberSelection(fManager), value == null ? null : value.TitleAuthor);
+					Module1.SetBookListTerms(BookListManagerRef.op_MemberSelection(fManager), value == null ? null : value.TitleAuthor, value == null ? null : value.Content, value == null ? null : value.Note);
 			}
 		}
 	}

@@ -53,6 +53,8 @@ namespace JalreRio.Bookshelf
 			fIPC = new BookshelfIPC(true);
 
 			HttpRequestService.Start();
+			// The viewer library asks for its user interface strings (category titles, messages) by name.
+			MLocalizeStringRequest.Instance.LocalizeString += args => args.LocalizedString = UIAssets.GetString(args.Name);
 
 			// The config file can force software rendering; then the preference can't turn it off.
 			string render = ConfigurationManager.AppSettings["SoftwareRendering"];

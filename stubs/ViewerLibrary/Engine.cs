@@ -57,7 +57,7 @@ internal unsafe struct LormeFen
 	internal BookFile fFile;
 	internal sealed class S
 	{
-		internal string Path, Title = ""; internal bool ShowOutline = true, QuickRef; internal int PrintLimit, CopyLimit, Version = 1, RequiredVersion = 1;
+		internal string Path, Title = "", Author = "", Kind = ""; internal bool ShowOutline = true, QuickRef; internal int PrintLimit, CopyLimit, Version = 1, RequiredVersion = 1;
 		internal readonly Dictionary<int, int> SectionOfElement = new Dictionary<int, int>();
 		/// <summary>Elements in book order: id → attributes ("kind" is the element's kind).</summary>
 		internal readonly SortedDictionary<int, Dictionary<string, string>> Elements = new SortedDictionary<int, Dictionary<string, string>>();
@@ -75,11 +75,12 @@ internal unsafe struct LormeFen
 	internal static readonly Dictionary<string, S> Opened = new Dictionary<string, S>(StringComparer.OrdinalIgnoreCase);
 	/// <summary>
 	/// Reads the engine's plain book file: "key=value" metadata lines (version, requires, printlimit,
-	/// copylimit, showoutline, quickref, title), "#" comments, and element lines "id|kind|attr=value|...".
+	/// copylimit, showoutline, quickref, title, author, kind), "#" comments, and element lines "id|kind|attr=value|...".
 	/// Kinds: section (outline=, title=), p (text=), figure (fig=, title=, image=, movie=, caption=,
 	/// markup=), term (term=, text=), index (term=, sub=, at=); any element may carry id= (its anchor) and page= (a page starts there).
+	/// A book read but not opened (open false) is not listed in Opened.
 	/// </summary>
-	internal static S Load(string path)
+	internal static S Load(string path, bool open = true)
 	{
 		var s = new S { Path = path };
 		if (!File.Exists(path)) return s;
@@ -95,6 +96,7 @@ internal unsafe struct LormeFen
 				int.TryParse(v, out int n); bool.TryParse(v, out bool b);
 				if (k == "version") s.Version = n; else if (k == "requires") s.RequiredVersion = n; else if (k == "printlimit") s.PrintLimit = n;
 				else if (k == "copylimit") s.CopyLimit = n; else if (k == "showoutline") s.ShowOutline = b; else if (k == "quickref") s.QuickRef = b; else if (k == "title") s.Title = v;
+				else if (k == "author") s.Author = v; else if (k == "kind") s.Kind = v;
 				continue;
 			}
 			if (f.Length < 2 || !int.TryParse(f[0], out int id)) continue;
@@ -105,7 +107,7 @@ internal unsafe struct LormeFen
 			if (a["kind"] == "figure")
 				s.Figures.Add((IntPtr)NativeHeap.New<Figure>(new Figure.S { ID = int.TryParse(a.TryGetValue("fig", out var fid) ? fid : "", out int n) ? n : id, ElementID = id, Section = section, Title = a.TryGetValue("title", out var t) ? t : "", Book = s, A = a }));
 		}
-		lock (Opened) Opened[path] = s;
+		if (open) lock (Opened) Opened[path] = s;
 		return s;
 	}
 	static S Book(int h) => NativeHeap.Get(h) as S ?? new S();
@@ -178,14 +180,14 @@ internal unsafe struct BookItemsManager
 internal struct BookListManager
 {
 	internal int h;
-	internal sealed class S { internal string Terms = ""; internal readonly List<string> Texts = new List<string>(), Autocomplete = new List<string>(); internal int Hits, SmartHits; }
+	internal sealed class S { internal string Terms = "", Content = "", Note = ""; internal readonly List<string> Texts = new List<string>(), Autocomplete = new List<string>(); internal int Hits, SmartHits; }
 	S M => NativeHeap.Of<S>(ref h);
 	int Count() { var s = M; return s.Texts.Count(t => t.IndexOf(s.Terms, StringComparison.CurrentCultureIgnoreCase) >= 0); }
 	internal int GetSearchInBookHits() => M.Hits;
 	internal void RefreshSearchAsync() => M.Hits = HasSearchTerms() ? Count() : 0;
 	internal void RefreshSmartSearchAsync(bool notes) => M.SmartHits = HasSearchTerms() ? Count() : 0;
 	internal bool HasSearchTerms() => !string.IsNullOrWhiteSpace(M.Terms);
-	internal void ClearAutocomplete() { M.Terms = ""; M.Autocomplete.Clear(); M.Hits = M.SmartHits = 0; }
+	internal void ClearAutocomplete() { M.Terms = M.Content = M.Note = ""; M.Autocomplete.Clear(); M.Hits = M.SmartHits = 0; }
 }
 
 /// <summary>Reference to a running autocomplete job.</summary>

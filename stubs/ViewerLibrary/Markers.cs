@@ -370,12 +370,12 @@ internal static unsafe partial class Module1
 
 	#region collections tree, book lists, autocomplete
 	static NavNode sRoot;
-	/// <summary>The bookshelf's sources: fixed categories, the user's collections (kept in the preferences) and the highlighters.</summary>
+	/// <summary>The bookshelf's sources: fixed categories (titled in the user interface's strings), the user's collections (kept in the preferences) and the highlighters.</summary>
 	internal static NavNode SourceTree()
 	{
 		if (sRoot != null) return sRoot;
 		sRoot = new NavNode("root", "");
-		foreach (var k in new[] { "welcome", "library", "downloads", "bookswithnotes", "reference" }) sRoot.Add(new NavNode(k, k, 11));
+		foreach (var k in new[] { ("welcome", "Welcome"), ("library", "Library"), ("downloads", "Downloads"), ("bookswithnotes", "BooksWithNotes"), ("reference", "References") }) sRoot.Add(new NavNode(k.Item1, Localize(k.Item2), 11));
 		var shelf = sRoot.Add(new NavNode("bookshelf", "Bookshelf", 23));
 		foreach (var line in PrefsStore.Get("Collections", "").Split('\n').Where(l => l.Length > 0))
 		{
@@ -383,6 +383,19 @@ internal static unsafe partial class Module1
 			for (int i = 1; i + 2 < f.Length; i += 3) c.Add(new NavNode("book", f[i + 1], 1) { URL = f[i], Author = f[i + 2] });
 		}
 		return sRoot;
+	}
+	/// <summary>The tree, with a category before the Bookshelf for each ready CD-ROM or removable drive that holds a library folder ("Books").</summary>
+	internal static NavNode ListDrives()
+	{
+		var root = SourceTree();
+		root.Children.RemoveAll(c => c.Folder.Length > 0);
+		foreach (var d in System.IO.DriveInfo.GetDrives())
+		{
+			string books = System.IO.Path.Combine(d.Name, "Books"); bool cd = d.DriveType == System.IO.DriveType.CDRom;
+			if ((cd || d.DriveType == System.IO.DriveType.Removable) && d.IsReady && System.IO.Directory.Exists(books))
+				root.Children.Insert(root.Children.Count - 1, new NavNode(cd ? "optical" : "removable", d.VolumeLabel.Length > 0 ? d.VolumeLabel : d.Name, cd ? 38 : 39) { Folder = books, Parent = root });
+		}
+		return root;
 	}
 	internal static void SaveCollections()
 	{
@@ -402,19 +415,42 @@ internal static unsafe partial class Module1
 		}
 		return root;
 	}
-	/// <summary>Books of the given categories (collection ids, the library's installed books; all when none) whose title or author holds the terms.</summary>
-	internal static List<NavNode> BookList(IEnumerable<int> categories, string terms)
+	/// <summary>
+	/// Books of the given categories (all when none): a collection's books (the Bookshelf's: all of them), the library's installed books, its references and dictionaries,
+	/// the books with highlights, the download queue and history; with search terms, those whose title or author, text or highlights hold them.
+	/// </summary>
+	internal static List<NavNode> BookList(IEnumerable<int> categories, BookListManager* p)
 	{
 		var cats = new HashSet<int>(categories);
-		var all = SourceTree().Children.First(c => c.NodeKind == "bookshelf").Children.Where(c => cats.Count == 0 || cats.Contains(c.Category)).SelectMany(c => c.Children);
-		if (cats.Count == 0 || SourceTree().Children.Any(c => c.NodeKind == "library" && cats.Contains(c.Category)))
-			all = all.Concat(InstalledBooks()).GroupBy(b => b.URL, StringComparer.OrdinalIgnoreCase).Select(g => g.First());
-		return all.Where(b => string.IsNullOrWhiteSpace(terms) || (b.Title + " " + b.Author).IndexOf(terms.Trim(), StringComparison.CurrentCultureIgnoreCase) >= 0).ToList();
+		var s = p == null ? new BookListManager.S() : NativeHeap.Of<BookListManager.S>(ref p->h);
+		bool Chosen(string kind) => cats.Count == 0 || SourceTree().Children.Any(c => c.NodeKind == kind && cats.Contains(c.Category));
+		var all = SourceTree().Children.First(c => c.NodeKind == "bookshelf").Children.Where(c => Chosen("bookshelf") || cats.Contains(c.Category)).SelectMany(c => c.Children);
+		if (Chosen("library")) all = all.Concat(InstalledBooks());
+		if (Chosen("reference")) all = all.Concat(InstalledBooks().Where(b => MAssetManager.Instance.IsDictionaryOrReference(b.URL)));
+		if (Chosen("bookswithnotes")) all = all.Concat(HighlightIDs(n => true).Select(id => "vbk:" + Highlight(id).ISBN).Distinct().Select(BookNode));
+		if (Chosen("downloads")) all = all.Concat(AD(AssetDownloadQueue()).Queue.Concat(AD(AssetDownloadQueue()).History).Select(BookNode));
+		bool any = (s.Terms + s.Content + s.Note).Trim().Length > 0;
+		return all.GroupBy(b => b.URL, StringComparer.OrdinalIgnoreCase).Select(g => g.First()).Where(b => !any || Holds(s.Terms, () => b.Title + " " + b.Author) || Holds(s.Content, () => BookText(b.URL))
+			|| s.Note.Trim().Length > 0 && HighlightIDs(n => Same(n.ISBN, new MVSTILink(b.URL).ISBN) && Matches(n, s.Note)).Count > 0).ToList();
+	}
+	static bool Holds(string terms, Func<string> text) => terms.Trim().Length > 0 && text().IndexOf(terms.Trim(), StringComparison.CurrentCultureIgnoreCase) >= 0;
+	/// <summary>The text of an installed book's elements.</summary>
+	static string BookText(string url)
+	{
+		var f = MAssetManager.Instance.GetFileReference(url);
+		return f == null ? "" : string.Join("\n", LormeFen.Load(f.FullPath, false).Elements.Values.Select(a => a.TryGetValue("text", out var t) ? t : ""));
 	}
 	static IEnumerable<NavNode> InstalledBooks()
 	{
-		var am = JalreRio.Bookshelf.Base.MAssetManager.Instance;
-		for (int i = 0; am.GetURL(i).Length > 0; i++) { string u = am.GetURL(i); yield return new NavNode("book", am.GetTitle(u), 1) { URL = u, Author = am.GetAuthor(u) }; }
+		var am = MAssetManager.Instance;
+		for (int i = 0; am.GetURL(i).Length > 0; i++) yield return BookNode(am.GetURL(i));
+	}
+	/// <summary>A book's row: its title (the ISBN when it has none), author and kind.</summary>
+	static NavNode BookNode(string u)
+	{
+		var am = MAssetManager.Instance;
+		string title = am.GetTitle(u);
+		return new NavNode("book", title.Length > 0 ? title : new MVSTILink(u).ISBN, 1) { URL = u, Author = am.GetAuthor(u), Kind = am.GetKind(u) };
 	}
 	/// <summary>Words of the book's elements that start with the last term, sent one by one to the job's owner.</summary>
 	internal static List<string> Autocomplete(string bookPath, string terms)

@@ -21,13 +21,12 @@ internal static unsafe partial class Module1
 		int from = n.Marker; n.Marker = marker; n.Subscribed = MS(marker).Type == ViewLib.MarkerType.SUBSCRIBED;
 		PostTexts(1020, id.ToString()); PostMarker(1030, from); PostMarker(1030, marker);
 	}
-	/// <summary>The search box takes the title/author terms and searches every bookshelf book's title and author.</summary>
-	internal static void SetBookListTerms(BookListManager* p, string terms)
+	/// <summary>The search box takes the title/author, content and note terms and searches every bookshelf book's title and author.</summary>
+	internal static void SetBookListTerms(BookListManager* p, string terms, string content, string note)
 	{
 		var s = NativeHeap.Of<BookListManager.S>(ref p->h);
-		s.Terms = terms ?? ""; s.Texts.Clear(); s.Texts.AddRange(BookList(new int[0], null).Select(b => b.Title + " " + b.Author));
+		s.Terms = terms ?? ""; s.Content = content ?? ""; s.Note = note ?? ""; s.Texts.Clear(); s.Texts.AddRange(BookList(new int[0], null).Select(b => b.Title + " " + b.Author));
 	}
-	internal static string BookListTerms(BookListManager* p) => p == null ? null : NativeHeap.Of<BookListManager.S>(ref p->h).Terms;
 	/// <summary>An item's tip: its title, then its author or how many items it holds.</summary>
 	internal static ToolTip_Info* NavToolTip(NavNode n)
 	{

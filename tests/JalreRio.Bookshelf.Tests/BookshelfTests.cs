@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Tests
 	[CollectionDefinition("Bookshelf", DisableParallelization = true)]
 	public class BookshelfCollection { }
 
-	// J13, J17, J18. The view models of J11–J16 and J30 hold WPF types (tree item images, GridLength, page images)
+	// J11, J13, J15, J17, J18. The view models of J11–J16 and J30 hold WPF types (tree item images, GridLength, page images)
 	// or start an AsyncTask (Application.Current) or the device watcher (a shown form), which Mono can't run.
 	[Collection("Bookshelf")]
 	public class BookshelfTests
@@ -24,38 +24,70 @@ namespace JalreRio.Bookshelf.Tests
 			MAssetDownload downloads = MAssetDownload.Instance;
 			downloads.CancelAll();
 			string gone = "vbk:" + Guid.NewGuid().ToString("N"), canceled = "vbk:" + Guid.NewGuid().ToString("N");
-			downloads.AddDownloadsFromXML("<library><asset url='" + gone + "'/><asset url='" + canceled + "' href='http://127.0.0.1:9/c.vbk'/></library>");
-			downloads.Cancel(canceled);
+			LocalizeStringEventHandler localize = a => a.LocalizedString = UIAssets.GetString(a.Name);	// as App does at its start
+			MLocalizeStringRequest.Instance.LocalizeString += localize;
+			try {
+				downloads.AddDownloadsFromXML("<library><asset url='" + gone + "'/><asset url='" + canceled + "' href='http://127.0.0.1:9/c.vbk'/></library>");
+				downloads.Cancel(canceled);
+			} finally {
+				MLocalizeStringRequest.Instance.LocalizeString -= localize;
+			}
 			Func<string, string> status = url => list.Items.Single(i => i.Description == "Download " + url).Status;
-			Assert.StartsWith("Failed - ", status(gone));
-			Assert.True(status(gone).Length > "Failed - ".Length);
+			Assert.Equal("Failed - The download is not available.", status(gone));
 			Assert.Equal("Canceled", status(canceled));
 		}
 
-		[Fact]
-		public void LibraryListsInstalledBooksAndTheBookshelfSearchNarrowsThem()
+		/// <summary>Three books of the reader's own in a library folder, the first highlighted twice with a note on one, while body runs.</summary>
+		static void WithLibrary(Action<string> body)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), tag = Guid.NewGuid().ToString("N").Substring(0, 8);
 			Directory.CreateDirectory(folder);
-			foreach (string name in new[] { "cardiology", "neurology" })
-				File.WriteAllText(Path.Combine(folder, tag + name + ".vbk"), "1|p|text=" + name);
+			File.WriteAllLines(Path.Combine(folder, tag + "heart.vbk"), new[] { "title=Cardiology", "author=Hart", "1|p|text=The heart pumps blood.", "2|p|text=Valves close." });
+			File.WriteAllLines(Path.Combine(folder, tag + "birds.vbk"), new[] { "title=Waders", "author=Wren", "1|p|text=A heron waits in the reeds." });
+			File.WriteAllLines(Path.Combine(folder, tag + "words.vbk"), new[] { "title=Word Book", "kind=dictionary", "1|term|term=reed|text=A tall grass." });
 			MAssetManager.Instance.AddSearchPath(folder);
+			var view = new MDashView(MLormeFen.GetBook(Path.Combine(folder, tag + "heart.vbk")), MDashViewKind.Book, 0);
 			try {
-				MNavTreeItem library = MBookshelfBrowse.Instance.SourceItems().Items.Cast<MNavTreeItem>().Single(i => i.IsLibraryCollection);
-				// As AssetTitlesViewModel.Refresh lists the chosen categories, narrowed by the search when one is set.
-				Func<MSearchTerms, string[]> titles = terms => {
-					using (var manager = new MBookListManager()) {
-						manager.Categories = new ArrayList { library };
-						if (terms != null) { manager.SearchTerms = terms; manager.BuildSmartResults(); }
-						manager.BuildResults();
-						return manager.BookList().Cast<MNavTreeItem>().Select(b => b.URL).Where(u => u.Contains(tag)).OrderBy(u => u).ToArray();
-					}
-				};
-				Assert.Equal(new[] { "vbk:" + tag + "cardiology", "vbk:" + tag + "neurology" }, titles(null));
-				Assert.Equal(new[] { "vbk:" + tag + "neurology" }, titles(new MSearchTerms { Smart = "NEURO" }));
+				ReadingTests.Highlight(view, 1); ReadingTests.Highlight(view, 2);
+				new MSingleBookCollection(tag + "heart").Annotations.Cast<MAnnotation>().First().NoteText = "red as a grey heron's legs";
+				body(tag);
 			} finally {
-				MAssetManager.Instance.RemoveSearchPath(folder); Directory.Delete(folder, true);
+				view.Dispose(); MAssetManager.Instance.RemoveSearchPath(folder); Directory.Delete(folder, true);
 			}
+		}
+
+		/// <summary>The titles (and authors) of a category's books of this test, as AssetTitlesViewModel.Refresh lists them, narrowed by the search when one is set.</summary>
+		static string Titles(string tag, Func<MNavTreeItem, bool> category, MSearchTerms terms = null)
+		{
+			using (var manager = new MBookListManager()) {
+				manager.Categories = new ArrayList { MBookshelfBrowse.Instance.SourceItems().Items.Cast<MNavTreeItem>().Single(category) };
+				if (terms != null) { manager.SearchTerms = terms; manager.BuildSmartResults(); }
+				manager.BuildResults();
+				return string.Join(",", manager.BookList().Cast<MNavTreeItem>().Where(b => b.URL.Contains(tag)).Select(b => b.Title + (b.Author.Length > 0 ? "/" + b.Author : "")).OrderBy(t => t));
+			}
+		}
+
+		[Fact]
+		public void EachCategoryListsItsBooksWithTheirTitlesAndAuthors()
+		{
+			WithLibrary(tag => {
+				Assert.True(MBookshelfBrowse.Instance.SourceItems().Items.Cast<MNavTreeItem>().Single(i => i.Title == UIAssets.GetString("Welcome")).IsWelcomeCategory);
+				Assert.Equal("Cardiology/Hart,Waders/Wren,Word Book", Titles(tag, i => i.IsLibraryCollection));
+				Assert.Equal("Word Book", Titles(tag, i => i.IsReferenceCategory));
+				Assert.Equal("Cardiology/Hart", Titles(tag, i => i.IsBooksWithNotesCategory));
+				MAssetDownload.Instance.AddDownloadsFromXML("<library><asset url='vbk:" + tag + "queued'/></library>");
+				Assert.Equal(tag + "queued", Titles(tag, i => i.IsDownloadsCategory));
+			});
+		}
+
+		[Fact]
+		public void BookshelfSearchNarrowsToTitleContentOrNoteMatches()
+		{
+			WithLibrary(tag => {
+				Assert.Equal("Cardiology/Hart", Titles(tag, i => i.IsLibraryCollection, new MSearchTerms { Smart = "CARDIO" }));
+				Assert.Equal("Waders/Wren", Titles(tag, i => i.IsLibraryCollection, new MSearchTerms { Content = "heron" }));
+				Assert.Equal("Cardiology/Hart", Titles(tag, i => i.IsLibraryCollection, new MSearchTerms { Note = "grey heron" }));
+			});
 		}
 
 		[Fact]

@@ -22,7 +22,7 @@ namespace JalreRio.Bookshelf.Tests
 			return new MDashView(MLormeFen.GetBook(file), MDashViewKind.Book, IntPtr.Zero);
 		}
 
-		static void Highlight(MDashView view, int element) { view.ShowElement(element); view.SelectAll(); view.MakeHighlight(); }
+		internal static void Highlight(MDashView view, int element) { view.ShowElement(element); view.SelectAll(); view.MakeHighlight(); }
 
 		[Fact]
 		public void BookWithoutLicenceDoesNotPassTheOpeningCheck()

@@ -93,6 +93,10 @@ namespace JalreRio.Bookshelf.Tests
 				items.FilterHighlights(new ArrayList { green.ID });
 				Assert.Equal(1, items.Count);
 				Assert.Equal("alpha", items.GetAnnotation(0).NoteText);
+				// As AssetViewModel hands over the chosen categories: a highlighter's filters, any other is ignored.
+				items.FilterHighlights(new ArrayList { new MNavTreeItem(green), MBookshelfBrowse.Instance.SourceItems().Items[0] });
+				Assert.Equal("alpha", Assert.IsType<MAnnotation>(items.GetAnnotation(0)).NoteText);
+				Assert.Equal(1, items.Count);
 
 				yellow.MigrateHighlights(green);
 				Assert.Equal(2, green.HighlightCount);
@@ -225,13 +229,15 @@ namespace JalreRio.Bookshelf.Tests
 			d.SetData("value", MViewerPrefs.Instance.GetStringValue((string)d.GetData("key"), "missing"));
 			MAnnotation note = new MSingleBookCollection((string)d.GetData("key")).Annotations.Cast<MAnnotation>().Single();
 			d.SetData("note", note.Marker.Label + ": " + note.NoteText);
+			d.SetData("shelf", MBookshelfBrowse.Instance.SourceItems().Items.Cast<MNavTreeItem>().Single(i => i.IsBookshelfCategory).Items.Cast<MNavTreeItem>().Any(c => c.Title == (string)d.GetData("key")));
 		}
 
 		[Fact]
-		public void PreferencesAndNotesAreReadBackOnTheNextStart()
+		public void PreferencesNotesAndCollectionsAreReadBackOnTheNextStart()
 		{
 			string key = "Restart" + Guid.NewGuid().ToString("N"), book = Path.Combine(Path.GetTempPath(), key + ".vbk");
 			MViewerPrefs.Instance.SetValue(key, "kept value");
+			MBookshelfBrowse.Instance.SourceItems().AddCollection().RenameCollection(key);	// CollectionsViewModel.AddCollection with nothing selected
 			MViewerPrefs.Instance.Save();
 			File.WriteAllLines(book, new[] { "1|section|outline=1|title=Liver", "2|p|text=Bile emulsifies fats." });
 			var marker = new MMarker { Label = "Digestion" };
@@ -245,6 +251,7 @@ namespace JalreRio.Bookshelf.Tests
 				next.DoCallBack(ReadBackInNewDomain);
 				Assert.Equal("kept value", next.GetData("value"));
 				Assert.Equal("Digestion: exam", next.GetData("note"));
+				Assert.Equal(true, next.GetData("shelf"));
 			} finally {
 				AppDomain.Unload(next); view.Dispose(); marker.Delete(); File.Delete(book);
 			}

@@ -43,6 +43,20 @@ namespace JalreRio.Bookshelf.Tests
 		}
 
 		[Fact]
+		public void CategoryHiddenOnTheCollectionsPageIsLeftOutOfTheTree()
+		{
+			MNavTreeItem reference = MBookshelfBrowse.Instance.HidableSourceItems().Items.Cast<MNavTreeItem>().Single(i => i.IsReferenceCategory);
+			Func<bool> shown = () => MBookshelfBrowse.Instance.SourceItems().Items.Cast<MNavTreeItem>().Any(i => i.IsReferenceCategory);
+			MViewerPrefs.Instance.SetValue("collection_visibility." + reference.Title, 0);	// as CollectionPreferencesViewModel.Save writes it
+			try {
+				Assert.False(shown());
+			} finally {
+				MViewerPrefs.Instance.SetValue("collection_visibility." + reference.Title, 1);
+			}
+			Assert.True(shown());
+		}
+
+		[Fact]
 		public void BookListNarrowsToTitlesAndAuthorsMatchingTheSearchTerms()
 		{
 			MNavTreeItem shelf = MBookshelfBrowse.Instance.SourceItems().Items.Cast<MNavTreeItem>().Single(i => i.IsBookshelfCollection);

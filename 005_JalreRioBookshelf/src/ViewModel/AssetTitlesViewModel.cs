@@ -57,7 +57,7 @@ namespace JalreRio.Bookshelf.ViewModel
 			}
 		}
 
-		/// <summary>The chosen categories; they also filter the highlights shown in the details.</summary>
+		/// <summary>The chosen categories; those that are highlighters also filter the highlights shown in the details.</summary>
 		public ArrayList Filter { get { return fCategories; } }
 
 		public bool SearchIsSet { get { return fSearchTerms != null && !fSearchTerms.IsEmpty(); } }

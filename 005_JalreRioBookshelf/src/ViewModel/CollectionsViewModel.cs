@@ -46,6 +46,11 @@ namespace JalreRio.Bookshelf.ViewModel
 				eh => MAssetManager.Instance.LicenseCleared -= eh);
 			PreferencesObserver.Instance.CollectionVisibilityChanged += EventHandlerUtils.MakeWeak<EventArgs>(OnCollectionVisibilityChanged,
 				eh => PreferencesObserver.Instance.CollectionVisibilityChanged -= eh);
+			// A disc or drive put in or taken out adds or drops its category, as a visibility change does.
+			DeviceEvents.MediaInserted += EventHandlerUtils.MakeWeak<DeviceEventArgs>(OnCollectionVisibilityChanged, eh => DeviceEvents.MediaInserted -= eh);
+			DeviceEvents.MediaRemoved += EventHandlerUtils.MakeWeak<DeviceEventArgs>(OnCollectionVisibilityChanged, eh => DeviceEvents.MediaRemoved -= eh);
+			DeviceEvents.RemovableDiskAdded += EventHandlerUtils.MakeWeak<DeviceEventArgs>(OnCollectionVisibilityChanged, eh => DeviceEvents.RemovableDiskAdded -= eh);
+			DeviceEvents.RemovableDiskRemoved += EventHandlerUtils.MakeWeak<DeviceEventArgs>(OnCollectionVisibilityChanged, eh => DeviceEvents.RemovableDiskRemoved -= eh);
 			MAssetDownload.Instance.BusyChanged += EventHandlerUtils.MakeWeak<EventArgs>(OnDownloadSetBusy,
 				eh => MAssetDownload.Instance.BusyChanged -= eh);
 			CopyFileController.Instance.BusyChanged += EventHandlerUtils.MakeWeak<EventArgs>(OnCopyFileSetBusy,
