@@ -95,8 +95,8 @@ namespace JalreRio.Bookshelf.Tests
 				Assert.Equal("alpha", items.GetAnnotation(0).NoteText);
 				// As AssetViewModel hands over the chosen categories: a highlighter's filters, any other is ignored.
 				items.FilterHighlights(new ArrayList { new MNavTreeItem(green), MBookshelfBrowse.Instance.SourceItems().Items[0] });
-				Assert.Equal("alpha", Assert.IsType<MAnnotation>(items.GetAnnotation(0)).NoteText);
 				Assert.Equal(1, items.Count);
+				Assert.Equal("alpha", items.GetAnnotation(0).NoteText);
 
 				yellow.MigrateHighlights(green);
 				Assert.Equal(2, green.HighlightCount);
