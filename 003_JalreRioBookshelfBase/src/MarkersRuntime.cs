@@ -313,14 +313,23 @@ namespace JalreRio.Bookshelf.Base
 	public partial class MBookshelfBrowse
 	{
 		/// <summary>
-		/// The sources, with the drives' categories as they are now, less those hidden in the preferences (collection_visibility.&lt;title&gt; 0).
+		/// The sources, with the drives' categories as they are now, less those hidden in the preferences (collection_visibility.&lt;title&gt; 0),
+		/// and the highlighters between separators before the Bookshelf.
 		/// </summary>
 		public unsafe MNavTreeItem SourceItems()
 		{
 			NavNode root = new NavNode("root", string.Empty);
 			foreach (NavNode n in Module1.ListDrives().Children)
+			{
+				if (n.NodeKind == "bookshelf")
+				{
+					root.Children.Add(new NavNode("separator", string.Empty));
+					root.Children.AddRange(Module1.GroupedMarkers().Children);
+					root.Children.Add(new NavNode("separator", string.Empty));
+				}
 				if (MViewerPrefs.Instance.GetIntValue("collection_visibility." + n.Title, 1) == 1)
 					root.Children.Add(n);
+			}
 			return new MNavTreeItem(root.Share());
 		}
 
@@ -350,7 +359,7 @@ namespace JalreRio.Bookshelf.Base
 		/// The tree item of one highlighter.
 		/// </summary>
 		public unsafe MNavTreeItem(MMarker inMarker)
-			: this(new NavNode("marker", inMarker.Label, (int)NavTreeIcon.MarkerGroupIcon) { Marker = inMarker.MarkerID, Author = inMarker.Owner }.Share())
+			: this(Module1.MarkerNode(inMarker.MarkerID).Share())
 		{
 		}
 

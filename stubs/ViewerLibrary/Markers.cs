@@ -370,7 +370,7 @@ internal static unsafe partial class Module1
 
 	#region collections tree, book lists, autocomplete
 	static NavNode sRoot;
-	/// <summary>The bookshelf's sources: fixed categories (titled in the user interface's strings), the user's collections (kept in the preferences) and the highlighters.</summary>
+	/// <summary>The bookshelf's sources: fixed categories (titled in the user interface's strings) and the user's collections (kept in the preferences); the wrapper lists the highlighters beside them.</summary>
 	internal static NavNode SourceTree()
 	{
 		if (sRoot != null) return sRoot;
@@ -402,11 +402,22 @@ internal static unsafe partial class Module1
 		var shelf = SourceTree().Children.First(c => c.NodeKind == "bookshelf");
 		PrefsStore.Set("Collections", string.Join("\n", shelf.Children.Select(c => string.Join("\t", new[] { c.Title }.Concat(c.Children.SelectMany(b => new[] { b.URL, b.Title, b.Author }))))));
 	}
+	static readonly Dictionary<int, NavNode> sMarkerNodes = new Dictionary<int, NavNode>();
+	/// <summary>A highlighter's tree item: the same one, and so the same category, each time it is listed.</summary>
+	internal static NavNode MarkerNode(int h)
+	{
+		lock (sMarkerNodes)
+		{
+			if (!sMarkerNodes.TryGetValue(h, out var n)) sMarkerNodes[h] = n = new NavNode("marker", "", 40) { Marker = h };
+			n.Title = MS(h).Label; n.Author = MS(h).Owner;
+			return n;
+		}
+	}
 	/// <summary>The user's highlighters, then one group per owner of subscribed ones.</summary>
 	internal static NavNode GroupedMarkers()
 	{
 		var root = new NavNode("root", "");
-		NavNode Item(int h) => new NavNode("marker", MS(h).Label, 40) { Marker = h, Author = MS(h).Owner };
+		NavNode Item(int h) => MarkerNode(h);
 		foreach (int h in Markers().Where(h => MS(h).Type != ViewLib.MarkerType.SUBSCRIBED)) root.Add(Item(h));
 		foreach (var g in Markers().Where(h => MS(h).Type == ViewLib.MarkerType.SUBSCRIBED).GroupBy(h => MS(h).Owner))
 		{
@@ -417,7 +428,7 @@ internal static unsafe partial class Module1
 	}
 	/// <summary>
 	/// Books of the given categories (all when none): a collection's books (the Bookshelf's: all of them), the library's installed books, its references and dictionaries,
-	/// the books with highlights, the download queue and history; with search terms, those whose title or author, text or highlights hold them.
+	/// the books with highlights (or with those of a highlighter or a group of them), the download queue and history; with search terms, those whose title or author, text or highlights hold them.
 	/// </summary>
 	internal static List<NavNode> BookList(IEnumerable<int> categories, BookListManager* p)
 	{
@@ -429,6 +440,8 @@ internal static unsafe partial class Module1
 		if (Chosen("reference")) all = all.Concat(InstalledBooks().Where(b => MAssetManager.Instance.IsDictionaryOrReference(b.URL)));
 		if (Chosen("bookswithnotes")) all = all.Concat(HighlightIDs(n => true).Select(id => "vbk:" + Highlight(id).ISBN).Distinct().Select(BookNode));
 		if (Chosen("downloads")) all = all.Concat(AD(AssetDownloadQueue()).Queue.Concat(AD(AssetDownloadQueue()).History).Select(BookNode));
+		List<int> marked; lock (sMarkerNodes) marked = sMarkerNodes.Values.Where(m => cats.Contains(m.Category) || m.Parent != null && cats.Contains(m.Parent.Category)).Select(m => m.Marker).ToList();
+		if (marked.Count > 0) all = all.Concat(HighlightIDs(n => marked.Contains(n.Marker)).Select(id => "vbk:" + Highlight(id).ISBN).Distinct().Select(BookNode));
 		bool any = (s.Terms + s.Content + s.Note).Trim().Length > 0;
 		return all.GroupBy(b => b.URL, StringComparer.OrdinalIgnoreCase).Select(g => g.First()).Where(b => !any || Holds(s.Terms, () => b.Title + " " + b.Author) || Holds(s.Content, () => BookText(b.URL))
 			|| s.Note.Trim().Length > 0 && HighlightIDs(n => Same(n.ISBN, new MVSTILink(b.URL).ISBN) && Matches(n, s.Note)).Count > 0).ToList();

@@ -75,6 +75,8 @@ namespace JalreRio.Bookshelf.Tests
 				Assert.Equal("Cardiology/Hart,Waders/Wren,Word Book", Titles(tag, i => i.IsLibraryCollection));
 				Assert.Equal("Word Book", Titles(tag, i => i.IsReferenceCategory));
 				Assert.Equal("Cardiology/Hart", Titles(tag, i => i.IsBooksWithNotesCategory));
+				string marker = new MSingleBookCollection(tag + "heart").Annotations.Cast<MAnnotation>().First().Marker.ID;
+				Assert.Equal("Cardiology/Hart", Titles(tag, i => i.IsMarkerItem && i.Marker.ID == marker));
 				MAssetDownload.Instance.AddDownloadsFromXML("<library><asset url='vbk:" + tag + "queued'/></library>");
 				Assert.Equal(tag + "queued", Titles(tag, i => i.IsDownloadsCategory));
 			});
