@@ -13,8 +13,8 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
 		public static readonly DependencyProperty RegionGroupNameProperty = 
 			DependencyProperty.Register("RegionGroupName", typeof(string), typeof(RegionNavigationTriggerBehavior), new PropertyMetadata(string.Empty));
 		/// <summary>
-		/// The default List is a single instance shared by every behavior that does not set
-		/// Regions.
+		/// Each behavior sets its own List in its constructor, so markup can add items to
+		/// Regions without assigning a new list.
 		/// </summary>
 		public static readonly DependencyProperty RegionsProperty =
             DependencyProperty.Register("Regions", typeof(List<string>), typeof(RegionNavigationTriggerBehavior), new PropertyMetadata(new List<string>()));
@@ -30,7 +30,9 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
 		}
 
         #region Constructor
-		public RegionNavigationTriggerBehavior() : base() { }
+		public RegionNavigationTriggerBehavior() : base() {
+			SetValue(RegionsProperty, new List<string>());
+		}
 		#endregion Constructor
 
         #region Behavior
