@@ -362,8 +362,8 @@ namespace JalreRio.Controls
 
         private void OnTextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (IsEditable)
-                e.Handled = false;
+            if (!IsEditable)
+                e.Handled = true;
         }
 
         private void OnTextBoxLostFocus(object sender, RoutedEventArgs e)
