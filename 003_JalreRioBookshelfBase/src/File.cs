@@ -223,9 +223,9 @@ namespace JalreRio.Bookshelf.Base
 			int			width = Module1.GetDeviceCaps(ipHDC, 8) * 100 / pixelsPerInchX;
 			int			height = Module1.GetDeviceCaps(ipHDC, 10) * 100 / pixelsPerInchY;
 
-			// The third and fourth arguments are width plus offset and height plus offset, so the
-			// rectangle's size already includes the unprintable margin.
-			Rectangle	area = new Rectangle(offsetX, offsetY, width + offsetX, height + offsetY);
+			// The third and fourth arguments are the printable width and height, so the
+			// rectangle's size excludes the unprintable margin.
+			Rectangle	area = new Rectangle(offsetX, offsetY, width, height);
 
 			return area;
 		}
