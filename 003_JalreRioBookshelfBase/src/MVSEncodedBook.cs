@@ -102,7 +102,7 @@ namespace JalreRio.Bookshelf.Base
 		unsafe public bool AlwaysOpenAsQuickReference
 		{
 			// Returns false rather than dereferencing when no native book is attached.
-			get { return fInfo.HasRef() ? LormeFenRef()->fMetadata.PrefersQuickRef() : false; }
+			get { return (fInfo.HasRef() && LormeFenRef() != null) ? LormeFenRef()->fMetadata.PrefersQuickRef() : false; }
 		}
 
 		unsafe public SectionInfo GetSection(MVSTILink link)
