@@ -841,7 +841,7 @@ namespace JalreRio.Bookshelf.Base
             IP_ADAPTERINFO_STRUCTURE nextAdapter;
             int len;
             ArrayList adapterList = new ArrayList();
-            long structSize = Marshal.SizeOf(typeof(IP_ADAPTERINFO_STRUCTURE));
+            long structSize = 0;
             // A null buffer asks only for the needed size; 111 is the expected buffer-overflow
             // result that carries that size.
             int iRet = GetAdaptersInfo(new IntPtr(0), ref structSize);
