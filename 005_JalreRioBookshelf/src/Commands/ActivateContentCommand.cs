@@ -66,6 +66,8 @@ namespace JalreRio.Bookshelf.Commands {
 				bool? result = ViewManager.ShowSignIn(SignInVM);
 				if (result == true)
 					DoActivateContent();
+				else
+					fSignInVM = null;
 				}
 			}
 
@@ -81,6 +83,8 @@ namespace JalreRio.Bookshelf.Commands {
 				bool? result = ViewManager.ShowSignIn(SignInVM);
 				if (result == true)
 					DoActivateContent();
+				else
+					fSignInVM = null;
 				}
 			}
 
