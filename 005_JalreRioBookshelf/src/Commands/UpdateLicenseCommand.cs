@@ -149,6 +149,8 @@ namespace JalreRio.Bookshelf.Commands
                 bool? bResult = ViewManager.ShowSignIn(SignInVM);
 				if ( bResult == true )
 					CheckPickList();
+				else
+					fSignInVM = null;
 			}
 		}
 
@@ -169,6 +171,8 @@ namespace JalreRio.Bookshelf.Commands
                 bool? bResult = ViewManager.ShowSignIn(SignInVM);
 				if ( bResult == true )
 					CheckPickList();
+				else
+					fSignInVM = null;
 			}
 		}
 
