@@ -290,6 +290,7 @@ namespace JalreRio.Bookshelf
 					
 					fCopyFileQueue.Enqueue(cd);
 					fCopyFileMap.Add(cd.AssetURL, cd);
+					fCopyFileCompletedMap.Remove(cd.AssetURL);
 					fCopyFilePosition++;
 					fCount++;
 					
@@ -336,6 +337,7 @@ namespace JalreRio.Bookshelf
 
 				fCopyFileQueue.Enqueue(cd);
 				fCopyFileMap.Add(inAssetURL, cd);
+				fCopyFileCompletedMap.Remove(inAssetURL);
 				fCopyFilePosition++;
 				fCount++;
 				
@@ -488,7 +490,6 @@ namespace JalreRio.Bookshelf
 						return;
 					}
 				}				
-				else
 				{
 					if (fCopyFileMap.ContainsKey(inURL))
 					{
