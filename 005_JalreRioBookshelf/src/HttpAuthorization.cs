@@ -223,12 +223,17 @@ namespace JalreRio.Bookshelf
         private void ProcessChallenge()
         {
             Match m = REALM_REGEX.Match(ChallengeValue);
-            // On no match the previous kind and realm are kept, so a bare NTLM challenge leaves
-            // them as they were.
+            // On no match the first word is taken as the kind and the realm is cleared, so a bare
+            // NTLM challenge still reports its scheme.
             if (m.Success)
             {
                 fKind = m.Groups[1].ToString();
                 fRealm = m.Groups[2].ToString();
+            }
+            else
+            {
+                fKind = Regex.Match(ChallengeValue, @"^\s*(\S*)").Groups[1].Value;
+                fRealm = string.Empty;
             }
             
         }
