@@ -147,7 +147,7 @@ namespace JalreRio.Bookshelf
 				HttpServiceCall hsr;
 				lock (fLock)
 				{
-					hsr = fHttpSCMap[aServiceCall.HttpRequest.ID];
+					fHttpSCMap.TryGetValue(aServiceCall.HttpRequest.ID, out hsr);
 					// Only remove the entry if it still holds this call, so an earlier call with
 					// the same ID ending does not drop its replacement.
 					if (hsr != null && hsr.Equals(aServiceCall))
