@@ -103,7 +103,7 @@ namespace JalreRio.Bookshelf {
 					try {
 						// Appending keeps earlier bytes for a resumed download; bCanAppend false
 						// forces truncation after an ETag mismatch.
-						if (File.Exists(fReq.DownloadLocation) && bCanAppend != false) {
+						if (File.Exists(fReq.DownloadLocation) && bCanAppend != false && fReq.ETag.Length > 0) {
 							Trace.WriteLineIf(Constants.TSwitch.TraceVerbose, "Append to existing file: " + fReq.DownloadLocation, Constants.Verbose);
 							FileStream fs				= new FileStream(fReq.DownloadLocation, FileMode.Append, FileAccess.Write);
 							BufferedStream	bufStream	= new BufferedStream(fs, BUF_SIZE);
@@ -484,7 +484,7 @@ namespace JalreRio.Bookshelf {
 				catch (Exception we) {
 					// True means credentials were collected for a 401 or 407 challenge and the
 					// request is worth sending again.
-					if (AuthenticationChallenge(we)) {
+					if (i < MAX_RETRY - 1 && AuthenticationChallenge(we)) {
 						// retry
 						continue;
 					}
