@@ -87,6 +87,10 @@ namespace JalreRio.Bookshelf {
 			base.OnQueryPageSettings(e);
 #pragma warning restore 618
 			}
+		protected override void OnBeginPrint(System.Drawing.Printing.PrintEventArgs e) {
+			fCanceled = false;
+			base.OnBeginPrint(e);
+			}
 		private bool fCanceled;
 		}
 
