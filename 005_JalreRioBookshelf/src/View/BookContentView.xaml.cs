@@ -1260,7 +1260,7 @@ namespace JalreRio.Bookshelf.View
             {
                 fVM.IsContinuousView = fPictureBookHost.ContinuousView;
                 fVM.IsSinglePageView = fPictureBookHost.SinglePageView;
-                fVM.IsReadingView = fPictureBookHost.ReadingView;
+                fVM.IsFacingPagesView = fPictureBookHost.ReadingView;
             }
         }
 
