@@ -910,7 +910,8 @@ namespace JalreRio.Bookshelf
       if (window == null) {
         window = new NoteWindow(a);
       }
-      window.Owner = ActiveWindow;
+      Window active = ActiveWindow;
+      if (active != window) window.Owner = active;
       Show(window);
     }
     
