@@ -722,7 +722,7 @@ namespace JalreRio.Bookshelf.ViewModel
 					list.Add(new MenuItemViewModel(UIAssets.GetString("ExportAllHighlights"), ExportAllHighlightsCommand));
 
 					MAnnotation annotation = fItemsMgr.GetAnnotation(r);
-					if ( annotation != null )
+					if ( annotation != null && annotation.Marker != null )
 					{ 
 						list.Add(new MenuItemViewModel(String.Format(UIAssets.GetString("HideHighlighter"),annotation.Marker.Label), HideHighlighterCommand));
 					}
