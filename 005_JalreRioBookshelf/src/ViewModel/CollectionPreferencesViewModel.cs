@@ -232,9 +232,15 @@ namespace JalreRio.Bookshelf.ViewModel
                 PreferencesObserver.Instance.NotifyCollectionVisibilityChanged();
             }
 
-            // This throws if Load found no matching option, because the choice is still null.
-            fPrefs.DownloadHistoryMaxDays = DownloadHistoryChoice.GetValue();
-            fPrefs.MaxRecentlyViewed = RecentlyViewedChoice.GetValue();
+            // If Load found no matching option the choice is still null and the stored value is kept.
+            if (DownloadHistoryChoice != null)
+            {
+                fPrefs.DownloadHistoryMaxDays = DownloadHistoryChoice.GetValue();
+            }
+            if (RecentlyViewedChoice != null)
+            {
+                fPrefs.MaxRecentlyViewed = RecentlyViewedChoice.GetValue();
+            }
         }
 
         private bool SetCollectionsPref(string key, int val)
