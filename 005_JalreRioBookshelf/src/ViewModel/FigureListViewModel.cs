@@ -43,8 +43,8 @@ namespace JalreRio.Bookshelf.ViewModel
         
         /// <summary>
         /// This overload never creates a manager, so fMgr stays null: the list stays empty,
-        /// CurrentElementID returns -1, and LoadList and OnViewClosed skip the manager. Reading
-        /// ScopeList or setting CurrentScope would still dereference it.
+        /// CurrentElementID returns -1, LoadList and OnViewClosed skip the manager, and ScopeList
+        /// stays empty. Setting CurrentScope would still dereference it.
         /// </summary>
         public FigureListViewModel( MVBKPictureBook inBook ) : base()
         {
@@ -322,7 +322,7 @@ namespace JalreRio.Bookshelf.ViewModel
         {
             List<OptionViewModel<int>> lScopeList = new List<OptionViewModel<int>>();
 
-            SortedDictionary<int, string> lScopeTable = fMgr.GetScope();
+            SortedDictionary<int, string> lScopeTable = (fMgr != null) ? fMgr.GetScope() : new SortedDictionary<int, string>();
 
             foreach (int lScopeID in lScopeTable.Keys)
             {
