@@ -26,10 +26,9 @@ namespace JalreRio.Bookshelf.ViewModel
         }
 
         void OnNetworkAvailabilityChanged(object sender, System.Net.NetworkInformation.NetworkAvailabilityEventArgs e) {
-            // Reloads only while LandingUri is null or empty. A successful load sets a landing URL
-            // and stops further reloads, and about:blank set in the constructor also counts as
-            // non-empty.
-            if( string.IsNullOrEmpty(LandingUri) && SystemProfile.HasNetworkIP ) {
+            // Reloads only while LandingUri is null, empty or still the about:blank set in the
+            // constructor. A successful load sets a landing URL and stops further reloads.
+            if( (string.IsNullOrEmpty(LandingUri) || LandingUri == "about:blank") && SystemProfile.HasNetworkIP ) {
                 this.LoadWebLocations();
             }
         }
