@@ -59,9 +59,8 @@ namespace JalreRio.Bookshelf.ViewModel
 				fTitle = Brand.Instance.BrandName;
 			}
 			
-			// Unlike the null checks above, this requires a non-null figure; a null inFigure
-			// throws here.
-			HasCaption = fFigure.HasCaption();
+			// Like the checks above, a null inFigure is allowed and simply means no caption.
+			HasCaption = fFigure != null && fFigure.HasCaption();
 		}
 		
 		public MovieContentViewModel(MOFileRef inFileRef, string inTitle)
