@@ -231,7 +231,8 @@ namespace JalreRio.Bookshelf.ViewModel
         }
 
         /// <summary>
-        /// The setter runs no validation, so OrganizationMessage is set only from a server reply.
+        /// The setter runs no validation, so OrganizationMessage is set only from a server reply
+        /// and is cleared when the value changes.
         /// </summary>
         public string Organization
         {
@@ -246,6 +247,7 @@ namespace JalreRio.Bookshelf.ViewModel
                 if (value != null && !value.Equals(fOrganization))
                 {
                     fOrganization = value;
+                    OrganizationMessage = null;
                     NotifyPropertyChanged(fOrganizationChangedEventArgs);
                 }
             }
