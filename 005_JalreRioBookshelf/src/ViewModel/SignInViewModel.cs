@@ -200,8 +200,8 @@ namespace JalreRio.Bookshelf.ViewModel
 
          // Locals shadow the Email and Password properties; they are used only for the empty
          // checks.
-         string Email = this.Email.Trim();
-         string Password = this.Password.Trim();
+         string Email = (this.Email ?? string.Empty).Trim();
+         string Password = (this.Password ?? string.Empty).Trim();
 
          if (Email.Equals(string.Empty))
          {
