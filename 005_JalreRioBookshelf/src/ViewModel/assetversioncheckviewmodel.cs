@@ -266,6 +266,8 @@ namespace JalreRio.Bookshelf.ViewModel
 			{
 				string lTitle = MAssetManager.Instance.GetTitle(fAssetURL);
 				this.DisplayMessage = String.Format(UIAssets.GetString("VersionCheckNoInfo"), lTitle);
+				IsBusy = false;
+				OnVersionCheckComplete();
 			}
 		}
 
@@ -293,9 +295,9 @@ namespace JalreRio.Bookshelf.ViewModel
 				{
 					NotifyError(ex.Message);
 				}
+				//should continue as comparison to current file time is still possible even if the asset is not in the IC
+				OnVersionCheckComplete();
 			}
-			//should continue as comparison to current file time is still possible even if the asset is not in the IC
-			OnVersionCheckComplete();
 		}
 
 		/// <summary>
