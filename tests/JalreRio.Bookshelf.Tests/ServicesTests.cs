@@ -134,6 +134,23 @@ namespace JalreRio.Bookshelf.Tests
 			Assert.Equal(UIAssets.GetString("RegistrationValidationPassConfirm"), form.PasswordConfirmMessage);
 			form.Password = "";
 			Assert.False(form.PasswordIsValid);
+			// The server's message on the organization goes once the organization is changed, so the form can be sent again.
+			AccountTitlesTests.Run(form, "ProcessRegistrationResponse",
+				"<error-response><error-code>465</error-code><error><field>affiliate</field><message>Unknown organization</message></error></error-response>");
+			Assert.False(form.OrganizationIsValid);
+			form.Organization = "Clinic";
+			Assert.True(form.OrganizationIsValid);
+		}
+
+		[Fact]
+		public void ProxyChallengeWithoutARealmStillNamesItsScheme()
+		{
+			// J33: HttpServiceCall asks for proxy credentials only for a Basic, Digest, NTLM or Kerberos challenge.
+			var auth = new HttpAuthorization { ChallengeValue = "Basic realm=\"proxy\"" };
+			Assert.True(auth.IsBasic());
+			auth.ChallengeValue = "NTLM";
+			Assert.True(auth.IsNTLM());
+			Assert.Equal(string.Empty, auth.Realm);
 		}
 	}
 
@@ -170,7 +187,7 @@ namespace JalreRio.Bookshelf.Tests
 			return url;
 		}
 
-		static object Run(object viewModel, string method, params object[] args)
+		internal static object Run(object viewModel, string method, params object[] args)
 		{
 			return viewModel.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewModel, args);
 		}
