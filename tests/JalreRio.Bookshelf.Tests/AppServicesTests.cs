@@ -9,7 +9,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// The shell services App starts (issue 6). CrashReportService (J32) and HttpRequestService (J33) can't run
+	// The shell services App starts. CrashReportService and HttpRequestService can't run
 	// under Mono: ExitOnError and DoPostCrashReport use MessageBox/App, and HttpServiceCall's base takes
 	// Application.Current's dispatcher; they are followed through the code instead.
 	public class AppServicesTests

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// J36: the Base services of part 004, and the viewer library stand-in joined to the wrapper.
+	// The Base services of part 004 (brand, licence, system profile), and the viewer library stand-in joined to the wrapper.
 	public class BaseServicesTests
 	{
 		class FreshBrand : Brand { }

@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Tests
 	[CollectionDefinition("Bookshelf", DisableParallelization = true)]
 	public class BookshelfCollection { }
 
-	// J11, J13, J15, J17, J18. The view models of J11–J16 and J30 hold WPF types (tree item images, GridLength, page images)
+	// Browsing, search, downloads, notes backup and the activity list. The collections, title list and preference view models hold WPF types (tree item images, GridLength, page images)
 	// or start an AsyncTask (Application.Current) or the device watcher (a shown form), which Mono can't run.
 	[Collection("Bookshelf")]
 	public class BookshelfTests

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// J34: MVVM helpers of part 001.
+	// MVVM helpers of part 001.
 	public class MvvmTests
 	{
 		[Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// J19–J29 through the reading-side view models and commands that load under Mono, on Data/tiny.vbk.
+	// Reading a book through the reading-side view models and commands that load under Mono, on Data/tiny.vbk.
 	// The TOC, notes, figures, terms, index, quick lookup and book view models override or hold WPF types
 	// (ImageSource Icon, TreeItemViewModel.fImage), so Mono can't load them; see the report.
 	public class ReadingTests

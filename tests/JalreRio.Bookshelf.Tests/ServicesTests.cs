@@ -10,7 +10,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// J5–J10, J31–J33: the web service jobs against the local stand-in for the remote services.
+	// Sign-in, registration, licence, locations, version checks, note sharing and HTTP requests: the web service jobs against the local stand-in for the remote services.
 	// HttpServiceCall can't be built under Mono (its AsyncTask base takes Application.Current's dispatcher),
 	// so the view models that call it directly (sign-in, registration, pick lists, licence check, version
 	// checks) and HttpRequestService are followed through the code; what runs is tested here (below: the
@@ -71,7 +71,7 @@ namespace JalreRio.Bookshelf.Tests
 		public void SignInAnswersGiveTheLicenceAddressOnlyForTheRightPassword()
 		{
 			Register();
-			// J5: SignInViewModel takes an empty LicenseURL as failure, with the message and error code from Error.
+			// SignInViewModel takes an empty LicenseURL as failure, with the message and error code from Error.
 			WebGetLocations wrong = SignIn(Answer(DORREZOServices.AuthenticateHREF + LicenseService.Instance.GetCredentials(kEmail, "nope")));
 			Assert.Equal(string.Empty, wrong.LicenseURL);
 			Assert.Equal("466", wrong.Error.Data["error-code"]);
@@ -80,7 +80,7 @@ namespace JalreRio.Bookshelf.Tests
 			WebGetLocations right = SignIn(Answer(DORREZOServices.AuthenticateHREF + LicenseService.Instance.GetCredentials(kEmail, kPassword)));
 			Assert.Equal(fServer.BaseURL + "license", right.LicenseURL);
 			Assert.Equal(kEmail, fServer.SignedInEmail);
-			// J9: without credentials, the addresses LocationsViewModel applies to DORREZOServices and Brand.
+			// Without credentials, the addresses LocationsViewModel applies to DORREZOServices and Brand.
 			WebGetLocations open = SignIn(Answer(DORREZOServices.LocationsHREF));
 			Assert.Equal(string.Empty, open.LicenseURL);
 			Assert.Equal(fServer.CrashURL, open.CrashURL);
@@ -124,7 +124,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void RegistrationFormChecksThePasswordConfirmationAgainstThePassword()
 		{
-			// J6: the form's own rules, before anything is posted to the register service.
+			// The registration form's own rules, before anything is posted to the register service.
 			var form = new RegistrationViewModel { Password = "secret", PasswordConfirm = "secrets" };
 			Assert.False(form.PasswordConfirmIsValid);
 			Assert.Equal(UIAssets.GetString("RegistrationValidationPassMismatch"), form.PasswordConfirmMessage);
@@ -145,7 +145,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void ProxyChallengeWithoutARealmStillNamesItsScheme()
 		{
-			// J33: HttpServiceCall asks for proxy credentials only for a Basic, Digest, NTLM or Kerberos challenge.
+			// HttpServiceCall asks for proxy credentials only for a Basic, Digest, NTLM or Kerberos challenge.
 			var auth = new HttpAuthorization { ChallengeValue = "Basic realm=\"proxy\"" };
 			Assert.True(auth.IsBasic());
 			auth.ChallengeValue = "NTLM";
@@ -154,7 +154,7 @@ namespace JalreRio.Bookshelf.Tests
 		}
 	}
 
-	// J6, J7: the register and pick-list answers handed to the view models' own answer handling, which the
+	// The register and pick-list answers handed to the view models' own answer handling, which the
 	// success handlers of their HttpServiceCall (not buildable under Mono) call. Alone, after the parallel tests:
 	// it saves the credentials and queues downloads.
 	[Collection("Bookshelf")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// J15, J19–J22, J25–J27, J7, J33: books, book views, printing, downloads and the licence update
+	// Books, book views, printing, downloads and the licence update
 	// through the Base wrapper and the viewer library stand-in (Data/tiny.* is a book in its format).
 	public class WrapperBooksTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace JalreRio.Bookshelf.Tests
 {
-	// Issue 4: highlighters, sharing, collections, search and preferences through the Base wrappers.
+	// Highlighters, sharing, collections, search and preferences through the Base wrappers.
 	public class WrapperMarkersTests
 	{
 		static MMarker Find(string id) { return MMarker.GetMarkers().Cast<MMarker>().FirstOrDefault(m => m.ID == id); }
@@ -297,7 +297,7 @@ namespace JalreRio.Bookshelf.Tests
 		}
 	}
 
-	// J31: note sharing with the notes service of the services stand-in; each request the engine hands over is carried out.
+	// Note sharing with the notes service of the services stand-in; each request the engine hands over is carried out.
 	public class NoteSharingTests : IDisposable
 	{
 		readonly ServiceStandIn fServer = new ServiceStandIn();
