@@ -98,14 +98,13 @@ namespace JalreRio.Mvvm {
 		/// <param name="propertyExpression"></param>
 		/// <returns></returns>
 		public static PropertyChangedEventArgs CreateArgs<T>(System.Linq.Expressions.Expression<Func<T, object>> propertyExpression) {
-			var lambda = (System.Linq.Expressions.LambdaExpression)propertyExpression;
 			System.Linq.Expressions.MemberExpression memberExpression;
 			// With the object return type, a value-type property arrives wrapped in a Convert
 			// node; that node is unwrapped to reach the member access.
-			if (lambda.Body is System.Linq.Expressions.UnaryExpression) {
-				var unaryExpression = (System.Linq.Expressions.UnaryExpression)lambda.Body;
+			if (propertyExpression.Body is System.Linq.Expressions.UnaryExpression) {
+				var unaryExpression = (System.Linq.Expressions.UnaryExpression)propertyExpression.Body;
 				memberExpression = (System.Linq.Expressions.MemberExpression)unaryExpression.Operand;
-			} else memberExpression = (System.Linq.Expressions.MemberExpression)lambda.Body;
+			} else memberExpression = (System.Linq.Expressions.MemberExpression)propertyExpression.Body;
 			System.Reflection.PropertyInfo info = memberExpression.Member as System.Reflection.PropertyInfo;
 			return new PropertyChangedEventArgs(info.Name);
 		}

@@ -32,18 +32,18 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
             if (AssociatedObject.Dispatcher.CheckAccess())
                 return AssociatedObject.IsKeyboardFocusWithin;
             else {
-                return (bool)AssociatedObject.Dispatcher.Invoke((Func<bool>)(() => {
+                return AssociatedObject.Dispatcher.Invoke(() => {
                     return AssociatedObject.IsKeyboardFocusWithin;
-                }));
+                });
             }
 		}
 		public bool IsVisible() {
             if (AssociatedObject.Dispatcher.CheckAccess())
                 return AssociatedObject.IsVisible;
             else {
-                return (bool)AssociatedObject.Dispatcher.Invoke((Func<bool>)(() => {
+                return AssociatedObject.Dispatcher.Invoke(() => {
                     return AssociatedObject.IsVisible;
-                }));
+                });
             }
 		}
 

@@ -89,7 +89,7 @@ namespace JalreRio.Controls.Data
             else if (targetType.Equals(typeof(float)))
                 return (float)output;
             else if (targetType.Equals(typeof(double)))
-                return (double)output;
+                return output;
             else if (targetType.Equals(typeof(decimal)))
                 return (decimal)output;
             else
