@@ -121,12 +121,12 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
 		private static void OnColumnWidthChanged(object sender, PropertyChangedEventArgs e) {
 			GridViewColumn col = sender as GridViewColumn;
 			if (e.PropertyName == "ActualWidth") {	
-				double min = GetMaxColumnWidth(col);
-				double max = GetMinColumnWidth(col);
-				if (!double.IsNaN(min) && col.ActualWidth > min)
-					SetColumnWidth(col, min);
-				else if (!double.IsNaN(max) && col.ActualWidth < max)
+				double max = GetMaxColumnWidth(col);
+				double min = GetMinColumnWidth(col);
+				if (!double.IsNaN(max) && col.ActualWidth > max)
 					SetColumnWidth(col, max);
+				else if (!double.IsNaN(min) && col.ActualWidth < min)
+					SetColumnWidth(col, min);
 
 				// After clamping, the other columns are re-spread only when this column's list has
 				// SpringColumnWidths on.
@@ -151,7 +151,7 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
 			if (border != null) {
 				var scroll = border.Child as ScrollViewer;
 				if (scroll != null && scroll.ComputedVerticalScrollBarVisibility == Visibility.Visible) {
-					System.Windows.Controls.Primitives.ScrollBar vs = GetHorizontalScroll(scroll);
+					System.Windows.Controls.Primitives.ScrollBar vs = GetVerticalScrollBar(scroll);
 					if (vs != null)
 						width -= Math.Max(vs.Width, vs.ActualWidth);
 					else
@@ -165,7 +165,7 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
 		/// Depth-first search of the visual tree that returns the first ScrollBar with Vertical
 		/// orientation, or null.
 		/// </summary>
-		private static System.Windows.Controls.Primitives.ScrollBar GetHorizontalScroll(object obj) {
+		private static System.Windows.Controls.Primitives.ScrollBar GetVerticalScrollBar(object obj) {
 			DependencyObject depObj = obj as DependencyObject;
 			if (depObj == null)
 				return null;
@@ -175,7 +175,7 @@ namespace JalreRio.Mvvm.AttachedBehaviors {
 			int childCount = VisualTreeHelper.GetChildrenCount(depObj);
 			for (int i = 0; i < childCount; i++) {
 				DependencyObject o = VisualTreeHelper.GetChild(depObj, i);
-				s = GetHorizontalScroll(o);
+				s = GetVerticalScrollBar(o);
 				if (s != null && s.Orientation == System.Windows.Controls.Orientation.Vertical)
 					return s;
 			}
