@@ -54,7 +54,7 @@ namespace JalreRio.Controls
             // The last argument is true, so this also runs for clicks the inner text box already
             // marked handled. It is registered for MouseDownEvent, so it fires for any button, not
             // only the left one.
-            EventManager.RegisterClassHandler(typeof(DomainUpDown), Mouse.MouseDownEvent, new MouseButtonEventHandler(OnMouseLeftButtonDown), true);
+            EventManager.RegisterClassHandler(typeof(DomainUpDown), Mouse.MouseDownEvent, new MouseButtonEventHandler(OnMouseButtonDown), true);
 
             // Points the default style key at this type so the theme style for DomainUpDown is
             // applied.
@@ -296,7 +296,7 @@ namespace JalreRio.Controls
             return new DomainUpDownAutomationPeer(this);
         }
 
-        private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private static void OnMouseButtonDown(object sender, MouseButtonEventArgs e)
         {
             DomainUpDown control = (DomainUpDown)sender;
 
