@@ -719,7 +719,7 @@ namespace JalreRio.Bookshelf
       // create a new imageWindow for this url.
       ImageWindow     window = null;
       
-      // OGD-279: Command-click (Shift key) forces a new window to be created.
+      // Command-click (Shift key) forces a new window to be created.
       if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0)
       {
         foreach (Window w in Application.Current.Windows) 
@@ -747,7 +747,7 @@ namespace JalreRio.Bookshelf
     {
       ImageWindow     window = null;
 
-      // OGD-279: Command-click (Shift key) forces a new window to be created.
+      // Command-click (Shift key) forces a new window to be created.
       if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0)
       {
         foreach (Window w in Application.Current.Windows) 
