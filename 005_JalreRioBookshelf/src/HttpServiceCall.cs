@@ -563,7 +563,7 @@ namespace JalreRio.Bookshelf {
 			BinaryReader		reader				= new BinaryReader(stream2);
 
 			DateTime now							= DateTime.Now;
-			long millisecondCount					= 0;
+			long nextReportTicks					= 0;
 			
 			int read								= 1;
 			int pos									= start;
@@ -582,9 +582,9 @@ namespace JalreRio.Bookshelf {
 					DateTime now2					= DateTime.Now;
 					// Ticks are 100 ns, so each step of 2000000 is 0.2 s. The first chunk always
 					// reports, and later ones report about five times a second at most.
-					long ms							= (now2.Ticks - now.Ticks);
-					if (ms > millisecondCount) {
-						millisecondCount			+= 2000000;
+					long elapsedTicks				= (now2.Ticks - now.Ticks);
+					if (elapsedTicks > nextReportTicks) {
+						nextReportTicks				+= 2000000;
 						if (length > 0) {
 							ReportProgress(pos, length + start);	
 						}
@@ -630,7 +630,7 @@ namespace JalreRio.Bookshelf {
 			}
 			
 			DateTime now							= DateTime.Now;
-			long millisecondCount					= 0;
+			long nextReportTicks					= 0;
 			
 			int read								= 1;
 			int pos									= start;
@@ -646,9 +646,9 @@ namespace JalreRio.Bookshelf {
 					pos								+= read;
 					outString.Append(buffer, 0, read);
 					DateTime now2					= DateTime.Now;
-					long ms							= (now2.Ticks - now.Ticks);
-					if (ms > millisecondCount) {
-						millisecondCount			+= 2000000;
+					long elapsedTicks				= (now2.Ticks - now.Ticks);
+					if (elapsedTicks > nextReportTicks) {
+						nextReportTicks				+= 2000000;
 						if (length > 0) {
 							ReportProgress(pos, length + start);	
 						}
