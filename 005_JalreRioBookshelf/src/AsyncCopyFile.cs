@@ -58,24 +58,24 @@ namespace JalreRio.Bookshelf
 				// before copying anything...i.e. make sure we have an os + disk space
 				if (fsize > 0)
 				{
-					// Despite its name, ok becomes true only when free space is below the file
+					// insufficientSpace becomes true only when free space is below the file
 					// size, and that refuses the copy. If the free-space query fails, the copy
 					// goes ahead.
-					bool ok = false;
+					bool insufficientSpace = false;
 					try
 					{
 						FileInfo target = new FileInfo(this.fCD.DestFile);
 						DISKINFO di = Win32Func.GetDiskFreeSpace(target.DirectoryName);
 						if (di.ulFreeBytesAvailable < (ulong)fsize)
 						{
-							ok = true;
+							insufficientSpace = true;
 						}
 					}
 					catch (Exception)
 					{
 					}
 
-					if (ok)
+					if (insufficientSpace)
 					{
 						throw new Exception(UIAssets.GetString("InsufficientSpaceOnDrive"));
 					}
@@ -102,12 +102,12 @@ namespace JalreRio.Bookshelf
 				long lastelapsed = 0;
 				// Seeded at 1 so the loop runs once. It ends when Read returns 0.
 				int chunksize = 1;
-				int chunkcount = 0;
+				int bytesCopied = 0;
 
-				byte[] barry = new byte[AsyncCopyFile.BUF_SIZE];
+				byte[] buffer = new byte[AsyncCopyFile.BUF_SIZE];
 				while (chunksize > 0)
 				{
-					chunksize = br.Read(barry, 0, AsyncCopyFile.BUF_SIZE);
+					chunksize = br.Read(buffer, 0, AsyncCopyFile.BUF_SIZE);
 					// Check for cancel
 					if (fCanceled)
 					{
@@ -120,8 +120,8 @@ namespace JalreRio.Bookshelf
 
 					if (chunksize > 0)
 					{
-						chunkcount += chunksize;
-						bw.Write(barry, 0, chunksize);
+						bytesCopied += chunksize;
+						bw.Write(buffer, 0, chunksize);
 
 						DateTime current = DateTime.Now;
 						long elapsed = current.Ticks - lastupdate.Ticks;
@@ -133,11 +133,11 @@ namespace JalreRio.Bookshelf
 							lastelapsed += 2000000; // 1en+7 = 1 sec, update every 200 ms
 							if (fsize > 0)
 							{
-								this.ReportProgress(fsize, chunkcount);
+								this.ReportProgress(fsize, bytesCopied);
 							}
 							else
 							{
-								this.ReportProgress(-1, chunkcount);
+								this.ReportProgress(-1, bytesCopied);
 							}
 						}
 					}
@@ -146,11 +146,11 @@ namespace JalreRio.Bookshelf
 				// last one was skipped.
 				if (fsize > 0)
 				{
-					this.ReportProgress(fsize, chunkcount);
+					this.ReportProgress(fsize, bytesCopied);
 				}
 				else
 				{
-					this.ReportProgress(-1, chunkcount);
+					this.ReportProgress(-1, bytesCopied);
 				}
 
 				br.Close();
@@ -180,12 +180,12 @@ namespace JalreRio.Bookshelf
 			BufferedStream bs = null;
 			BinaryWriter bw = null;
 
-			string s = this.fCD.DestFile;
+			string destFile = this.fCD.DestFile;
 			
 			// remove any possible pre-existing outfile
-			if (File.Exists(s))  {
+			if (File.Exists(destFile))  {
     			// Any existing destination is deleted before writing.
-    			File.Delete(s);
+    			File.Delete(destFile);
 			}
 
 			FileInfo fi = new FileInfo(this.fCD.DestFile);
@@ -194,7 +194,7 @@ namespace JalreRio.Bookshelf
 				fi.Directory.Create();
 			}
 			
-			bs = new BufferedStream(File.Create(s), 3072);
+			bs = new BufferedStream(File.Create(destFile), 3072);
 			bw = new BinaryWriter(bs);
 
 			return bw;
