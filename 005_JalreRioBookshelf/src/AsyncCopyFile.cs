@@ -12,8 +12,8 @@ namespace JalreRio.Bookshelf
 	public class AsyncCopyFile : AsyncTask
 	{
 		/// <summary>
-		/// Also the read buffer of the source FileStream. GetWriter uses the same 3072 bytes as a
-		/// literal.
+		/// Also the read buffer of the source FileStream and the write buffer that GetWriter
+		/// creates.
 		/// </summary>
 		public static readonly int BUF_SIZE = 1024 * 3; // 3k
 		private CopyData fCD;
@@ -194,7 +194,7 @@ namespace JalreRio.Bookshelf
 				fi.Directory.Create();
 			}
 			
-			bs = new BufferedStream(File.Create(destFile), 3072);
+			bs = new BufferedStream(File.Create(destFile), BUF_SIZE);
 			bw = new BinaryWriter(bs);
 
 			return bw;
