@@ -511,10 +511,10 @@ namespace JalreRio.Bookshelf
                 nvc.Add("Description", description);
                 nvc.Add("Extra", report);
 
-                WebClient cast = new WebClient();
-                cast.Headers.Add("User-Agent", HttpServiceCall.USER_AGENT);
+                WebClient client = new WebClient();
+                client.Headers.Add("User-Agent", HttpServiceCall.USER_AGENT);
 
-                byte[] responsebytes = cast.UploadValues(Base.Brand.Instance.CrashHREF, "POST", nvc);
+                byte[] responsebytes = client.UploadValues(Base.Brand.Instance.CrashHREF, "POST", nvc);
 
                 string response = Encoding.UTF8.GetString(responsebytes);
                 Trace.WriteLineIf(Base.Constants.TSwitch.TraceInfo, "Upload crash report response:\n" + response, Base.Constants.Info);
