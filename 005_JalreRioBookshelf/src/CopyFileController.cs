@@ -819,9 +819,9 @@ namespace JalreRio.Bookshelf
 
 				// Any queued item from the removed drive cancels everything, not just the items
 				// from that drive.
-				foreach (CopyData srcFile in fCopyFileQueue)
+				foreach (CopyData queued in fCopyFileQueue)
 				{
-					if (srcFile.SrcFile.StartsWith(dea.Drive))
+					if (queued.SrcFile.StartsWith(dea.Drive))
 					{
 						cancelAll = true;
 					}
