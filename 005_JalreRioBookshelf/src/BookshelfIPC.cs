@@ -43,20 +43,14 @@ namespace JalreRio.Bookshelf
                 fHost.AddServiceEndpoint(typeof(IProcessStartupArgs), new NetNamedPipeBinding(), fEndPointAddress);
 
                 fHost.Open();
-                bool traceInfo = JalreRio.Bookshelf.Base.Constants.TSwitch.TraceInfo;
-                string msg = "IPC Initialized";
-                string category = Constants.Info;
-                System.Diagnostics.Trace.WriteLineIf(traceInfo, msg, category);
+                System.Diagnostics.Trace.WriteLineIf(JalreRio.Bookshelf.Base.Constants.TSwitch.TraceInfo, "IPC Initialized", Constants.Info);
                 return;
             }
             catch (Exception e)
             {
                 // Any failure to open leaves fHost null, so Dispose has nothing to close.
                 fHost = null;
-                bool traceError = JalreRio.Bookshelf.Base.Constants.TSwitch.TraceError;
-                string msg = e.ToString() + "\n" + e.StackTrace;
-                string category = Constants.Exceptions;
-                System.Diagnostics.Trace.WriteLineIf(traceError, msg, category);
+                System.Diagnostics.Trace.WriteLineIf(JalreRio.Bookshelf.Base.Constants.TSwitch.TraceError, e.ToString() + "\n" + e.StackTrace, Constants.Exceptions);
                 return;
             }
         }
