@@ -26,7 +26,7 @@ namespace JalreRio.Bookshelf
                 return;
             }
 
-            double c = max - min, o = c;
+            double c = max - min;
             // Grey (max equals min) has no hue. Returning here also avoids dividing by zero
             // chroma.
             if ((s = c) > 0)
@@ -42,15 +42,15 @@ namespace JalreRio.Bookshelf
 
             if (r == max)
             {
-                h = (g - b) / o;
+                h = (g - b) / c;
             }
             else if (g == max)
             {
-                h = 2.0 + (b - r) / o;
+                h = 2.0 + (b - r) / c;
             }
             else
             {
-                h = 4.0 + (r - g) / o;
+                h = 4.0 + (r - g) / c;
             }
             h /= 6.0;
             // If red is largest and blue exceeds green, h is negative. Adding 1 wraps it into
