@@ -277,10 +277,10 @@ namespace JalreRio.Bookshelf.Base
                     try
                     {
                         RegistryKey _regOSInfo = Registry.LocalMachine.OpenSubKey(OSVersionKey);
-                        string ProductID = ((string)_regOSInfo.GetValue("ProductName")).Trim();
+                        string productName = ((string)_regOSInfo.GetValue("ProductName")).Trim();
                         _regOSInfo.Close();
 
-                        fOperatingSystemProductName = ProductID.Trim();
+                        fOperatingSystemProductName = productName.Trim();
                     }
                     catch (System.Exception)
                     {
