@@ -466,7 +466,7 @@ namespace JalreRio.Bookshelf.Base
 
                         StringBuilder sb = new StringBuilder();
                         // Bytes to megabytes, e.g. 2147483648 bytes gives "2048.000 MB".
-                        Double TotalPhysicalMemory = (Double)fMemoryInfo.dwTotalPhys / (1024.00 * 1024.00);
+                        Double TotalPhysicalMemory = fMemoryInfo.dwTotalPhys / (1024.00 * 1024.00);
                         sb.Append(String.Format("{0:#.000}", TotalPhysicalMemory));
                         sb.Append(" MB");
                         fTotalPhysicalMemory = sb.ToString();

@@ -851,7 +851,7 @@ namespace JalreRio.Bookshelf
 			if(fMax > 0)
 			{
 				// Progress is a fraction, not a percentage. Example: pos 50 of max 200 gives 0.25.
-				fProgress = ((double)fPos / (double)fMax);
+				fProgress = ((double)fPos / fMax);
 			}
 			else
 			{

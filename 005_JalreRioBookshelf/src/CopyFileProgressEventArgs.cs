@@ -39,7 +39,7 @@ namespace JalreRio.Bookshelf
           return 0.0f;
         }
         else {
-          return ((float)fPos / (float)fMax);
+          return ((float)fPos / fMax);
         }
       }
     }
