@@ -1401,8 +1401,8 @@ namespace JalreRio.Bookshelf
       Trace.WriteLine("=========> OpenFile - " + filename);
       if (File.Exists(filename))
       {
-        MOFileRef   inFile = new MOFileRef(filename);
-        OpenFile(inFile, String.Empty);
+        MOFileRef   fileRef = new MOFileRef(filename);
+        OpenFile(fileRef, String.Empty);
       }
       else {
         MessageBox.Show(UIAssets.GetString("OpenFileErrorMessage"),
@@ -1513,10 +1513,10 @@ namespace JalreRio.Bookshelf
       try {
         MRecentlyViewed.Instance.AddRecentItem(href);
         
-        string ref2 = href.ToLower();
-        if (ref2.EndsWith(".jpg") || 
-            ref2.EndsWith(".png") || 
-            ref2.EndsWith(".gif")) 
+        string lowerHref = href.ToLower();
+        if (lowerHref.EndsWith(".jpg") || 
+            lowerHref.EndsWith(".png") || 
+            lowerHref.EndsWith(".gif")) 
         {
           ShowImageWindow(href, true);
         } 
