@@ -277,10 +277,10 @@ namespace JalreRio.Bookshelf.Base
                     try
                     {
                         RegistryKey _regOSInfo = Registry.LocalMachine.OpenSubKey(OSVersionKey);
-                        string ProductID = ((string)_regOSInfo.GetValue("ProductName")).Trim();
+                        string productName = ((string)_regOSInfo.GetValue("ProductName")).Trim();
                         _regOSInfo.Close();
 
-                        fOperatingSystemProductName = ProductID.Trim();
+                        fOperatingSystemProductName = productName.Trim();
                     }
                     catch (System.Exception)
                     {
@@ -466,7 +466,7 @@ namespace JalreRio.Bookshelf.Base
 
                         StringBuilder sb = new StringBuilder();
                         // Bytes to megabytes, e.g. 2147483648 bytes gives "2048.000 MB".
-                        Double TotalPhysicalMemory = (Double)fMemoryInfo.dwTotalPhys / (1024.00 * 1024.00);
+                        Double TotalPhysicalMemory = fMemoryInfo.dwTotalPhys / (1024.00 * 1024.00);
                         sb.Append(String.Format("{0:#.000}", TotalPhysicalMemory));
                         sb.Append(" MB");
                         fTotalPhysicalMemory = sb.ToString();

@@ -819,9 +819,9 @@ namespace JalreRio.Bookshelf
 
 				// Any queued item from the removed drive cancels everything, not just the items
 				// from that drive.
-				foreach (CopyData srcFile in fCopyFileQueue)
+				foreach (CopyData queued in fCopyFileQueue)
 				{
-					if (srcFile.SrcFile.StartsWith(dea.Drive))
+					if (queued.SrcFile.StartsWith(dea.Drive))
 					{
 						cancelAll = true;
 					}
@@ -851,7 +851,7 @@ namespace JalreRio.Bookshelf
 			if(fMax > 0)
 			{
 				// Progress is a fraction, not a percentage. Example: pos 50 of max 200 gives 0.25.
-				fProgress = ((double)fPos / (double)fMax);
+				fProgress = ((double)fPos / fMax);
 			}
 			else
 			{
