@@ -1658,7 +1658,7 @@ namespace JalreRio.Bookshelf.View
 
             // The current column width is the default when nothing was saved, so a first open
             // keeps the XAML width of 255.
-            fCurrentValue = new GridLength( (double)fStateInfo.GetIntValue( "Split1", (int)fNavColumn.Width.Value ) );
+            fCurrentValue = new GridLength( fStateInfo.GetIntValue( "Split1", (int)fNavColumn.Width.Value ) );
 
             if (ShowNavigation)
             {

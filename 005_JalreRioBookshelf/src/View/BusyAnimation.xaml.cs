@@ -26,7 +26,7 @@ namespace JalreRio.Bookshelf.View
 
 		private static void IsBusyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 		{
-			var ba = (BusyAnimation)(sender as BusyAnimation);
+			var ba = sender as BusyAnimation;
 			ba.RefreshAnimation();
 		}
 

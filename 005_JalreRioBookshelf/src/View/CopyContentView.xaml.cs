@@ -54,7 +54,7 @@ namespace JalreRio.Bookshelf.View
             // Here "cancel" means the browser keeps the navigation. A null URI, the custom file
             // itself and about:blank load in place, so the initial content can show.
             bool cancel = false;
-            if (e.Uri == (Uri)null)
+            if (e.Uri == null)
             {
                 cancel = true;
             }

@@ -57,8 +57,8 @@ namespace JalreRio.Bookshelf.View
       SearchEventTimeDelayProperty    = DependencyProperty.Register("SearchEventTimeDelay",    typeof(Duration),                  typeof(SearchTextBox), new FrameworkPropertyMetadata( new Duration( new TimeSpan(0, 0, 0, 0, 500) ), OnSearchEventTimeDelayChanged) );
       SearchHistoryProperty           = DependencyProperty.Register("SearchHistory",           typeof(List<string>),              typeof(SearchTextBox), new FrameworkPropertyMetadata( new List<string>()) );
       SuggestionsProperty             = DependencyProperty.Register("Suggestions",             typeof(ObservableCollection<string>), typeof(SearchTextBox), new FrameworkPropertyMetadata( new ObservableCollection<string>(), OnSuggestionsValueChanged) );
-      AdvancedSearchCommandProperty   = DependencyProperty.Register("AdvancedSearchCommand",   typeof(ICommand),                  typeof(SearchTextBox), new FrameworkPropertyMetadata((PropertyChangedCallback)null) );
-      ClearSearchHistoryCommandProperty = DependencyProperty.Register("ClearSearchHistoryCommand", typeof(ICommand),                typeof(SearchTextBox), new FrameworkPropertyMetadata((PropertyChangedCallback)null) );
+      AdvancedSearchCommandProperty   = DependencyProperty.Register("AdvancedSearchCommand",   typeof(ICommand),                  typeof(SearchTextBox), new FrameworkPropertyMetadata(null) );
+      ClearSearchHistoryCommandProperty = DependencyProperty.Register("ClearSearchHistoryCommand", typeof(ICommand),                typeof(SearchTextBox), new FrameworkPropertyMetadata(null) );
       SearchEvent                     = EventManager.RegisterRoutedEvent("Search",             RoutingStrategy.Bubble,            typeof(RoutedEventHandler), typeof(SearchTextBox));
 
       DefaultStyleKeyProperty.OverrideMetadata(typeof(SearchTextBox), new FrameworkPropertyMetadata(typeof(SearchTextBox)));

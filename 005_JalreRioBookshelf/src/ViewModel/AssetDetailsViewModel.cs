@@ -25,8 +25,8 @@ namespace JalreRio.Bookshelf.ViewModel
 			Summary = UIAssets.GetString("NoBookSelected");
 			// The handlers are wrapped weakly so the process-wide MarkersObserver singleton does
 			// not keep this view model alive; the lambda is how the wrapper unsubscribes itself.
-			MarkersObserver.Instance.MarkerChanged += EventHandlerUtils.MakeWeak<MarkerEventArgs>(OnHighlighterUpdate, eh => MarkersObserver.Instance.MarkerChanged -= (EventHandler<MarkerEventArgs>)eh);
-			MarkersObserver.Instance.MarkerRemoved += EventHandlerUtils.MakeWeak<MarkerEventArgs>(OnHighlighterUpdate, eh => MarkersObserver.Instance.MarkerRemoved -= (EventHandler<MarkerEventArgs>)eh);
+			MarkersObserver.Instance.MarkerChanged += EventHandlerUtils.MakeWeak<MarkerEventArgs>(OnHighlighterUpdate, eh => MarkersObserver.Instance.MarkerChanged -= eh);
+			MarkersObserver.Instance.MarkerRemoved += EventHandlerUtils.MakeWeak<MarkerEventArgs>(OnHighlighterUpdate, eh => MarkersObserver.Instance.MarkerRemoved -= eh);
 		}
 
 		#region -=Properties=-

@@ -416,9 +416,9 @@ namespace JalreRio.Bookshelf.ViewModel
 		static PropertyChangedEventArgs ActionCommandChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => x.ActionCommand);
 		static PropertyChangedEventArgs HasActionChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => x.HasAction); 
 		static PropertyChangedEventArgs ActionTextChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => x.ActionText);
-		static PropertyChangedEventArgs IsBusyChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => (Object)x.IsBusy);
-		static PropertyChangedEventArgs ProgressIndeterminateChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => (Object)x.ProgressIndeterminate);
-		static PropertyChangedEventArgs ProgressValueChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => (Object)x.ProgressValue);
+		static PropertyChangedEventArgs IsBusyChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => x.IsBusy);
+		static PropertyChangedEventArgs ProgressIndeterminateChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => x.ProgressIndeterminate);
+		static PropertyChangedEventArgs ProgressValueChangedEventArgs = ObservableHelper.CreateArgs<CopyInfoViewModel>(x => x.ProgressValue);
 
 		protected override void OnViewClosed()
 		{
