@@ -1612,12 +1612,12 @@ namespace JalreRio.Bookshelf.View
             if (fDashBookHost != null)
             {
                 fStateInfo.SetValue( "savedpagelayout", fDashBookHost.PageConfig );
-                MDashBookmark inBM = fDashBookHost.MakeBookmark();
+                MDashBookmark bookmark = fDashBookHost.MakeBookmark();
                 // Only bookmarks valid for reopening the book are stored. The previous stored
                 // position is kept otherwise.
-                if (inBM != null && inBM.IsValidBookBookmark())
+                if (bookmark != null && bookmark.IsValidBookBookmark())
                 {
-                    fStateInfo.SetValue( "Bookmark", inBM );
+                    fStateInfo.SetValue( "Bookmark", bookmark );
                 }
             }
 
@@ -1640,10 +1640,10 @@ namespace JalreRio.Bookshelf.View
                 }
 
                 fStateInfo.SetValue( "savedpagelayout", view );
-                MPDFLocation inLoc = fPictureBookHost.GetCurrentLocation();
-                if (inLoc != null && !inLoc.IsEmpty())
+                MPDFLocation location = fPictureBookHost.GetCurrentLocation();
+                if (location != null && !location.IsEmpty())
                 {
-                    fStateInfo.SetValue( "Bookmark", inLoc );
+                    fStateInfo.SetValue( "Bookmark", location );
                 }
             }
 
@@ -1818,11 +1818,11 @@ namespace JalreRio.Bookshelf.View
                 if (fDashBookHost != null)
                 {
                     SectionInfo si = fVM.LormeFen.GetSection( inLink );
-                    SectionInfo inPlatformSi = new SectionInfo();
+                    SectionInfo unresolved = new SectionInfo();
 
                     // A section equal to a fresh SectionInfo means the link did not resolve, so
                     // nothing is shown.
-                    if (!inPlatformSi.Equals( si ))
+                    if (!unresolved.Equals( si ))
                     {
                         ShowSection( si );
                     }

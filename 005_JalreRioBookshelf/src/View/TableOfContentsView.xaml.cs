@@ -34,18 +34,18 @@ namespace JalreRio.Bookshelf.View
 			// mouse-move handling.
 			try{
 				// further checks
-				LormeFenTOCItemViewModel eVB = this.fDragDropMgr.ItemToDrag as LormeFenTOCItemViewModel;
+				LormeFenTOCItemViewModel lormeFenItem = this.fDragDropMgr.ItemToDrag as LormeFenTOCItemViewModel;
 				// Each type is tested on its own, so an item matching none of them starts no drag.
-				if (eVB != null)  {
-					OnTOCPerformDragForLormeFen(eVB);
+				if (lormeFenItem != null)  {
+					OnTOCPerformDragForLormeFen(lormeFenItem);
 				}
-				PictureBookTOCItemViewModel ePB = this.fDragDropMgr.ItemToDrag as PictureBookTOCItemViewModel;
-				if (ePB != null)  {
-					OnTOCPerformDragForPictureBook(ePB);
+				PictureBookTOCItemViewModel pictureBookItem = this.fDragDropMgr.ItemToDrag as PictureBookTOCItemViewModel;
+				if (pictureBookItem != null)  {
+					OnTOCPerformDragForPictureBook(pictureBookItem);
 				}
-				TableOfContentsSearchItemViewModel eSI = this.fDragDropMgr.ItemToDrag as TableOfContentsSearchItemViewModel;
-				if (eSI != null)  {
-					OnTOCPerformDragForSearchItem(eSI);
+				TableOfContentsSearchItemViewModel searchItem = this.fDragDropMgr.ItemToDrag as TableOfContentsSearchItemViewModel;
+				if (searchItem != null)  {
+					OnTOCPerformDragForSearchItem(searchItem);
 				}
 			}catch(Exception exc)  {
 				Trace.WriteLineIf(Constants.TSwitch.TraceError, exc.ToString() +"\n"+ exc.StackTrace, Constants.Exceptions);

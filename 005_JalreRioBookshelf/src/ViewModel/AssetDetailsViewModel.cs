@@ -223,7 +223,7 @@ namespace JalreRio.Bookshelf.ViewModel
 		/// Same save, reset, reload, restore sequence as OnHighlighterUpdate, for add and remove
 		/// events raised by the current manager.
 		/// </summary>
-		private void OnHighlightAddRemove(object sender, HighlightEventArgs mea)
+		private void OnHighlightAddRemove(object sender, HighlightEventArgs hea)
 		{
 			if (fItemsMgr != null)
 			{
@@ -238,7 +238,7 @@ namespace JalreRio.Bookshelf.ViewModel
 		/// Kept apart from the add and remove handler, though it does the same work, so the
 		/// HighlightChanged subscription can be removed on its own in ClearBookItemsManager.
 		/// </summary>
-		private void OnHighlightChanged(object sender, HighlightEventArgs mea)
+		private void OnHighlightChanged(object sender, HighlightEventArgs hea)
 		{
 			if (fItemsMgr != null)
 			{

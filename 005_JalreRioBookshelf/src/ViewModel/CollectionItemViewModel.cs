@@ -82,10 +82,10 @@ namespace JalreRio.Bookshelf.ViewModel
                     }
                 }
             }
-            catch( Exception jx )
+            catch( Exception ex )
             {
                 // Errors are only traced, so the child list may be left partly filled.
-                System.Diagnostics.Trace.WriteLine( "LoadChildren error: " + jx.ToString() );
+                System.Diagnostics.Trace.WriteLine( "LoadChildren error: " + ex.ToString() );
             }
         }
 

@@ -762,9 +762,9 @@ namespace JalreRio.Bookshelf.ViewModel
 
 		public void AddFileToGroup(NavTreeItemViewModel vm, string inFileName)
 		{
-			var ref1 = new MOFileRef(inFileName);
+			var fileRef = new MOFileRef(inFileName);
 			var url = "file:///" + inFileName;
-			var title = ref1.FileNameNoExtension;
+			var title = fileRef.FileNameNoExtension;
 
 			if (vm.Data.IsBookshelfCollection)
 			{

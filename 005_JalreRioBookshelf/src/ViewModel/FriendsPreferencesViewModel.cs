@@ -222,10 +222,10 @@ namespace JalreRio.Bookshelf.ViewModel
 			// Cleared first because both Load and WebServiceReady rebuild the list, and entries
 			// would otherwise repeat.
 			Friends.Clear();
-			System.Collections.ArrayList fFriendsList = MMarkerDatabase.Instance.GetFriends();
+			System.Collections.ArrayList friendsList = MMarkerDatabase.Instance.GetFriends();
 			// Each ArrayList element is cast to MFriend; any other element type throws
 			// InvalidCastException.
-			foreach (MFriend mFriend in fFriendsList)
+			foreach (MFriend mFriend in friendsList)
 				Friends.Add(new FriendItemViewModel(mFriend.Name, mFriend.Email, mFriend.HasValidAccount));
 		}
 	}

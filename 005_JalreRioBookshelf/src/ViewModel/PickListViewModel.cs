@@ -127,8 +127,8 @@ namespace JalreRio.Bookshelf.ViewModel {
 
 
                 //posting to the server
-                String inItemsChecked = CreatePostData();
-                Trace.WriteLineIf(Constants.TSwitch.TraceVerbose, "Submit pick list with the following data:\n\n" + inItemsChecked, Constants.Verbose);
+                String itemsChecked = CreatePostData();
+                Trace.WriteLineIf(Constants.TSwitch.TraceVerbose, "Submit pick list with the following data:\n\n" + itemsChecked, Constants.Verbose);
 
                 // The post uses the same address as the load; only the post body set below tells
                 // the two requests apart.
@@ -139,7 +139,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                 // has finished.
                 fWebPost.AsyncTaskEnd += new EventHandler(OnSubmitPickListDone);
                 fWebPost.AsyncTaskCanceled += new EventHandler(OnSubmitPickListCanceled);
-                fWebPost.HttpRequest.SetPostData( inItemsChecked );
+                fWebPost.HttpRequest.SetPostData( itemsChecked );
                 fWebPost.Exec();
             }
         }
@@ -393,7 +393,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                             XmlElement pickListItemEl = (XmlElement)pickListItemEls[j];
                             String id = pickListItemEl.GetAttribute("id");
                             String name = pickListItemEl.GetAttribute("name");
-                            String inDefaultSelected = pickListItemEl.GetAttribute("default");
+                            String defaultSelected = pickListItemEl.GetAttribute("default");
 
                             // The group's child count, not an attribute, sets the control type:
                             // two or more items become radio options and one item becomes a check
@@ -404,7 +404,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                                 bool selected = false;
                                 // Only the exact lowercase value "yes" preselects an item; a
                                 // missing attribute reads as empty and leaves it unselected.
-                                if (inDefaultSelected != null && inDefaultSelected.Equals("yes"))
+                                if (defaultSelected != null && defaultSelected.Equals("yes"))
                                 {
                                     selected = true;
                                 }
@@ -413,7 +413,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                             else
                             {
                                 bool selected = false;
-                                if (inDefaultSelected != null && inDefaultSelected.Equals("yes"))
+                                if (defaultSelected != null && defaultSelected.Equals("yes"))
                                 {
                                     selected = true;
                                 }//make it a check box
