@@ -223,8 +223,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                 // before any load has completed.
                 if (fPickListGroups == null)
                 {
-                    List<PickListGroupViewModel> inPickListGroups = new List<PickListGroupViewModel>();
-                    fPickListGroups = new ReadOnlyCollection<PickListGroupViewModel>(inPickListGroups);
+                    fPickListGroups = new ReadOnlyCollection<PickListGroupViewModel>(new List<PickListGroupViewModel>());
                 }
                 return fPickListGroups;
             }
