@@ -1,39 +1,44 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Automation.Peers;
-
-using JalreRio.Bookshelf.ViewModel;
-
 namespace JalreRio.Bookshelf.View
-{
-    /// <summary>
-    /// The peer reports the view as a Pane named "SyncingPreferencesView". It is excluded from the
-    /// content and control views, while its children remain visible.
-    /// </summary>
-    public class SyncingPreferencesViewAutomationPeer : FrameworkElementAutomationPeer
-    {
-        public SyncingPreferencesViewAutomationPeer(SyncingPreferencesView control) : base(control)
-        {
-        }
+   {
+   using System.Runtime.CompilerServices;
+   using System.Windows;
+   using System.Windows.Automation.Peers;
+   using System.Windows.Controls;
 
-        protected override string GetClassNameCore()
-        {
-            return "SyncingPreferencesView";
-        }
+   /// <summary>
+   ///     Interaction logic for SyncingPreferencesView.xaml
+   /// </summary>
+   public partial class SyncingPreferencesView : UserControl
+      {
+      #region Constructors and Destructors
 
-        protected override AutomationControlType GetAutomationControlTypeCore()
-        {
-            return AutomationControlType.Pane;
-        }
+      /// <summary>
+      ///     Initializes a new instance of the <see cref="SyncingPreferencesView" /> class.
+      /// </summary>
+      public SyncingPreferencesView()
+         {
+         // Must run first: it loads the layout from the markup, so no named child exists before
+         // it.
+         this.InitializeComponent();
+         }
 
-        protected override bool IsContentElementCore()
-        {
-            return false;
-        }
+      #endregion
 
-        protected override bool IsControlElementCore()
-        {
-            return false;
-        }
-    }
-}
+      #region Public Methods
+
+      /// <summary>
+      ///     The on create automation peer.
+      /// </summary>
+      /// <returns>
+      ///     The <see cref="AutomationPeer" />.
+      /// </returns>
+      protected override AutomationPeer OnCreateAutomationPeer()
+         {
+         // Returns a custom peer so accessibility tools see this view as its own element; without
+         // the override WPF would supply the default UserControl peer.
+         return new SyncingPreferencesViewAutomationPeer(this);
+         }
+
+      #endregion
+      }
+   }
