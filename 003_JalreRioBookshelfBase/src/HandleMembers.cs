@@ -80,7 +80,7 @@ namespace JalreRio.Bookshelf.Base
 		public unsafe void Reset(int ptr) { Reset((ToolTip_Info*)ptr); }
 	}
 
-	internal partial class SearchResultsHandle2
+	internal partial class PictureBookSearchResultsHandle
 	{
 		private void FreeNative() { Reset(); }
 		public unsafe void Reset(int ptr) { Reset((VBKPictureBook.SearchResults*)ptr); }

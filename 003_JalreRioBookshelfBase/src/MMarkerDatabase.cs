@@ -484,7 +484,7 @@ namespace JalreRio.Bookshelf.Base
 	{
 		internal unsafe MPictureBookSearchResults(JalreRioNative.VBKPictureBook.SearchResults* inResults)
 		{
-			fResults = new SearchResultsHandle2(inResults);
+			fResults = new PictureBookSearchResultsHandle(inResults);
 		}
 
 		unsafe void ReleaseResults()
@@ -494,10 +494,10 @@ namespace JalreRio.Bookshelf.Base
 		
 		unsafe public int CountResults()
 		{
-			SearchResultsHandle2 results = fResults;
+			PictureBookSearchResultsHandle results = fResults;
 			// An empty handle counts as 0 results. The native count is narrowed to int by the
 			// cast.
-			return results.HasRef() ? (int)Module1.hdi((std.NativeHitList*)SearchResultsHandle2.op_MemberSelection(results)) : 0;
+			return results.HasRef() ? (int)Module1.hdi((std.NativeHitList*)PictureBookSearchResultsHandle.op_MemberSelection(results)) : 0;
 		}
 		
 		/// <summary>
@@ -530,6 +530,6 @@ namespace JalreRio.Bookshelf.Base
 			GC.SuppressFinalize(this);
 		}
 
-		readonly SearchResultsHandle2 fResults;
+		readonly PictureBookSearchResultsHandle fResults;
 	}
 }

@@ -4,13 +4,13 @@ using System.Runtime.InteropServices;
 using dorrezo;
 namespace JalreRio.Bookshelf.Base
 {
-	internal partial class SearchResultsHandle2 : IDisposable
+	internal partial class PictureBookSearchResultsHandle : IDisposable
 	{
 		#region Constructors
         //
         // Taking ownership constructor
         //
-        public unsafe SearchResultsHandle2(VBKPictureBook.SearchResults* ptr)
+        public unsafe PictureBookSearchResultsHandle(VBKPictureBook.SearchResults* ptr)
         {
             // Takes ownership; the results are destroyed via DeletingDestructor when replaced
             // through Reset.
@@ -30,7 +30,7 @@ namespace JalreRio.Bookshelf.Base
         /// <summary>
         /// Get the base C++ object pointer
         /// </summary>
-        public static unsafe VBKPictureBook.SearchResults* op_MemberSelection(SearchResultsHandle2 inst)
+        public static unsafe VBKPictureBook.SearchResults* op_MemberSelection(PictureBookSearchResultsHandle inst)
         {
             VBKPictureBook.SearchResults* readyPtr = inst.fPtr;
             if (readyPtr == null)
