@@ -8,11 +8,11 @@ namespace JalreRio.Bookshelf.Base
 		private unsafe DashLormeFen_Info* fPtr;
 
         /// <summary>
-        /// Disposal is delegated to jgd.
+        /// Disposal is delegated to FreePointer.
         /// </summary>
         private void Destroy()
         {
-			jgd();
+			FreePointer();
 		}
 
 
@@ -58,10 +58,10 @@ namespace JalreRio.Bookshelf.Base
         {
             if (disposing)
             {
-                jgd();
+                FreePointer();
             }
             else
-                jgd();
+                FreePointer();
         }
 
 

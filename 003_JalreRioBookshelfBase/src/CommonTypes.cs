@@ -306,7 +306,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void Destroy()
 		{
-			this.jpd();
+			this.FreePointer();
 		}
 
 		[SpecialName]
@@ -385,11 +385,11 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (!disposing)
 			{
-				this.jpd();
+				this.FreePointer();
 			}
 			else
 			{
-				this.jpd();
+				this.FreePointer();
 			}
 		}
 

@@ -7,7 +7,7 @@ namespace JalreRio.Bookshelf.Base
 {
 	internal partial class BookInfoHandle
 	{
-		private void jgd() { Reset(); }
+		private void FreePointer() { Reset(); }
 		public unsafe DashLormeFen_Info* Get() { return fPtr; }
 	}
 
@@ -88,36 +88,36 @@ namespace JalreRio.Bookshelf.Base
 
 	internal partial class FileInfoHandle
 	{
-		private void jpd() { Reset(); }
+		private void FreePointer() { Reset(); }
 		public unsafe void Reset(int ptr) { Reset((VBKFileInfo*)ptr); }
 	}
 
 	internal partial class NativeSharedPtr
 	{
-		private void jar() { Reset(); }
+		private void FreePointer() { Reset(); }
 		public unsafe void Reset(int ptr) { Reset((boost.NativeSharedPointer*)ptr); }
 	}
 
 	internal partial class NativeWeakPtr
 	{
-		private void jau() { Reset(); }
+		private void FreePointer() { Reset(); }
 		public unsafe void Reset(int ptr) { Reset((boost.NativeWeakPointer*)ptr); }
 	}
 
 	internal partial class NativeLocation
 	{
-		private void jax() { Reset(); }
+		private void FreePointer() { Reset(); }
 		public unsafe void Reset(int ptr) { Reset((dorrezo.OPDFLocation*)ptr); }
 	}
 
 	internal partial class NativeResource
 	{
-		private void jba() { Reset(); }
+		private void FreePointer() { Reset(); }
 	}
 
 	internal partial class NativePdfView
 	{
-		private void jbd() { Reset(); }
+		private void FreePointer() { Reset(); }
 
 		public unsafe void Reset(dorrezo.PDFView* ptr)
 		{
@@ -133,7 +133,7 @@ namespace JalreRio.Bookshelf.Base
 
 	internal partial class VstiLinkHandle
 	{
-		private void jga() { Reset(); }
+		private void FreePointer() { Reset(); }
 
 		public unsafe void Reset(VSTILink* ptr)
 		{

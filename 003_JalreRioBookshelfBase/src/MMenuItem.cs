@@ -21,7 +21,7 @@ namespace JalreRio.Bookshelf.Base
 				Module1.ExecuteMenuItem(fWeak.Get());
 		}
 
-		private void leave()
+		private void Cleanup()
 		{
 			fWeak.Reset(0);
 		}
@@ -33,7 +33,7 @@ namespace JalreRio.Bookshelf.Base
 				// fWeak is disposed in finally, so a throwing reset still releases it.
 				try
 				{
-					leave();
+					Cleanup();
 				}
 				finally
 				{

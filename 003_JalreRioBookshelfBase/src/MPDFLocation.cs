@@ -6,7 +6,7 @@ namespace JalreRio.Bookshelf.Base
 	{
 		private readonly NativeLocation fLoc;
 
-		private void leave()
+		private void Cleanup()
 		{
 			fLoc.Reset(0);
 		}
@@ -96,7 +96,7 @@ namespace JalreRio.Bookshelf.Base
 			{
 				try
 				{
-					leave();
+					Cleanup();
 				}
 				finally
 				{

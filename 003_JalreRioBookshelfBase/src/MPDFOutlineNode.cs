@@ -9,7 +9,7 @@ namespace JalreRio.Bookshelf.Base
 		private List<MPDFOutlineNode> fChildren;
 		private string fBaseURL;
 
-		private void leave()
+		private void Cleanup()
 		{
 			fChildren.Clear();
 			fNode.Reset();
@@ -45,7 +45,7 @@ namespace JalreRio.Bookshelf.Base
 			{
 				try
 				{
-					leave();
+					Cleanup();
 				}
 				finally
 				{

@@ -93,7 +93,7 @@ namespace JalreRio.Bookshelf.Base
 			return outError.Length == 0;
 		}
 
-		private void leave()
+		private void Cleanup()
 		{
 			fPtr.Reset(0);
 		}
@@ -175,7 +175,7 @@ namespace JalreRio.Bookshelf.Base
 				// fPtr is disposed in finally, so it is released even if resetting throws.
 				try
 				{
-					leave();
+					Cleanup();
 				}
 				finally
 				{

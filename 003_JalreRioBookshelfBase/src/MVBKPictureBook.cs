@@ -84,7 +84,7 @@ namespace JalreRio.Bookshelf.Base
 			{
 				try
 				{
-					leave();
+					Cleanup();
 				}
 				finally
 				{

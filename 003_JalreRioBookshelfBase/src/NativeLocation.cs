@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jax();
+			FreePointer();
 		}
 
 
@@ -36,11 +36,11 @@ namespace JalreRio.Bookshelf.Base
 
 			if (s)
 			{
-				jax();
+				FreePointer();
 			}
 			else
 			{
-				jax();
+				FreePointer();
 			}
 		}
 

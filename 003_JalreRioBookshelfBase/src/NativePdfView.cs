@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jbd();
+			FreePointer();
 		}
 
 
@@ -33,11 +33,11 @@ namespace JalreRio.Bookshelf.Base
 
 			if (s)
 			{
-				jbd();
+				FreePointer();
 			}
 			else
 			{
-				jbd();
+				FreePointer();
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jba();
+			FreePointer();
 		}
 
 
@@ -33,11 +33,11 @@ namespace JalreRio.Bookshelf.Base
 
 			if (s)
 			{
-				jba();
+				FreePointer();
 			}
 			else
 			{
-				jba();
+				FreePointer();
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jar();
+			FreePointer();
 		}
 
 
@@ -37,11 +37,11 @@ namespace JalreRio.Bookshelf.Base
 
 			if (s)
 			{
-				jar();
+				FreePointer();
 			}
 			else
 			{
-				jar();
+				FreePointer();
 			}
 		}
 

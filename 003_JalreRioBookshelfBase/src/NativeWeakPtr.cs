@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jau();
+			FreePointer();
 		}
 
 
@@ -33,11 +33,11 @@ namespace JalreRio.Bookshelf.Base
 
 			if (s)
 			{
-				jau();
+				FreePointer();
 			}
 			else
 			{
-				jau();
+				FreePointer();
 			}
 		}
 

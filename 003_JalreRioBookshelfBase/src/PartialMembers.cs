@@ -208,7 +208,7 @@ namespace JalreRio.Bookshelf.Base
 			fBook = new SharedPtrHandle(Module1.OpenPictureBook(file != null ? file.FullPath : inURL));
 		}
 
-		private void leave()
+		private void Cleanup()
 		{
 			fBook.Reset();
 		}

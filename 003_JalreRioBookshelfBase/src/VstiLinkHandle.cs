@@ -8,11 +8,11 @@ namespace JalreRio.Bookshelf.Base
 		private unsafe VSTILink* fPtr;
 
         /// <summary>
-        /// Disposal is delegated to jga.
+        /// Disposal is delegated to FreePointer.
         /// </summary>
         private void Destroy()
         {
-			jga();
+			FreePointer();
 		}
 
         /// <summary>
@@ -33,10 +33,10 @@ namespace JalreRio.Bookshelf.Base
             // disposal is explicit or comes from finalization.
             if (disposing)
             {
-                jga();
+                FreePointer();
             }
             else
-                jga();
+                FreePointer();
         }
 
 
