@@ -74,74 +74,74 @@ namespace JalreRio.Bookshelf.Base
 		unsafe public bool SyncingOn
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.hyk(Module1.ian(Module1.iac())); }
+			get { return Module1.SyncingOn(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance())); }
 			[param: MarshalAs(UnmanagedType.U1)]
-			set { Module1.hyj(Module1.ian(Module1.iac()), value); }
+			set { Module1.SetSyncingOn(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance()), value); }
 		}
 		
 		unsafe public bool FriendsCanModify 
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.hym(Module1.ian(Module1.iac())); }
+			get { return Module1.FriendsCanModify(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance())); }
 			[param: MarshalAs(UnmanagedType.U1)]
-			set { Module1.hyl(Module1.ian(Module1.iac()), value); }
+			set { Module1.SetFriendsCanModify(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance()), value); }
 		}
 		
 		unsafe public bool ShowSyncingPrompt 
 		{	
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.hyo(Module1.ian(Module1.iac())); }
+			get { return Module1.ShowSyncingPrompt(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance())); }
 			[param: MarshalAs(UnmanagedType.U1)]
-			set { Module1.hyn(Module1.ian(Module1.iac()), value); }
+			set { Module1.SetShowSyncingPrompt(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance()), value); }
 		}
 		
 		unsafe public int  BestTaskInterval 
 		{ 
 			// The native value is scaled by 1000, so a native 30 gives 30000.
-			get { return Module1.iam(Module1.iac()) * 1000; }
+			get { return Module1.BestTaskInterval(Module1.MarkersDatabaseInstance()) * 1000; }
 		}
 		
 		unsafe public void  RequestDiscussedBooks()
 		{
-			Module1.hyz(fMdb);
+			Module1.RequestDiscussedBooks(fMdb);
 		}
 		
 		unsafe public void  InitSharingTasks()
 		{
-			Module1.hza(fMdb);
+			Module1.InitSharingTasks(fMdb);
 		}
 
 		unsafe public void  RunSharingTasks()
 		{
-			Module1.hzb(fMdb);
+			Module1.RunSharingTasks(fMdb);
 		}
 
 		unsafe public void Quit() 
 		{
-			Module1.hzd(fMdb);
+			Module1.QuitSharingTasks(fMdb);
 		}
 		
 		unsafe public void  SyncFriends()
 		{
-			Module1.ial(Module1.iac());
+			Module1.SyncFriends(Module1.MarkersDatabaseInstance());
 		}
 		
 		[return: MarshalAs(UnmanagedType.U1)]
 		unsafe public bool CheckForSubscriptions()
 		{
-			return Module1.hzc(fMdb);
+			return Module1.CheckForSubscriptions(fMdb);
 		}
 		
 		unsafe public bool  Busy 
 		{ 
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.iad(Module1.iac()); }
+			get { return Module1.MarkersDatabaseBusy(Module1.MarkersDatabaseInstance()); }
 		}
 		
 		unsafe public bool ShowWarning
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.iag(Module1.iac()); }
+			get { return Module1.ShowSharingWarning(Module1.MarkersDatabaseInstance()); }
 		}
 		
 		/// <summary>

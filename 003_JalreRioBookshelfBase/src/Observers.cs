@@ -81,7 +81,7 @@ namespace JalreRio.Bookshelf.Base
 	{
 		private unsafe MMarkerDatabase()
 		{
-			fMdb = Module1.iac();
+			fMdb = Module1.MarkersDatabaseInstance();
 			fObserver = new EventObserverHandle(this);
 		}
 

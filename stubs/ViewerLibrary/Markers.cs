@@ -237,8 +237,8 @@ internal static unsafe partial class Module1
 	static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 	static int sJobs;
 	/// <summary>A sharing job starts (Busy, WebServiceStarted) and ends in WebServiceReady, or WebServiceFailed with the error.</summary>
-	static void Begin() { Db(iac()).Busy = ++sJobs > 0; EventObserver.Post(1060, null); }
-	static void End(string error) { Db(iac()).Busy = --sJobs > 0; if (error == null) EventObserver.Post(1061, null); else PostTexts(1063, error); }
+	static void Begin() { Db(MarkersDatabaseInstance()).Busy = ++sJobs > 0; EventObserver.Post(1060, null); }
+	static void End(string error) { Db(MarkersDatabaseInstance()).Busy = --sJobs > 0; if (error == null) EventObserver.Post(1061, null); else PostTexts(1063, error); }
 	/// <summary>
 	/// A request to the notes service (the locations' notes address, else the one under the service base) with the
 	/// signed-in account's credentials; answer gets the parsed answer, or null and the error of a failed request or error-response.

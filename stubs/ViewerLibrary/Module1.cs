@@ -35,35 +35,35 @@ internal static unsafe partial class Module1
 	static MarkersDatabase* sMdb;
 	static SharingPrefs* sSharing;
 	static MarkerStore.Db Db(MarkersDatabase* d) => NativeHeap.Of<MarkerStore.Db>(d);
-	internal static MarkersDatabase* iac() => sMdb != null ? sMdb : (sMdb = NativeHeap.New<MarkersDatabase>(new MarkerStore.Db()));
-	internal static SharingPrefs* ian(MarkersDatabase* d) => sSharing != null ? sSharing : (sSharing = NativeHeap.New<SharingPrefs>("Sharing"));
-	internal static bool hyk(SharingPrefs* p) => PrefsStore.GetBool("SyncingOn", false);
+	internal static MarkersDatabase* MarkersDatabaseInstance() => sMdb != null ? sMdb : (sMdb = NativeHeap.New<MarkersDatabase>(new MarkerStore.Db()));
+	internal static SharingPrefs* SharingPrefsOf(MarkersDatabase* d) => sSharing != null ? sSharing : (sSharing = NativeHeap.New<SharingPrefs>("Sharing"));
+	internal static bool SyncingOn(SharingPrefs* p) => PrefsStore.GetBool("SyncingOn", false);
 	/// <summary>A change of the syncing setting asks the app for a run of the sharing tasks, which applies it.</summary>
-	internal static void hyj(SharingPrefs* p, bool v) { if (hyk(p) == v) return; PrefsStore.SetBool("SyncingOn", v); EventObserver.Post(1062, null); }
-	internal static bool hym(SharingPrefs* p) => PrefsStore.GetBool("FriendsCanModify", false);
-	internal static void hyl(SharingPrefs* p, bool v) => PrefsStore.SetBool("FriendsCanModify", v);
-	internal static bool hyo(SharingPrefs* p) => PrefsStore.GetBool("ShowSyncingPrompt", true);
-	internal static void hyn(SharingPrefs* p, bool v) => PrefsStore.SetBool("ShowSyncingPrompt", v);
+	internal static void SetSyncingOn(SharingPrefs* p, bool v) { if (SyncingOn(p) == v) return; PrefsStore.SetBool("SyncingOn", v); EventObserver.Post(1062, null); }
+	internal static bool FriendsCanModify(SharingPrefs* p) => PrefsStore.GetBool("FriendsCanModify", false);
+	internal static void SetFriendsCanModify(SharingPrefs* p, bool v) => PrefsStore.SetBool("FriendsCanModify", v);
+	internal static bool ShowSyncingPrompt(SharingPrefs* p) => PrefsStore.GetBool("ShowSyncingPrompt", true);
+	internal static void SetShowSyncingPrompt(SharingPrefs* p, bool v) => PrefsStore.SetBool("ShowSyncingPrompt", v);
 	/// <summary>Seconds between sharing task runs: short while syncing is on, long otherwise.</summary>
-	internal static int iam(MarkersDatabase* d) => hyk(ian(d)) ? 300 : 3600;
-	internal static void hyz(MarkersDatabase* d) => Db(d).DiscussedRequested = true;
-	internal static void hza(MarkersDatabase* d) { var s = Db(d); s.TasksReady = true; s.Quit = false; EventObserver.Post(1061, null); }
+	internal static int BestTaskInterval(MarkersDatabase* d) => SyncingOn(SharingPrefsOf(d)) ? 300 : 3600;
+	internal static void RequestDiscussedBooks(MarkersDatabase* d) => Db(d).DiscussedRequested = true;
+	internal static void InitSharingTasks(MarkersDatabase* d) { var s = Db(d); s.TasksReady = true; s.Quit = false; EventObserver.Post(1061, null); }
 	/// <summary>A run of the sharing tasks: with syncing on, every subscribed highlighter is brought up to date at the notes service.</summary>
-	internal static void hzb(MarkersDatabase* d)
+	internal static void RunSharingTasks(MarkersDatabase* d)
 	{
 		var s = Db(d); if (!s.TasksReady || s.Quit) return;
 		s.LastRun = DateTime.Now;
-		if (hyk(ian(d))) { SyncMarker(0, e => Activity("Note sharing", e == null ? "Success" : "Failed", e ?? "")); return; }
+		if (SyncingOn(SharingPrefsOf(d))) { SyncMarker(0, e => Activity("Note sharing", e == null ? "Success" : "Failed", e ?? "")); return; }
 		s.Busy = true; EventObserver.Post(1060, null); s.Busy = false;
 		Activity("Note sharing", "Skipped", "Syncing is off");
 	}
-	internal static void hzd(MarkersDatabase* d) { var s = Db(d); s.Quit = true; s.TasksReady = false; }
-	internal static void ial(MarkersDatabase* d) { Db(d).FriendsSynced = hyk(ian(d)); SyncFriendAccounts(); }
+	internal static void QuitSharingTasks(MarkersDatabase* d) { var s = Db(d); s.Quit = true; s.TasksReady = false; }
+	internal static void SyncFriends(MarkersDatabase* d) { Db(d).FriendsSynced = SyncingOn(SharingPrefsOf(d)); SyncFriendAccounts(); }
 	/// <summary>True when any marker is a subscription.</summary>
-	internal static bool hzc(MarkersDatabase* d) => HighlightIDs(n => n.Subscribed).Count > 0;
-	internal static bool iad(MarkersDatabase* d) => Db(d).Busy;
+	internal static bool CheckForSubscriptions(MarkersDatabase* d) => HighlightIDs(n => n.Subscribed).Count > 0;
+	internal static bool MarkersDatabaseBusy(MarkersDatabase* d) => Db(d).Busy;
 	/// <summary>Warn when the user has not turned syncing on and still wants the prompt.</summary>
-	internal static bool iag(MarkersDatabase* d) => hyo(ian(d)) && !hyk(ian(d));
+	internal static bool ShowSharingWarning(MarkersDatabase* d) => ShowSyncingPrompt(SharingPrefsOf(d)) && !SyncingOn(SharingPrefsOf(d));
 	#endregion
 
 	#region dash view
