@@ -67,12 +67,12 @@ public partial class MDashView : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			return Module1.hpc(fView.m_Our);
+			return Module1.ViewShowPageNumbers(fView.m_Our);
 		}
 		[param: MarshalAs(UnmanagedType.U1)]
 		set
 		{
-			Module1.hpb(fView.m_Our, value);
+			Module1.SetViewShowPageNumbers(fView.m_Our, value);
 		}
 	}
 
@@ -81,12 +81,12 @@ public partial class MDashView : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			return Module1.hpe(fView.m_Our);
+			return Module1.ViewShowOutlineNumbers(fView.m_Our);
 		}
 		[param: MarshalAs(UnmanagedType.U1)]
 		set
 		{
-			Module1.hpd(fView.m_Our, value);
+			Module1.SetViewShowOutlineNumbers(fView.m_Our, value);
 		}
 	}
 
@@ -96,7 +96,7 @@ public partial class MDashView : IDisposable
 		{
 			// The fraction is position over VerticalViewSize: 500 of 2000 gives 0.25. A view size
 			// of zero gives NaN or Infinity under double division, not an exception.
-			return (double)Module1.hjf(fView.m_Our) / (double)Module1.hje(fView.m_Our);
+			return (double)Module1.ViewVPosition(fView.m_Our) / (double)Module1.ViewVSize(fView.m_Our);
 		}
 	}
 
@@ -104,7 +104,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return (double)Module1.hje(fView.m_Our);
+			return (double)Module1.ViewVSize(fView.m_Our);
 		}
 	}
 
@@ -113,7 +113,7 @@ public partial class MDashView : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			return Module1.hjd(fView.m_Our);
+			return Module1.ViewVScrollable(fView.m_Our);
 		}
 	}
 
@@ -123,7 +123,7 @@ public partial class MDashView : IDisposable
 		{
 			// Same fraction on the horizontal axis, over HorizontalViewSize: 300 of 1200 gives
 			// 0.25. A zero size gives NaN or Infinity rather than throwing.
-			return (double)Module1.hjk(fView.m_Our) / (double)Module1.hjj(fView.m_Our);
+			return (double)Module1.ViewHPosition(fView.m_Our) / (double)Module1.ViewHSize(fView.m_Our);
 		}
 	}
 
@@ -131,7 +131,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return (double)Module1.hjj(fView.m_Our);
+			return (double)Module1.ViewHSize(fView.m_Our);
 		}
 	}
 
@@ -140,7 +140,7 @@ public partial class MDashView : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			return Module1.hji(fView.m_Our);
+			return Module1.ViewHScrollable(fView.m_Our);
 		}
 	}
 
@@ -148,7 +148,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return Module1.hot(fView.m_Our);
+			return Module1.ViewTotalLayoutHeight(fView.m_Our);
 		}
 	}
 
@@ -156,7 +156,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return Module1.hou(fView.m_Our);
+			return Module1.ViewMinIdealLayoutWidth(fView.m_Our);
 		}
 	}
 
@@ -164,7 +164,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return Module1.hov(fView.m_Our);
+			return Module1.ViewMaxIdealLayoutWidth(fView.m_Our);
 		}
 	}
 
@@ -173,7 +173,7 @@ public partial class MDashView : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			return Module1.how(fView.m_Our);
+			return Module1.ViewIsBookText(fView.m_Our);
 		}
 	}
 
@@ -467,22 +467,22 @@ public partial class MDashView : IDisposable
 
 	public unsafe void SetView(MFigure inFigure, [MarshalAs(UnmanagedType.U1)] bool inCaption)
 	{
-		Module1.hnk(fView.m_Our, inFigure.FigureRef(), inCaption);
+		Module1.ViewShowFigure(fView.m_Our, inFigure.FigureRef(), inCaption);
 	}
 
 	public unsafe void ShowElement(int inElementID)
 	{
-		Module1.hnl(fView.m_Our, inElementID);
+		Module1.ViewShowElement(fView.m_Our, inElementID);
 	}
 
 	public unsafe void ShowProcessingInstruction(int inProcessingInstructionID)
 	{
-		Module1.hnn(fView.m_Our, inProcessingInstructionID);
+		Module1.ViewShowProcessingInstruction(fView.m_Our, inProcessingInstructionID);
 	}
 
 	public unsafe void ShowSearchResultInElementID(int inElementID)
 	{
-		Module1.hnp(fView.m_Our, inElementID);
+		Module1.ViewShowSearchResultInElementID(fView.m_Our, inElementID);
 	}
 
 	public unsafe void ShowBookmark(MDashBookmark inBookmark)
@@ -490,7 +490,7 @@ public partial class MDashView : IDisposable
 		// An invalid bookmark is ignored without any error, so the view does not move.
 		if (inBookmark.IsValid())
 		{
-			Module1.hno(fView.m_Our, inBookmark.GetBookmark());
+			Module1.ViewShowBookmark(fView.m_Our, inBookmark.GetBookmark());
 		}
 	}
 
@@ -498,186 +498,186 @@ public partial class MDashView : IDisposable
 	{
 		// The native value is returned as a pointer-sized integer, so it keeps its full width on
 		// both 32-bit and 64-bit processes.
-		return new IntPtr((void*)Module1.hjc(fView.m_Our));
+		return new IntPtr((void*)Module1.ViewWindow(fView.m_Our));
 	}
 
 	public unsafe void Focus()
 	{
-		Module1.hql(fView.m_Our);
+		Module1.ViewFocus(fView.m_Our);
 	}
 
 	public unsafe void Invalidate()
 	{
-		Module1.hjb(fView.m_Our);
+		Module1.ViewInvalidate(fView.m_Our);
 	}
 
 	public unsafe void NextPage()
 	{
-		Module1.hnr(fView.m_Our);
+		Module1.ViewNextPage(fView.m_Our);
 	}
 
 	public unsafe void PreviousPage()
 	{
-		Module1.hns(fView.m_Our);
+		Module1.ViewPreviousPage(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsBrowserMode()
 	{
-		return Module1.hnt(fView.m_Our);
+		return Module1.ViewIsBrowserMode(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsColumnMode()
 	{
-		return Module1.hnu(fView.m_Our);
+		return Module1.ViewIsColumnMode(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsReadingMode()
 	{
-		return Module1.hnv(fView.m_Our);
+		return Module1.ViewIsReadingMode(fView.m_Our);
 	}
 
 	public unsafe void SetBrowserMode()
 	{
-		Module1.hnw(fView.m_Our);
+		Module1.SetViewBrowserMode(fView.m_Our);
 	}
 
 	public unsafe void SetColumnMode()
 	{
-		Module1.hnx(fView.m_Our);
+		Module1.SetViewColumnMode(fView.m_Our);
 	}
 
 	public unsafe void SetReadingMode()
 	{
-		Module1.hny(fView.m_Our);
+		Module1.SetViewReadingMode(fView.m_Our);
 	}
 
 	public unsafe void ClearSelection()
 	{
-		Module1.hob(fView.m_Our);
+		Module1.ViewClearSelection(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool HasSelection()
 	{
-		return Module1.hnz(fView.m_Our);
+		return Module1.ViewHasSelection(fView.m_Our);
 	}
 
 	public unsafe void SelectAll()
 	{
-		Module1.hoa(fView.m_Our);
+		Module1.ViewSelectAll(fView.m_Our);
 	}
 
 	public unsafe void MakeHighlight()
 	{
-		Module1.hoe(fView.m_Our);
+		Module1.ViewMakeHighlight(fView.m_Our);
 	}
 
 	public unsafe void MakeAndEditHighlight()
 	{
-		Module1.hof(fView.m_Our);
+		Module1.ViewMakeAndEditHighlight(fView.m_Our);
 	}
 
 	public unsafe void ClearSearchResults()
 	{
-		Module1.hoh(fView.m_Our);
+		Module1.ViewClearSearchResults(fView.m_Our);
 	}
 
 	public unsafe void SetFastHighlightMode([MarshalAs(UnmanagedType.U1)] bool isActive)
 	{
-		Module1.hoi(fView.m_Our, isActive);
+		Module1.SetViewFastHighlightMode(fView.m_Our, isActive);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsFastHighlightModeActive()
 	{
-		return Module1.hkc(fView.m_Our);
+		return Module1.ViewIsFastHighlightModeActive(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsPrinting()
 	{
-		return Module1.hok(fView.m_Our);
+		return Module1.ViewIsPrinting(fView.m_Our);
 	}
 
 	public unsafe int StartPrint()
 	{
-		return Module1.hol(fView.m_Our);
+		return Module1.ViewStartPrint(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool PrintPage(int inPrintDC, int inTileNumber, int inXOffset, int inYOffset)
 	{
-		return Module1.hom(fView.m_Our, inPrintDC, inTileNumber, inXOffset, inYOffset);
+		return Module1.ViewPrintPage(fView.m_Our, inPrintDC, inTileNumber, inXOffset, inYOffset);
 	}
 
 	public unsafe void EndPrint()
 	{
-		Module1.hon(fView.m_Our);
+		Module1.ViewEndPrint(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool CanCopySelection()
 	{
-		return Module1.hop(fView.m_Our);
+		return Module1.ViewCanCopySelection(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool CanPrintSelection()
 	{
-		return Module1.hoq(fView.m_Our);
+		return Module1.ViewCanPrintSelection(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsCopyLimitExceeded()
 	{
-		return Module1.hoo(fView.m_Our);
+		return Module1.ViewIsCopyLimitExceeded(fView.m_Our);
 	}
 
 	public unsafe void CopySelectedText()
 	{
-		Module1.hoc(fView.m_Our);
+		Module1.ViewCopySelectedText(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsCopyAllowed()
 	{
-		return Module1.hor(fView.m_Our);
+		return Module1.ViewIsCopyAllowed(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool IsPrintAllowed()
 	{
-		return Module1.hos(fView.m_Our);
+		return Module1.ViewIsPrintAllowed(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool CanIncreaseTextSize()
 	{
-		return Module1.hoz(fView.m_Our);
+		return Module1.ViewCanIncreaseTextSize(fView.m_Our);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool CanDecreaseTextSize()
 	{
-		return Module1.hpa(fView.m_Our);
+		return Module1.ViewCanDecreaseTextSize(fView.m_Our);
 	}
 
 	public unsafe void IncreaseTextSize()
 	{
-		Module1.hox(fView.m_Our);
+		Module1.ViewIncreaseTextSize(fView.m_Our);
 	}
 
 	public unsafe void DecreaseTextSize()
 	{
-		Module1.hoy(fView.m_Our);
+		Module1.ViewDecreaseTextSize(fView.m_Our);
 	}
 
 	public unsafe void OnShowContextMenu(int inX, int inY)
 	{
-		Module1.hpi(fView.m_Our, inX, inY);
+		Module1.ViewShowContextMenu(fView.m_Our, inX, inY);
 	}
 
 	public unsafe void ScrollVPositionBy(MDashScroll scrollAmt)
@@ -689,16 +689,16 @@ public partial class MDashView : IDisposable
 		case MDashScroll.LargeDecrement:
 			// The large step is read from the view on every call, so it follows the current layout
 			// rather than being cached here.
-			Module1.hqm(fView.m_Our, -Module1.hjh(fView.m_Our));
+			Module1.ScrollViewVBy(fView.m_Our, -Module1.ViewVLargeStep(fView.m_Our));
 			break;
 		case MDashScroll.LargeIncrement:
-			Module1.hqm(fView.m_Our, Module1.hjh(fView.m_Our));
+			Module1.ScrollViewVBy(fView.m_Our, Module1.ViewVLargeStep(fView.m_Our));
 			break;
 		case MDashScroll.SmallDecrement:
-			Module1.hqm(fView.m_Our, -Module1.hjg(fView.m_Our));
+			Module1.ScrollViewVBy(fView.m_Our, -Module1.ViewVSmallStep(fView.m_Our));
 			break;
 		case MDashScroll.SmallIncrement:
-			Module1.hqm(fView.m_Our, Module1.hjg(fView.m_Our));
+			Module1.ScrollViewVBy(fView.m_Our, Module1.ViewVSmallStep(fView.m_Our));
 			break;
 		}
 	}
@@ -708,16 +708,16 @@ public partial class MDashView : IDisposable
 		switch (scrollAmt)
 		{
 		case MDashScroll.LargeDecrement:
-			Module1.hqo(fView.m_Our, -Module1.hjm(fView.m_Our));
+			Module1.ScrollViewHBy(fView.m_Our, -Module1.ViewHLargeStep(fView.m_Our));
 			break;
 		case MDashScroll.LargeIncrement:
-			Module1.hqo(fView.m_Our, Module1.hjm(fView.m_Our));
+			Module1.ScrollViewHBy(fView.m_Our, Module1.ViewHLargeStep(fView.m_Our));
 			break;
 		case MDashScroll.SmallDecrement:
-			Module1.hqo(fView.m_Our, -Module1.hjl(fView.m_Our));
+			Module1.ScrollViewHBy(fView.m_Our, -Module1.ViewHSmallStep(fView.m_Our));
 			break;
 		case MDashScroll.SmallIncrement:
-			Module1.hqo(fView.m_Our, Module1.hjl(fView.m_Our));
+			Module1.ScrollViewHBy(fView.m_Our, Module1.ViewHSmallStep(fView.m_Our));
 			break;
 		}
 	}
@@ -727,16 +727,16 @@ public partial class MDashView : IDisposable
 		// This is the inverse of VerticalScrollPercent, so the argument is a fraction, not 0 to
 		// 100. The product is truncated toward zero: 2000 × 0.3337 = 667.4 becomes 667. Values
 		// outside 0 to 1 are passed on unclamped.
-		int num = (int)((double)Module1.hje(fView.m_Our) * verticalPercent);
-		Module1.hqn(fView.m_Our, num);
+		int num = (int)((double)Module1.ViewVSize(fView.m_Our) * verticalPercent);
+		Module1.SetViewVPosition(fView.m_Our, num);
 	}
 
 	public unsafe void SetHScroll(double horizontalPercent)
 	{
 		// This is the inverse of HorizontalScrollPercent, truncated the same way: 1200 × 0.5004 =
 		// 600.48 becomes 600. Out-of-range fractions are not clamped here.
-		int num = (int)((double)Module1.hjj(fView.m_Our) * horizontalPercent);
-		Module1.hqp(fView.m_Our, num);
+		int num = (int)((double)Module1.ViewHSize(fView.m_Our) * horizontalPercent);
+		Module1.SetViewHPosition(fView.m_Our, num);
 	}
 
 	/// <summary>
@@ -744,7 +744,7 @@ public partial class MDashView : IDisposable
 	/// </summary>
 	public static void AppTerminate()
 	{
-		Module1.hni();
+		Module1.AppTerminate();
 	}
 
 	internal unsafe void DoSendLocationChanged(JalreRioNative.DashBookmark* inLoc)
@@ -809,7 +809,7 @@ public partial class MDashView : IDisposable
 		MLormeFen inBook = null;
 		// The book is wrapped only when this check returns non-null, so DragFigure handlers must
 		// accept a null inBook.
-		if (Module1.gyx(book) != null)
+		if (Module1.SharedBookGet(book) != null)
 		{
 			inBook = new MLormeFen(book);
 		}

@@ -67,50 +67,50 @@ internal static unsafe partial class Module1
 	#endregion
 
 	#region dash view
-	internal static bool hpc(DashView* m) => V(m).PageNumbers;
-	internal static void hpb(DashView* m, bool v) { V(m).PageNumbers = v; Layout(m); }
-	internal static bool hpe(DashView* m) => V(m).OutlineNumbers;
-	internal static void hpd(DashView* m, bool v) { V(m).OutlineNumbers = v; Layout(m); }
-	internal static int hjf(DashView* m) => V(m).VPos;
-	internal static int hje(DashView* m) => V(m).LayoutHeight;
-	internal static bool hjd(DashView* m) => V(m).LayoutHeight > V(m).ViewHeight;
-	internal static int hjk(DashView* m) => V(m).HPos;
-	internal static int hjj(DashView* m) => V(m).LayoutWidth;
-	internal static bool hji(DashView* m) => V(m).LayoutWidth > V(m).ViewWidth;
-	internal static int hjh(DashView* m) => V(m).ViewHeight * 9 / 10;
-	internal static int hjg(DashView* m) => 16 * (V(m).TextSize + 2) / 5;
-	internal static int hjm(DashView* m) => V(m).ViewWidth * 9 / 10;
-	internal static int hjl(DashView* m) => 16;
-	internal static void hqm(DashView* m, int d) => hqn(m, V(m).VPos + d);
-	internal static void hqo(DashView* m, int d) => hqp(m, V(m).HPos + d);
-	internal static void hqn(DashView* m, int p) { var s = V(m); s.VPos = Clamp(p, s.LayoutHeight - s.ViewHeight); Scrolled(m); }
-	internal static void hqp(DashView* m, int p) { var s = V(m); s.HPos = Clamp(p, s.LayoutWidth - s.ViewWidth); Scrolled(m); }
-	internal static int hot(DashView* m) => V(m).LayoutHeight;
-	internal static int hou(DashView* m) => 40 * 7 * (V(m).TextSize + 2) / 5;
-	internal static int hov(DashView* m) => 90 * 7 * (V(m).TextSize + 2) / 5;
-	internal static bool how(DashView* m) => V(m).Book != null;
-	internal static void hnk(DashView* m, Figure* f, bool caption) => GoTo(m, (NativeHeap.State<Figure.S>(f))?.ElementID ?? 0);
-	internal static void hnl(DashView* m, int id) => GoTo(m, id);
-	internal static void hnn(DashView* m, int id) => GoTo(m, id);
-	internal static void hnp(DashView* m, int id) { V(m).SearchShown = true; GoTo(m, id); }
-	internal static void hno(DashView* m, DashBookmark* b) { if (b != null) GoTo(m, b->ItemElementID != 0 ? b->ItemElementID : b->SectionElementID); }
-	internal static void* hjc(DashView* m) => (void*)V(m).Window;
-	internal static void hql(DashView* m) => Owner(m)?.DoFocusChanged();
-	internal static void hjb(DashView* m) { }
-	internal static void hnr(DashView* m) => hqm(m, hjh(m));
-	internal static void hns(DashView* m) => hqm(m, -hjh(m));
-	internal static bool hnt(DashView* m) => V(m).Mode == 0;
-	internal static bool hnu(DashView* m) => V(m).Mode == 1;
-	internal static bool hnv(DashView* m) => V(m).Mode == 2;
-	internal static void hnw(DashView* m) => SetMode(m, 0);
-	internal static void hnx(DashView* m) => SetMode(m, 1);
-	internal static void hny(DashView* m) => SetMode(m, 2);
-	internal static void hob(DashView* m) => Select(m, false);
-	internal static bool hnz(DashView* m) => V(m).HasSelection;
-	internal static void hoa(DashView* m) => Select(m, V(m).Book != null);
-	/// <summary>Highlights the selected element with the active highlighter; hof then asks the view to edit its note.</summary>
-	internal static void hoe(DashView* m) => MakeHighlight(m);
-	internal static void hof(DashView* m) { int id = MakeHighlight(m); if (id == 0) return; var h = HighlightRef(id); try { Owner(m)?.DoSendEditNote((Highlight*)h); } finally { NativeHeap.Free(h); } }
+	internal static bool ViewShowPageNumbers(DashView* m) => V(m).PageNumbers;
+	internal static void SetViewShowPageNumbers(DashView* m, bool v) { V(m).PageNumbers = v; Layout(m); }
+	internal static bool ViewShowOutlineNumbers(DashView* m) => V(m).OutlineNumbers;
+	internal static void SetViewShowOutlineNumbers(DashView* m, bool v) { V(m).OutlineNumbers = v; Layout(m); }
+	internal static int ViewVPosition(DashView* m) => V(m).VPos;
+	internal static int ViewVSize(DashView* m) => V(m).LayoutHeight;
+	internal static bool ViewVScrollable(DashView* m) => V(m).LayoutHeight > V(m).ViewHeight;
+	internal static int ViewHPosition(DashView* m) => V(m).HPos;
+	internal static int ViewHSize(DashView* m) => V(m).LayoutWidth;
+	internal static bool ViewHScrollable(DashView* m) => V(m).LayoutWidth > V(m).ViewWidth;
+	internal static int ViewVLargeStep(DashView* m) => V(m).ViewHeight * 9 / 10;
+	internal static int ViewVSmallStep(DashView* m) => 16 * (V(m).TextSize + 2) / 5;
+	internal static int ViewHLargeStep(DashView* m) => V(m).ViewWidth * 9 / 10;
+	internal static int ViewHSmallStep(DashView* m) => 16;
+	internal static void ScrollViewVBy(DashView* m, int d) => SetViewVPosition(m, V(m).VPos + d);
+	internal static void ScrollViewHBy(DashView* m, int d) => SetViewHPosition(m, V(m).HPos + d);
+	internal static void SetViewVPosition(DashView* m, int p) { var s = V(m); s.VPos = Clamp(p, s.LayoutHeight - s.ViewHeight); Scrolled(m); }
+	internal static void SetViewHPosition(DashView* m, int p) { var s = V(m); s.HPos = Clamp(p, s.LayoutWidth - s.ViewWidth); Scrolled(m); }
+	internal static int ViewTotalLayoutHeight(DashView* m) => V(m).LayoutHeight;
+	internal static int ViewMinIdealLayoutWidth(DashView* m) => 40 * 7 * (V(m).TextSize + 2) / 5;
+	internal static int ViewMaxIdealLayoutWidth(DashView* m) => 90 * 7 * (V(m).TextSize + 2) / 5;
+	internal static bool ViewIsBookText(DashView* m) => V(m).Book != null;
+	internal static void ViewShowFigure(DashView* m, Figure* f, bool caption) => GoTo(m, (NativeHeap.State<Figure.S>(f))?.ElementID ?? 0);
+	internal static void ViewShowElement(DashView* m, int id) => GoTo(m, id);
+	internal static void ViewShowProcessingInstruction(DashView* m, int id) => GoTo(m, id);
+	internal static void ViewShowSearchResultInElementID(DashView* m, int id) { V(m).SearchShown = true; GoTo(m, id); }
+	internal static void ViewShowBookmark(DashView* m, DashBookmark* b) { if (b != null) GoTo(m, b->ItemElementID != 0 ? b->ItemElementID : b->SectionElementID); }
+	internal static void* ViewWindow(DashView* m) => (void*)V(m).Window;
+	internal static void ViewFocus(DashView* m) => Owner(m)?.DoFocusChanged();
+	internal static void ViewInvalidate(DashView* m) { }
+	internal static void ViewNextPage(DashView* m) => ScrollViewVBy(m, ViewVLargeStep(m));
+	internal static void ViewPreviousPage(DashView* m) => ScrollViewVBy(m, -ViewVLargeStep(m));
+	internal static bool ViewIsBrowserMode(DashView* m) => V(m).Mode == 0;
+	internal static bool ViewIsColumnMode(DashView* m) => V(m).Mode == 1;
+	internal static bool ViewIsReadingMode(DashView* m) => V(m).Mode == 2;
+	internal static void SetViewBrowserMode(DashView* m) => SetMode(m, 0);
+	internal static void SetViewColumnMode(DashView* m) => SetMode(m, 1);
+	internal static void SetViewReadingMode(DashView* m) => SetMode(m, 2);
+	internal static void ViewClearSelection(DashView* m) => Select(m, false);
+	internal static bool ViewHasSelection(DashView* m) => V(m).HasSelection;
+	internal static void ViewSelectAll(DashView* m) => Select(m, V(m).Book != null);
+	/// <summary>Highlights the selected element with the active highlighter; ViewMakeAndEditHighlight then asks the view to edit its note.</summary>
+	internal static void ViewMakeHighlight(DashView* m) => MakeHighlight(m);
+	internal static void ViewMakeAndEditHighlight(DashView* m) { int id = MakeHighlight(m); if (id == 0) return; var h = HighlightRef(id); try { Owner(m)?.DoSendEditNote((Highlight*)h); } finally { NativeHeap.Free(h); } }
 	static int MakeHighlight(DashView* m)
 	{
 		var s = V(m); if (!s.HasSelection) return 0;
@@ -118,32 +118,32 @@ internal static unsafe partial class Module1
 		var a = s.Book != null && s.Book.Elements.TryGetValue(s.ElementID, out var e) ? e : null;
 		return AddHighlight(s.Book == null ? "" : System.IO.Path.GetFileNameWithoutExtension(s.Book.Path ?? ""), s.ElementID, a != null && a.TryGetValue("text", out var t) ? t : "", "");
 	}
-	internal static void hoh(DashView* m) => V(m).SearchShown = false;
-	internal static void hoi(DashView* m, bool on) => V(m).FastHighlight = on;
-	internal static bool hkc(DashView* m) => V(m).FastHighlight;
-	internal static bool hok(DashView* m) => V(m).Printing;
+	internal static void ViewClearSearchResults(DashView* m) => V(m).SearchShown = false;
+	internal static void SetViewFastHighlightMode(DashView* m, bool on) => V(m).FastHighlight = on;
+	internal static bool ViewIsFastHighlightModeActive(DashView* m) => V(m).FastHighlight;
+	internal static bool ViewIsPrinting(DashView* m) => V(m).Printing;
 	/// <summary>Pages of the laid-out book, capped by the book's print limit.</summary>
-	internal static int hol(DashView* m)
+	internal static int ViewStartPrint(DashView* m)
 	{
 		var s = V(m); int pages = Math.Max(1, (s.LayoutHeight + s.ViewHeight - 1) / s.ViewHeight), limit = s.Book?.PrintLimit ?? 0;
 		s.Printing = true;
 		return s.PrintTiles = limit > 0 ? Math.Min(pages, limit) : pages;
 	}
-	internal static bool hom(DashView* m, int hdc, int tile, int x, int y) => V(m).Printing && tile >= 0 && tile < V(m).PrintTiles;
-	internal static void hon(DashView* m) => V(m).Printing = false;
-	internal static bool hop(DashView* m) => V(m).HasSelection && hor(m) && !hoo(m);
-	internal static bool hoq(DashView* m) => V(m).HasSelection && hos(m);
-	internal static bool hoo(DashView* m) { var s = V(m); return (s.Book?.CopyLimit ?? 0) > 0 && s.CopiedChars >= s.Book.CopyLimit; }
-	internal static void hoc(DashView* m) { if (hop(m)) { V(m).CopiedChars += 1; if (hoo(m)) Owner(m)?.DoSendCopyDRMStateChanged(true); } }
-	internal static bool hor(DashView* m) => (V(m).Book?.CopyLimit ?? 0) >= 0;
-	internal static bool hos(DashView* m) => (V(m).Book?.PrintLimit ?? 0) >= 0;
-	internal static bool hoz(DashView* m) => V(m).TextSize < MaxTextSize;
-	internal static bool hpa(DashView* m) => V(m).TextSize > 0;
-	internal static void hox(DashView* m) { if (hoz(m)) { V(m).TextSize++; Layout(m); } }
-	internal static void hoy(DashView* m) { if (hpa(m)) { V(m).TextSize--; Layout(m); } }
-	internal static void hpi(DashView* m, int x, int y) { }
-	internal static void hni() { PrefsStore.Save(); }
-	internal static LormeFen* gyx(boost.NativeBook* b) => b == null ? null : b->Get();
+	internal static bool ViewPrintPage(DashView* m, int hdc, int tile, int x, int y) => V(m).Printing && tile >= 0 && tile < V(m).PrintTiles;
+	internal static void ViewEndPrint(DashView* m) => V(m).Printing = false;
+	internal static bool ViewCanCopySelection(DashView* m) => V(m).HasSelection && ViewIsCopyAllowed(m) && !ViewIsCopyLimitExceeded(m);
+	internal static bool ViewCanPrintSelection(DashView* m) => V(m).HasSelection && ViewIsPrintAllowed(m);
+	internal static bool ViewIsCopyLimitExceeded(DashView* m) { var s = V(m); return (s.Book?.CopyLimit ?? 0) > 0 && s.CopiedChars >= s.Book.CopyLimit; }
+	internal static void ViewCopySelectedText(DashView* m) { if (ViewCanCopySelection(m)) { V(m).CopiedChars += 1; if (ViewIsCopyLimitExceeded(m)) Owner(m)?.DoSendCopyDRMStateChanged(true); } }
+	internal static bool ViewIsCopyAllowed(DashView* m) => (V(m).Book?.CopyLimit ?? 0) >= 0;
+	internal static bool ViewIsPrintAllowed(DashView* m) => (V(m).Book?.PrintLimit ?? 0) >= 0;
+	internal static bool ViewCanIncreaseTextSize(DashView* m) => V(m).TextSize < MaxTextSize;
+	internal static bool ViewCanDecreaseTextSize(DashView* m) => V(m).TextSize > 0;
+	internal static void ViewIncreaseTextSize(DashView* m) { if (ViewCanIncreaseTextSize(m)) { V(m).TextSize++; Layout(m); } }
+	internal static void ViewDecreaseTextSize(DashView* m) { if (ViewCanDecreaseTextSize(m)) { V(m).TextSize--; Layout(m); } }
+	internal static void ViewShowContextMenu(DashView* m, int x, int y) { }
+	internal static void AppTerminate() { PrefsStore.Save(); }
+	internal static LormeFen* SharedBookGet(boost.NativeBook* b) => b == null ? null : b->Get();
 
 	static JalreRio.Bookshelf.Base.MDashView Owner(DashView* m) => V(m).Owner as JalreRio.Bookshelf.Base.MDashView;
 	static void Scrolled(DashView* m) { Owner(m)?.DoScrollInfoChanged(); Located(m); }
@@ -151,7 +151,7 @@ internal static unsafe partial class Module1
 	static void SetMode(DashView* m, int mode) { V(m).Mode = mode; Layout(m); }
 	static void Select(DashView* m, bool on) { V(m).HasSelection = on; Owner(m)?.DoSendSelectionChanged(on); }
 	/// <summary>Elements are laid out in order, a line each; the view scrolls to the element's line.</summary>
-	static void GoTo(DashView* m, int id) { V(m).ElementID = id; hqn(m, id * hjg(m)); }
+	static void GoTo(DashView* m, int id) { V(m).ElementID = id; SetViewVPosition(m, id * ViewVSmallStep(m)); }
 	#endregion
 
 	#region highlights, tooltips, hits, bookmarks, collections, RTF

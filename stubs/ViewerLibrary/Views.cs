@@ -141,7 +141,7 @@ internal static unsafe partial class Module1
 	{
 		var s = V(m); var b = (DashBookmark*)NativeHeap.Alloc(sizeof(DashBookmark));
 		if (s.Book == null || s.Book.Elements.Count == 0) return b;
-		int line = s.VPos / Math.Max(1, hjg(m)), id = s.Book.Elements.Keys.Where(k => k <= line).DefaultIfEmpty(s.Book.Elements.Keys.First()).Max();
+		int line = s.VPos / Math.Max(1, ViewVSmallStep(m)), id = s.Book.Elements.Keys.Where(k => k <= line).DefaultIfEmpty(s.Book.Elements.Keys.First()).Max();
 		b->ItemElementID = id; b->SectionElementID = s.Book.SectionOfElement.TryGetValue(id, out int sec) ? sec : id;
 		return b;
 	}
