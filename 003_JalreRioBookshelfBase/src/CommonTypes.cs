@@ -355,7 +355,7 @@ namespace JalreRio.Bookshelf.Base
 				this.fPtr = ptr;
 				if (null != (void *)previous)
 				{
-					Module1.gnn(previous, 1);
+					Module1.DeleteFileInfo(previous, 1);
 				}
 			}
 		}
@@ -373,7 +373,7 @@ namespace JalreRio.Bookshelf.Base
 				previous = current;
 				this.fPtr = null;
 				if (null != (void *)previous)
-					Module1.gnn(previous, 1);
+					Module1.DeleteFileInfo(previous, 1);
 			}
 		}
 
@@ -413,7 +413,7 @@ namespace std
         [SpecialName]
         public static unsafe void Assign(NativeCopyOps* target, NativeCopyOps* source)
         {
-            Module1.ivo(target, source);
+            Module1.CopyAssignNativeCopyOps(target, source);
         }
     }
     
@@ -425,7 +425,7 @@ namespace std
         [SpecialName]
         public static unsafe void MoveFrom(NativeMoveOps* target, NativeMoveOps* source)
         {
-            Module1.ixf(target, source);
+            Module1.MoveAssignNativeMoveOps(target, source);
         }
     }
 }

@@ -157,19 +157,19 @@ namespace JalreRio.Bookshelf.Base {
         /// <summary>
         /// Each of these members only forwards to the native download queue through fAD.
         /// </summary>
-        unsafe public bool Busy { [return: MarshalAs(UnmanagedType.U1)] get { return Module1.gwm(fAD); } }
-        unsafe public int Count { get { return Module1.gwn(fAD); } }
-        unsafe public int Remaining { get { return Module1.gwo(fAD); } }
-        unsafe public void Pause() { Module1.gwu(fAD); }
-        unsafe public void Resume() { Module1.gwv(fAD); }
-        unsafe public void CancelAll() { Module1.gww(fAD); }
-        unsafe public void ClearHistory() { Module1.gxa(fAD); }
+        unsafe public bool Busy { [return: MarshalAs(UnmanagedType.U1)] get { return Module1.AssetDownloadBusy(fAD); } }
+        unsafe public int Count { get { return Module1.AssetDownloadCount(fAD); } }
+        unsafe public int Remaining { get { return Module1.AssetDownloadRemaining(fAD); } }
+        unsafe public void Pause() { Module1.AssetDownloadPause(fAD); }
+        unsafe public void Resume() { Module1.AssetDownloadResume(fAD); }
+        unsafe public void CancelAll() { Module1.AssetDownloadCancelAll(fAD); }
+        unsafe public void ClearHistory() { Module1.AssetDownloadClearHistory(fAD); }
 
         /// <summary>
         /// The observer is reset before the native shutdown call, so that reset always happens
         /// first.
         /// </summary>
-        unsafe public void OnShutdown() { fObserver.Reset(0); Module1.gxb(fAD); }
+        unsafe public void OnShutdown() { fObserver.Reset(0); Module1.AssetDownloadShutdown(fAD); }
 
         unsafe private void Destroy() { fObserver.Reset(0); fFinalized = true; }
         private void FinalizeInstance() { fFinalized = true; }

@@ -316,7 +316,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsn(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightVisible(HighlightHandle.op_MemberSelection(highlight)); }
         }
         
         public unsafe bool HasNote
@@ -324,7 +324,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsi(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightHasNote(HighlightHandle.op_MemberSelection(highlight)); }
         }
         
         public unsafe bool HasWindowRect
@@ -332,7 +332,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsk(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightHasWindowRect(HighlightHandle.op_MemberSelection(highlight)); }
         }
         
         public unsafe bool IsSubscribed
@@ -340,7 +340,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsw(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightIsSubscribed(HighlightHandle.op_MemberSelection(highlight)); }
         }
 	
         /// <summary>
@@ -359,7 +359,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (inMaxWidth != fWidth)
 			{
-				fHeight = Module1.gtu(fHighlight.Get(), inMaxWidth, inShowFullNote);
+				fHeight = Module1.HighlightHeight(fHighlight.Get(), inMaxWidth, inShowFullNote);
 				fWidth = inMaxWidth;
 			}
 			return fHeight;
@@ -431,7 +431,7 @@ namespace JalreRio.Bookshelf.Base
 			ToolTipInfoHandle info = fInfo;
 			// Valid means the handle has a reference and the native check returns false. An empty
 			// handle is never valid.
-			return info.HasRef() ? !Module1.hkt((boost.NativeToolTipInfo*)ToolTipInfoHandle.op_MemberSelection(info)) : false;
+			return info.HasRef() ? !Module1.ToolTipInfoIsEmpty((boost.NativeToolTipInfo*)ToolTipInfoHandle.op_MemberSelection(info)) : false;
 		}
 		
 		unsafe public Size UpdateLayout(int inMaxHeight)
@@ -497,7 +497,7 @@ namespace JalreRio.Bookshelf.Base
 			PictureBookSearchResultsHandle results = fResults;
 			// An empty handle counts as 0 results. The native count is narrowed to int by the
 			// cast.
-			return results.HasRef() ? (int)Module1.hdi((std.NativeHitList*)PictureBookSearchResultsHandle.op_MemberSelection(results)) : 0;
+			return results.HasRef() ? (int)Module1.PictureBookHitCount((std.NativeHitList*)PictureBookSearchResultsHandle.op_MemberSelection(results)) : 0;
 		}
 		
 		/// <summary>

@@ -27,7 +27,7 @@ namespace JalreRio.Bookshelf.Base
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return Module1.ide(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
+                return Module1.NoteUpgradeNeeded(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
             }
         }
         public unsafe bool NeedsDialog
@@ -35,14 +35,14 @@ namespace JalreRio.Bookshelf.Base
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return Module1.idf(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
+                return Module1.NoteUpgradeNeedsDialog(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
             }
         }
         public unsafe float Progress
         {
             get
             {
-                return Module1.idh(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
+                return Module1.NoteUpgradeProgress(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
             }
         }
 
@@ -54,7 +54,7 @@ namespace JalreRio.Bookshelf.Base
         }
         public unsafe void UpgradeDatabase()
         {
-            Module1.idg(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
+            Module1.UpgradeNotes(NativeNoteUpgrade.op_MemberSelection(fNoteUpgrade));
         }
         public virtual unsafe void Notify(int inNote, void* ioParam)
         {

@@ -29,25 +29,25 @@ namespace JalreRio.Bookshelf.Base
         private unsafe void ReleaseInfo() { fInfo.Reset(0); }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool IsLormeFen() => Module1.iuw(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool IsLormeFen() => Module1.FileIsLormeFen(FileInfoHandle.op_MemberSelection(fInfo));
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool IsPictureBook() => Module1.itl(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool IsPictureBook() => Module1.FileIsPictureBook(FileInfoHandle.op_MemberSelection(fInfo));
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool IsReference() => Module1.iux(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool IsReference() => Module1.FileIsReferenceOrDictionary(FileInfoHandle.op_MemberSelection(fInfo));
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool IsDictionary() => Module1.iux(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool IsDictionary() => Module1.FileIsReferenceOrDictionary(FileInfoHandle.op_MemberSelection(fInfo));
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool BookIsValid() => Module1.iuy(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool BookIsValid() => Module1.FileIsValid(FileInfoHandle.op_MemberSelection(fInfo));
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool BookIsCorrupted() => Module1.iuz(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool BookIsCorrupted() => Module1.FileIsCorrupted(FileInfoHandle.op_MemberSelection(fInfo));
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public unsafe bool BookIsMissing() => Module1.iva(FileInfoHandle.op_MemberSelection(fInfo));
+        public unsafe bool BookIsMissing() => Module1.FileIsMissing(FileInfoHandle.op_MemberSelection(fInfo));
 
         public MLormeFen CreateLormeFen() => MLormeFen.GetBook(fURL);
 

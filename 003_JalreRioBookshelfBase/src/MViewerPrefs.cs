@@ -16,7 +16,7 @@ namespace JalreRio.Bookshelf.Base {
             }
         }
 
-        unsafe public void Save() { Module1.iwc(fPrefs); }
+        unsafe public void Save() { Module1.SaveViewerPrefs(fPrefs); }
 
         /// <summary>
         /// The path to the folder that books are installed to.
@@ -74,7 +74,7 @@ namespace JalreRio.Bookshelf.Base {
         }
 
         unsafe private MViewerPrefs() {
-            fPrefs = Module1.idu();
+            fPrefs = Module1.ViewerPrefsInstance();
             // The debug flag lives only in this field and is never read from or saved through
             // fPrefs.
             fBookshelfDebug = false;

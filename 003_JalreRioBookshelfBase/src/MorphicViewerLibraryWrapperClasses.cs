@@ -13,13 +13,13 @@ namespace JalreRio.Bookshelf.Base
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public unsafe bool Empty()
     {
-      return Module1.gug(NativeRtfHandle.op_MemberSelection(fToRTF));
+      return Module1.RtfIsEmpty(NativeRtfHandle.op_MemberSelection(fToRTF));
     }
     public unsafe void ExportToFile()
     {
-      // When Module1.gug reports true (the same test Empty returns), no dialog is shown and
+      // When Module1.RtfIsEmpty reports true (the same test Empty returns), no dialog is shown and
       // nothing is written.
-      if (!Module1.gug(NativeRtfHandle.op_MemberSelection(fToRTF)))
+      if (!Module1.RtfIsEmpty(NativeRtfHandle.op_MemberSelection(fToRTF)))
       {
         System.Windows.Forms.SaveFileDialog dialog;
         dialog = new System.Windows.Forms.SaveFileDialog();
@@ -342,7 +342,7 @@ namespace JalreRio.Bookshelf.Base
     {
       // The sort kind reaches the native collection as its integer value, so the NotesSort member
       // values must match what the engine expects.
-      Module1.ith((Collection*)NativeCollectionHandle.op_MemberSelection(fSingleBookCollection), (int)inSortType);
+      Module1.SortCollection((Collection*)NativeCollectionHandle.op_MemberSelection(fSingleBookCollection), (int)inSortType);
     }
     protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
     {
@@ -649,7 +649,7 @@ namespace JalreRio.Bookshelf.Base
       // With no reference the result stays false and the native call is skipped.
       if(bookmark.HasRef())
       {
-        result = !Module1.hiy(NativeBookmarkHandle.op_MemberSelection(bookmark));
+        result = !Module1.BookmarkIsEmpty(NativeBookmarkHandle.op_MemberSelection(bookmark));
       }
       return result;
     }
@@ -661,7 +661,7 @@ namespace JalreRio.Bookshelf.Base
       bookmark = fBookmark;
       if(bookmark.HasRef())
       {
-        result = Module1.hiz(NativeBookmarkHandle.op_MemberSelection(bookmark));
+        result = Module1.BookmarkIsBookBookmark(NativeBookmarkHandle.op_MemberSelection(bookmark));
       }
       return result;
     }
@@ -675,7 +675,7 @@ namespace JalreRio.Bookshelf.Base
       {
         // Unlike IsValid, this reads a member at an offset inside the native bookmark, so it
         // depends on that native layout.
-        result = !Module1.hja((NativeBoostHandle*)((nint)NativeBookmarkHandle.op_MemberSelection(bookmark) + 40));
+        result = !Module1.BookmarkXMLIsNull((NativeBoostHandle*)((nint)NativeBookmarkHandle.op_MemberSelection(bookmark) + 40));
       }
       return result;
     }

@@ -134,9 +134,9 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = ptr;
 				if (s != null)
 				{
-					// The old object goes through gql before its memory is deleted; this order is
-					// kept in both Reset overloads.
-					Module1.gql(s);
+					// The old object goes through DestroyNativeObject before its memory is deleted; this
+					// order is kept in both Reset overloads.
+					Module1.DestroyNativeObject(s);
 					Module1.delete((void*)s);
 				}
 			}
@@ -152,7 +152,7 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = null;
 				if (t != null)
 				{
-					Module1.gql(t);
+					Module1.DestroyNativeObject(t);
 					Module1.delete((void*)t);
 				}
 			}

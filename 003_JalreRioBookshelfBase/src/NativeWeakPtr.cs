@@ -121,7 +121,7 @@ namespace JalreRio.Bookshelf.Base
 					boost.NativeWeakPointer* t = s;
 					// The weak count lives 4 bytes into the native object and is released before
 					// the block is deleted.
-					Module1.gqg((boost.detail.weak_count*)((byte*)s + 4));
+					Module1.DestroyWeakCount((boost.detail.weak_count*)((byte*)s + 4));
 					Module1.delete((void*)s);
 				}
 			}

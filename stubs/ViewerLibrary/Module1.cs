@@ -156,23 +156,23 @@ internal static unsafe partial class Module1
 
 	#region highlights, tooltips, hits, bookmarks, collections, RTF
 	static MarkerStore.Note Note(void* h) => (h == null ? null : Highlight(*(int*)h)) ?? new MarkerStore.Note();
-	internal static bool gsn(dorrezo.Highlight* h) => Note(h).Visible && (MS(Note(h).Marker)?.Visible ?? true);
-	internal static bool gsi(dorrezo.Highlight* h) => Note(h).Text.Length > 0;
-	internal static bool gsk(dorrezo.Highlight* h) => Note(h).WindowRect;
-	internal static bool gsw(dorrezo.Highlight* h) => Note(h).Subscribed;
+	internal static bool HighlightVisible(dorrezo.Highlight* h) => Note(h).Visible && (MS(Note(h).Marker)?.Visible ?? true);
+	internal static bool HighlightHasNote(dorrezo.Highlight* h) => Note(h).Text.Length > 0;
+	internal static bool HighlightHasWindowRect(dorrezo.Highlight* h) => Note(h).WindowRect;
+	internal static bool HighlightIsSubscribed(dorrezo.Highlight* h) => Note(h).Subscribed;
 	/// <summary>Cell height: 16-pixel lines of 7-pixel characters; a short note shows 2 lines at most.</summary>
-	internal static int gtu(dorrezo.Highlight* h, int maxWidth, bool full)
+	internal static int HighlightHeight(dorrezo.Highlight* h, int maxWidth, bool full)
 	{
 		int lines = Math.Max(1, (Note(h).Text.Length * 7 + Math.Max(maxWidth, 1) - 1) / Math.Max(maxWidth, 1));
 		return 4 + 16 * (full ? lines : Math.Min(lines, 2));
 	}
-	internal static bool hkt(boost.NativeToolTipInfo* t) => t == null || NativeHeap.Target(t) == null;
-	internal static uint hdi(std.NativeHitList* l) => (uint)((NativeHeap.State<List<int>>(l))?.Count ?? 0);
-	internal static bool hiy(DashBookmark* b) => b == null || (b->SectionElementID == 0 && b->ItemElementID == 0 && b->XMLBookmark.px == 0);
-	internal static bool hiz(DashBookmark* b) => b != null && b->SectionElementID != 0;
-	internal static bool hja(NativeBoostHandle* p) => p == null || p->px == 0;
+	internal static bool ToolTipInfoIsEmpty(boost.NativeToolTipInfo* t) => t == null || NativeHeap.Target(t) == null;
+	internal static uint PictureBookHitCount(std.NativeHitList* l) => (uint)((NativeHeap.State<List<int>>(l))?.Count ?? 0);
+	internal static bool BookmarkIsEmpty(DashBookmark* b) => b == null || (b->SectionElementID == 0 && b->ItemElementID == 0 && b->XMLBookmark.px == 0);
+	internal static bool BookmarkIsBookBookmark(DashBookmark* b) => b != null && b->SectionElementID != 0;
+	internal static bool BookmarkXMLIsNull(NativeBoostHandle* p) => p == null || p->px == 0;
 	/// <summary>Sorts the collection's highlight ids (NotesSort order).</summary>
-	internal static void ith(Collection* c, int sort)
+	internal static void SortCollection(Collection* c, int sort)
 	{
 		var ids = NativeHeap.State<List<int>>(c); if (ids == null) return;
 		lock (MarkerStore.Highlights)
@@ -182,7 +182,7 @@ internal static unsafe partial class Module1
 				: sort == 3 ? string.Compare(N(a).Text, N(b).Text, StringComparison.CurrentCulture) : N(a).ElementID.CompareTo(N(b).ElementID));
 		}
 	}
-	internal static bool gug(RtfExporter* r) => (NativeHeap.State<List<int>>(r)?.Count ?? 0) == 0;
+	internal static bool RtfIsEmpty(RtfExporter* r) => (NativeHeap.State<List<int>>(r)?.Count ?? 0) == 0;
 	#endregion
 
 	#region strings
@@ -194,20 +194,20 @@ internal static unsafe partial class Module1
 	#region asset download queue
 	internal sealed class Downloads { internal readonly List<string> Queue = new List<string>(), History = new List<string>(); internal bool Paused; }
 	static Downloads AD(AssetDownload* a) => NativeHeap.Of<Downloads>(a);
-	internal static bool gwm(AssetDownload* a) => !AD(a).Paused && AD(a).Queue.Count > 0;
-	internal static int gwn(AssetDownload* a) => AD(a).Queue.Count + AD(a).History.Count;
-	internal static int gwo(AssetDownload* a) => AD(a).Queue.Count;
-	internal static void gwu(AssetDownload* a) { AD(a).Paused = true; PostTexts(1042, "", ""); }
-	internal static void gwv(AssetDownload* a) { AD(a).Paused = false; PostTexts(1043, "", ""); NextDownload(a); }
+	internal static bool AssetDownloadBusy(AssetDownload* a) => !AD(a).Paused && AD(a).Queue.Count > 0;
+	internal static int AssetDownloadCount(AssetDownload* a) => AD(a).Queue.Count + AD(a).History.Count;
+	internal static int AssetDownloadRemaining(AssetDownload* a) => AD(a).Queue.Count;
+	internal static void AssetDownloadPause(AssetDownload* a) { AD(a).Paused = true; PostTexts(1042, "", ""); }
+	internal static void AssetDownloadResume(AssetDownload* a) { AD(a).Paused = false; PostTexts(1043, "", ""); NextDownload(a); }
 	/// <summary>Cancels every queued download: each moves to the history.</summary>
-	internal static void gww(AssetDownload* a)
+	internal static void AssetDownloadCancelAll(AssetDownload* a)
 	{
 		StopDownload(); var d = AD(a); var all = d.Queue.ToArray(); d.History.AddRange(all); d.Queue.Clear();
 		foreach (var u in all) { PostTexts(1049, u, ""); Activity("Download " + u, "Canceled"); }
 		PostTexts(1041, "", ""); PostTexts(1040, "", "");
 	}
-	internal static void gxa(AssetDownload* a) { AD(a).History.Clear(); PostTexts(1041, "", ""); }
-	internal static void gxb(AssetDownload* a) { AD(a).Paused = true; }
+	internal static void AssetDownloadClearHistory(AssetDownload* a) { AD(a).History.Clear(); PostTexts(1041, "", ""); }
+	internal static void AssetDownloadShutdown(AssetDownload* a) { AD(a).Paused = true; }
 	static AssetDownload* sAD;
 	/// <summary>The download queue singleton.</summary>
 	internal static AssetDownload* AssetDownloadQueue() => sAD != null ? sAD : (sAD = NativeHeap.New<AssetDownload>(new Downloads()));
@@ -221,16 +221,16 @@ internal static unsafe partial class Module1
 	internal static void hwg(LicenseUpdate* u) => LU(u).Canceled = true;
 	internal static void hwk(LicenseUpdate* u) { foreach (var a in LU(u).NewAssets) AssetDownloadAdd(AssetDownloadQueue(), a); }
 	static NoteUpgrade.S NU(NoteUpgrade* u) => NativeHeap.Of<NoteUpgrade.S>(u);
-	internal static bool ide(NoteUpgrade* u) => NU(u).From < NU(u).To;
-	internal static bool idf(NoteUpgrade* u) => NU(u).To - NU(u).From > 1;
-	internal static float idh(NoteUpgrade* u) => NU(u).Progress;
-	internal static void idg(NoteUpgrade* u) { var s = NU(u); PostTexts(5070); while (s.From < s.To) { s.From++; s.Progress = (float)s.From / s.To; PostTexts(5071); } s.Progress = 1f; PrefsStore.Set("NotesDatabaseVersion", s.To.ToString()); PostTexts(5072); }
+	internal static bool NoteUpgradeNeeded(NoteUpgrade* u) => NU(u).From < NU(u).To;
+	internal static bool NoteUpgradeNeedsDialog(NoteUpgrade* u) => NU(u).To - NU(u).From > 1;
+	internal static float NoteUpgradeProgress(NoteUpgrade* u) => NU(u).Progress;
+	internal static void UpgradeNotes(NoteUpgrade* u) { var s = NU(u); PostTexts(5070); while (s.From < s.To) { s.From++; s.Progress = (float)s.From / s.To; PostTexts(5071); } s.Progress = 1f; PrefsStore.Set("NotesDatabaseVersion", s.To.ToString()); PostTexts(5072); }
 	#endregion
 
 	#region viewer prefs, file info
 	static ViewerPrefs* sPrefs;
-	internal static ViewerPrefs* idu() => sPrefs != null ? sPrefs : (sPrefs = NativeHeap.New<ViewerPrefs>("ViewerPrefs"));
-	internal static void iwc(ViewerPrefs* p) => PrefsStore.Save();
+	internal static ViewerPrefs* ViewerPrefsInstance() => sPrefs != null ? sPrefs : (sPrefs = NativeHeap.New<ViewerPrefs>("ViewerPrefs"));
+	internal static void SaveViewerPrefs(ViewerPrefs* p) => PrefsStore.Save();
 	internal static string GetPrefString(ViewerPrefs* p, string key, string def) => PrefsStore.Get(key, def);
 	static readonly string[] kPrefNotes = { "BaseFontSize", "ActiveMarkerID", "Color", "CollectionVisibility", "DefaultContentFolder", "ColumnViewWidth" };
 	/// <summary>A changed value of a watched preference posts its note (1080 + index in kPrefNotes).</summary>
@@ -243,13 +243,13 @@ internal static unsafe partial class Module1
 	}
 	static string FI(VBKFileInfo* f) => NativeHeap.State<string>(f) ?? "";
 	static string Ext(VBKFileInfo* f) => Path.GetExtension(FI(f)).ToLowerInvariant();
-	internal static bool iuw(VBKFileInfo* f) => Ext(f) == ".vbk";
-	internal static bool itl(VBKFileInfo* f) => Ext(f) == ".pdf";
-	internal static bool iux(VBKFileInfo* f) => FI(f).IndexOf("reference", StringComparison.OrdinalIgnoreCase) >= 0 || FI(f).IndexOf("dictionar", StringComparison.OrdinalIgnoreCase) >= 0;
-	internal static bool iuy(VBKFileInfo* f) => File.Exists(FI(f)) && new FileInfo(FI(f)).Length > 0;
-	internal static bool iuz(VBKFileInfo* f) => File.Exists(FI(f)) && new FileInfo(FI(f)).Length == 0;
-	internal static bool iva(VBKFileInfo* f) => !File.Exists(FI(f));
-	internal static void gnn(VBKFileInfo* f, int flags) { if ((flags & 1) != 0) NativeHeap.Free(f); }
+	internal static bool FileIsLormeFen(VBKFileInfo* f) => Ext(f) == ".vbk";
+	internal static bool FileIsPictureBook(VBKFileInfo* f) => Ext(f) == ".pdf";
+	internal static bool FileIsReferenceOrDictionary(VBKFileInfo* f) => FI(f).IndexOf("reference", StringComparison.OrdinalIgnoreCase) >= 0 || FI(f).IndexOf("dictionar", StringComparison.OrdinalIgnoreCase) >= 0;
+	internal static bool FileIsValid(VBKFileInfo* f) => File.Exists(FI(f)) && new FileInfo(FI(f)).Length > 0;
+	internal static bool FileIsCorrupted(VBKFileInfo* f) => File.Exists(FI(f)) && new FileInfo(FI(f)).Length == 0;
+	internal static bool FileIsMissing(VBKFileInfo* f) => !File.Exists(FI(f));
+	internal static void DeleteFileInfo(VBKFileInfo* f, int flags) { if ((flags & 1) != 0) NativeHeap.Free(f); }
 	/// <summary>File info for a book path.</summary>
 	internal static VBKFileInfo* NewFileInfo(string path) => NativeHeap.New<VBKFileInfo>(path ?? "");
 	#endregion
@@ -257,8 +257,8 @@ internal static unsafe partial class Module1
 	#region memory and reference counts
 	internal static void delete(void* p) => NativeHeap.Free(p);
 	internal static void gow(boost.detail.shared_count* c) => NativeHeap.Release(c);
-	internal static void gqg(boost.detail.weak_count* c) { if (c != null) c->h = 0; }
-	internal static void gql(boost.NativeObject* o) { if (o != null && o->h != 0) { NativeHeap.Drop(o->h); o->h = 0; } }
+	internal static void DestroyWeakCount(boost.detail.weak_count* c) { if (c != null) c->h = 0; }
+	internal static void DestroyNativeObject(boost.NativeObject* o) { if (o != null && o->h != 0) { NativeHeap.Drop(o->h); o->h = 0; } }
 	internal static void DestroyBookItemsManager(BookItemsManager* p) { if (p != null && p->h != 0) { NativeHeap.Drop(p->h); p->h = 0; } }
 	internal static void DeleteSearchResults(LormeFen.SearchResults* p, uint flags) { if (p == null) return; NativeHeap.Drop(p->fSearchResults.h); if ((flags & 1) != 0) NativeHeap.Free(p); }
 	internal static void DeletingDestructor(VBKPictureBook.SearchResults* p, uint flags) { if ((flags & 1) != 0) NativeHeap.Free(p); }
@@ -275,8 +275,8 @@ internal static unsafe partial class Module1
 	internal static void CopyAssignManagedBlock28(std.ManagedBlock28* s, std.ManagedBlock28* t) => NativeHeap.SetText(s, NativeHeap.Text(t));
 	internal static void DestroyManagedBlock28(std.ManagedBlock28* s) => NativeMethods.DestroyString((std.dd*)s);
 	internal static void CopyAssignCopyableBlock(std.CopyableBlock* s, std.CopyableBlock* t) => *s = *t;
-	internal static void ivo(std.NativeCopyOps* t, std.NativeCopyOps* s) => *t = *s;
-	internal static void ixf(std.NativeMoveOps* t, std.NativeMoveOps* s) { *t = *s; *s = default; }
+	internal static void CopyAssignNativeCopyOps(std.NativeCopyOps* t, std.NativeCopyOps* s) => *t = *s;
+	internal static void MoveAssignNativeMoveOps(std.NativeMoveOps* t, std.NativeMoveOps* s) { *t = *s; *s = default; }
 	internal static void CopyAssignSharedCount(boost.detail.shared_count* s, boost.detail.shared_count* t) { NativeHeap.AddRef(t); NativeHeap.Release(s); s->h = t->h; }
 	internal static void DestroySharedCount(boost.detail.shared_count* c) => NativeHeap.Release(c);
 	/// <summary>Teardown of engine-internal members: they own no managed state here.</summary>
