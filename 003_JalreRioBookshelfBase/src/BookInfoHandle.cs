@@ -98,7 +98,7 @@ namespace JalreRio.Bookshelf.Base
                     obj = previous;
                     // Releases the shared count stored 4 bytes into the object before deleting the
                     // object itself.
-                    Module1.gow((boost.detail.shared_count*)((byte*)previous + 4));
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)previous + 4));
                     Module1.delete(obj);
                 }
 			}

@@ -76,7 +76,7 @@ namespace JalreRio.Bookshelf.Base
                 {
                     // The shared count sits 4 bytes into the reference and is destroyed before the
                     // block itself is deleted.
-                    Module1.gow((boost.detail.shared_count*)((nint)ptr2 + 4));
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
                     Module1.delete((void*)ptr2);
                 }
             }
@@ -92,7 +92,7 @@ namespace JalreRio.Bookshelf.Base
                 this.fPtr = null;
                 if (0 != (nint)ptr)
                 {
-                    Module1.gow((boost.detail.shared_count*)((nint)ptr + 4));
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr + 4));
                     Module1.delete((void*)ptr);
                 }
             }

@@ -83,7 +83,7 @@ namespace JalreRio.Bookshelf.Base
 
 		protected override void Free(T* ptr)
 		{
-			Module1.gow((boost.detail.shared_count*)((byte*)ptr + 4));
+			Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)ptr + 4));
 			Module1.delete(ptr);
 		}
 	}

@@ -102,7 +102,7 @@ namespace JalreRio.Bookshelf.Base
 					boost.NativeSharedPointer* t = s;
 					// The shared count sits 4 bytes into the native object; it is released before
 					// the block itself is deleted.
-					Module1.gow((boost.detail.shared_count*)((byte*)s + 4));
+					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)s + 4));
 					Module1.delete((void*)s);
 				}
 			}

@@ -142,7 +142,7 @@ namespace JalreRio.Bookshelf.Base
 			}
 			finally
 			{
-				Module1.gow((boost.detail.shared_count*)((byte*)shared + 4));
+				Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)shared + 4));
 				Module1.delete(shared);
 			}
 			book.fURL = inURL;

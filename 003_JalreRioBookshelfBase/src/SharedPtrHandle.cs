@@ -104,7 +104,7 @@ namespace JalreRio.Bookshelf.Base
 				{
 					// The shared count sits 4 bytes past the object start and must be released
 					// before the block that holds it is deleted.
-					Module1.gow((boost.detail.shared_count*)((byte*)last + 4));
+					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)last + 4));
 					Module1.delete((void*)last);
 				}
 			}

@@ -64,7 +64,7 @@ namespace JalreRio.Bookshelf.Base
 					// Releases the shared count stored 4 bytes into the object before freeing its
 					// memory; this order matters because the count lives inside the block being
 					// freed.
-					Module1.gow((boost.detail.shared_count*)((byte*)last + 4));
+					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)last + 4));
 					Module1.delete((void*)last);
 				}
 			}

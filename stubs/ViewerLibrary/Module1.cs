@@ -256,7 +256,7 @@ internal static unsafe partial class Module1
 
 	#region memory and reference counts
 	internal static void delete(void* p) => NativeHeap.Free(p);
-	internal static void gow(boost.detail.shared_count* c) => NativeHeap.Release(c);
+	internal static void DestroySharedCount(boost.detail.shared_count* c) => NativeHeap.Release(c);
 	internal static void DestroyWeakCount(boost.detail.weak_count* c) { if (c != null) c->h = 0; }
 	internal static void DestroyNativeObject(boost.NativeObject* o) { if (o != null && o->h != 0) { NativeHeap.Drop(o->h); o->h = 0; } }
 	internal static void DestroyBookItemsManager(BookItemsManager* p) { if (p != null && p->h != 0) { NativeHeap.Drop(p->h); p->h = 0; } }
@@ -278,7 +278,6 @@ internal static unsafe partial class Module1
 	internal static void CopyAssignNativeCopyOps(std.NativeCopyOps* t, std.NativeCopyOps* s) => *t = *s;
 	internal static void MoveAssignNativeMoveOps(std.NativeMoveOps* t, std.NativeMoveOps* s) { *t = *s; *s = default; }
 	internal static void CopyAssignSharedCount(boost.detail.shared_count* s, boost.detail.shared_count* t) { NativeHeap.AddRef(t); NativeHeap.Release(s); s->h = t->h; }
-	internal static void DestroySharedCount(boost.detail.shared_count* c) => NativeHeap.Release(c);
 	/// <summary>Teardown of engine-internal members: they own no managed state here.</summary>
 	internal static void ReleaseSpCountedBase(boost.detail.sp_counted_base* x) { }
 	internal static void DestroyBsl(boost.bsl* x) { }
