@@ -190,7 +190,7 @@ namespace JalreRio.Bookshelf.Base
             // text it already holds when no handler supplies a translation.
             if(!localized.Equals(string.Empty))
             {
-              Module1.fmt(localized, (ustring16*)((nint)ioParam + 28));
+              Module1.SetUstring16Text(localized, (ustring16*)((nint)ioParam + 28));
             }
           }
         }

@@ -187,7 +187,7 @@ internal static unsafe partial class Module1
 
 	#region strings
 	internal static string fmt(ManagedBlock28* s) => NativeHeap.Text(s);
-	internal static void fmt(string s, ustring16* d) => NativeHeap.SetText(d, s);
+	internal static void SetUstring16Text(string s, ustring16* d) => NativeHeap.SetText(d, s);
 	internal static string GetUstring16Text(ustring16* s) => NativeHeap.Text(s);
 	#endregion
 
