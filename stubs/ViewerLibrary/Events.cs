@@ -25,7 +25,7 @@ internal unsafe struct EventObserver
 	{
 		IntPtr[] all; lock (sObservers) all = sObservers.ToArray();
 		foreach (var p in all) (NativeHeap.State<IEventObserver>((void*)p))?.Notify(note, param);
-		if (note >= 1020 && note <= 1032) Module1.NotesChanged();
+		if (note >= Notes.HighlightChanged && note <= Notes.MarkerRemoved) Module1.NotesChanged();
 	}
 }
 
@@ -41,11 +41,11 @@ internal static unsafe partial class Module1
 		var n = new MarkerStore.Note { Marker = marker, ElementID = elementID, Text = note ?? "" };
 		dorrezo.Highlight* p = (dorrezo.Highlight*)NativeHeap.Alloc(sizeof(dorrezo.Highlight));
 		lock (MarkerStore.Highlights) MarkerStore.Highlights[p->h = ++sNextHighlight] = n;
-		PostTexts(1021, p->h.ToString());
+		PostTexts(Notes.HighlightAdded, p->h.ToString());
 		return p;
 	}
 	internal static string HighlightText(dorrezo.Highlight* h) => Note(h).Text;
-	internal static void SetHighlightText(dorrezo.Highlight* h, string s) { Note(h).Text = s ?? ""; Note(h).Modified = DateTime.Now; if (h != null) PostTexts(1020, h->h.ToString()); }
+	internal static void SetHighlightText(dorrezo.Highlight* h, string s) { Note(h).Text = s ?? ""; Note(h).Modified = DateTime.Now; if (h != null) PostTexts(Notes.HighlightChanged, h->h.ToString()); }
 	internal static RtfExporter* NewRtfExporter() => NativeHeap.New<RtfExporter>(new List<int>());
 	internal static void RtfAdd(RtfExporter* r, dorrezo.Highlight* h) { if (h != null) NativeHeap.Of<List<int>>(r).Add(h->h); }
 	/// <summary>The added notes, one paragraph each, as RTF or as plain text.</summary>

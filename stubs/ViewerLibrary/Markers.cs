@@ -39,7 +39,7 @@ internal static unsafe partial class Module1
 		var m = new dorrezo.Marker.S { Label = label ?? "", Owner = owner ?? Me(), Type = type };
 		int h = NativeHeap.Put(m); if (id != null) m.ID = id;
 		lock (sMarkers) { sColors[h] = color ?? kPalette[sMarkers.Count % kPalette.Length]; sMarkers.Add(h); }
-		if (post) PostMarker(1031, h);
+		if (post) PostMarker(Notes.MarkerAdded, h);
 		return h;
 	}
 	/// <summary>A new block referring to marker h; the wrapper frees it.</summary>
@@ -54,24 +54,24 @@ internal static unsafe partial class Module1
 		if (h == 0 && all.Contains(MarkerStore.Active)) h = MarkerStore.Active;
 		return h != 0 ? h : all.FirstOrDefault(m => MS(m).Type != ViewLib.MarkerType.SUBSCRIBED);
 	}
-	internal static void SetActiveMarker(int h) { MarkerStore.Active = h; SetPrefString(null, "ActiveMarkerID", MS(h)?.ID ?? ""); PostMarker(1030, h); }
+	internal static void SetActiveMarker(int h) { MarkerStore.Active = h; SetPrefString(null, "ActiveMarkerID", MS(h)?.ID ?? ""); PostMarker(Notes.MarkerChanged, h); }
 	internal static byte[] MarkerColor(int h) { lock (sMarkers) return sColors.TryGetValue(h, out var c) ? c : kPalette[0]; }
-	internal static void SetMarkerColor(int h, byte r, byte g, byte b) { lock (sMarkers) sColors[h] = new[] { r, g, b }; PostMarker(1030, h); }
-	internal static void SetMarkerLabel(int h, string label) { MS(h).Label = label ?? ""; PostMarker(1030, h); }
-	internal static void SetMarkerVisible(int h, bool v) { MS(h).Visible = v; PostMarker(1030, h); }
+	internal static void SetMarkerColor(int h, byte r, byte g, byte b) { lock (sMarkers) sColors[h] = new[] { r, g, b }; PostMarker(Notes.MarkerChanged, h); }
+	internal static void SetMarkerLabel(int h, string label) { MS(h).Label = label ?? ""; PostMarker(Notes.MarkerChanged, h); }
+	internal static void SetMarkerVisible(int h, bool v) { MS(h).Visible = v; PostMarker(Notes.MarkerChanged, h); }
 	/// <summary>Removes a highlighter and its highlights.</summary>
 	internal static void DeleteMarker(int h)
 	{
 		lock (sMarkers) if (!sMarkers.Remove(h)) return;
 		foreach (int id in HighlightIDs(n => n.Marker == h)) DeleteHighlight(id);
-		PostMarker(1032, h);
+		PostMarker(Notes.MarkerRemoved, h);
 	}
 	/// <summary>Moves every highlight of one highlighter to another.</summary>
 	internal static void MigrateHighlights(int from, int to)
 	{
 		if (to == 0 || from == to) return;
-		foreach (int id in HighlightIDs(n => n.Marker == from)) { Highlight(id).Marker = to; PostTexts(1020, id.ToString()); }
-		PostMarker(1030, from); PostMarker(1030, to);
+		foreach (int id in HighlightIDs(n => n.Marker == from)) { Highlight(id).Marker = to; PostTexts(Notes.HighlightChanged, id.ToString()); }
+		PostMarker(Notes.MarkerChanged, from); PostMarker(Notes.MarkerChanged, to);
 	}
 	#endregion
 
@@ -88,13 +88,13 @@ internal static unsafe partial class Module1
 		Touch(n);
 		int id;
 		lock (MarkerStore.Highlights) MarkerStore.Highlights[id = ++sNextHighlight] = n;
-		PostTexts(1021, id.ToString());
+		PostTexts(Notes.HighlightAdded, id.ToString());
 		return id;
 	}
 	internal static dorrezo.Highlight* HighlightRef(int id) { var p = (dorrezo.Highlight*)NativeHeap.Alloc(sizeof(dorrezo.Highlight)); p->h = id; return p; }
 	internal static int HighlightID(dorrezo.Highlight* h) => h == null ? 0 : h->h;
-	internal static void SetNote(int id, string text) { var n = Highlight(id); if (n == null) return; n.Text = text ?? ""; Touch(n); PostTexts(1020, id.ToString()); }
-	internal static void DeleteHighlight(int id) { lock (MarkerStore.Highlights) if (!MarkerStore.Highlights.Remove(id)) return; PostTexts(1022, id.ToString()); }
+	internal static void SetNote(int id, string text) { var n = Highlight(id); if (n == null) return; n.Text = text ?? ""; Touch(n); PostTexts(Notes.HighlightChanged, id.ToString()); }
+	internal static void DeleteHighlight(int id) { lock (MarkerStore.Highlights) if (!MarkerStore.Highlights.Remove(id)) return; PostTexts(Notes.HighlightRemoved, id.ToString()); }
 	static bool sLoaded, sLoading;
 	static string NotesFile => MOFileRef.NotesFile;
 	/// <summary>The notes database is read when the highlighters or highlights are first asked for.</summary>
@@ -237,8 +237,8 @@ internal static unsafe partial class Module1
 	static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 	static int sJobs;
 	/// <summary>A sharing job starts (Busy, WebServiceStarted) and ends in WebServiceReady, or WebServiceFailed with the error.</summary>
-	static void Begin() { Db(MarkersDatabaseInstance()).Busy = ++sJobs > 0; EventObserver.Post(1060, null); }
-	static void End(string error) { Db(MarkersDatabaseInstance()).Busy = --sJobs > 0; if (error == null) EventObserver.Post(1061, null); else PostTexts(1063, error); }
+	static void Begin() { Db(MarkersDatabaseInstance()).Busy = ++sJobs > 0; EventObserver.Post(Notes.WebServiceStarted, null); }
+	static void End(string error) { Db(MarkersDatabaseInstance()).Busy = --sJobs > 0; if (error == null) EventObserver.Post(Notes.WebServiceReady, null); else PostTexts(Notes.WebServiceFailed, error); }
 	/// <summary>
 	/// A request to the notes service (the locations' notes address, else the one under the service base) with the
 	/// signed-in account's credentials; answer gets the parsed answer, or null and the error of a failed request or error-response.
@@ -276,7 +276,7 @@ internal static unsafe partial class Module1
 			if (x != null)
 			{
 				lock (sSent) sSent[h] = ids;
-				if (m.Type == ViewLib.MarkerType.NORMAL) { m.Type = ViewLib.MarkerType.SHARED; PostMarker(1030, h); }
+				if (m.Type == ViewLib.MarkerType.NORMAL) { m.Type = ViewLib.MarkerType.SHARED; PostMarker(Notes.MarkerChanged, h); }
 			}
 			End(error);
 		});
@@ -289,8 +289,8 @@ internal static unsafe partial class Module1
 		Begin();
 		NotesRequest("subscriptions", "&publisher=" + Uri.EscapeDataString(email ?? ""), "publisher=" + Uri.EscapeDataString(email ?? ""), (x, error) =>
 		{
-			if (x == null) { PostTexts(1064, error); End(error); return; }
-			Fetch(0, email, e => { if (e == null) EventObserver.Post(1065, null); else PostTexts(1064, e); End(e); });
+			if (x == null) { PostTexts(Notes.SubscribeFailed, error); End(error); return; }
+			Fetch(0, email, e => { if (e == null) EventObserver.Post(Notes.SubscribeSuccess, null); else PostTexts(Notes.SubscribeFailed, e); End(e); });
 		});
 	}
 	/// <summary>Brings a subscribed highlighter (every one when h is 0) up to date with the service.</summary>
@@ -334,7 +334,7 @@ internal static unsafe partial class Module1
 			}
 		}
 		done(error ?? (found ? null : "The highlighter is no longer shared"));
-		if (conflicts.Count > 0) EventObserver.Post(1066, NativeMethods.NewConflictList(conflicts.ToArray()));
+		if (conflicts.Count > 0) EventObserver.Post(Notes.WebServiceConflict, NativeMethods.NewConflictList(conflicts.ToArray()));
 	});
 	/// <summary>Holds the service's version of a highlight changed on both sides aside till the conflict (the local highlight's id) is settled.</summary>
 	static int AddConflict(int local, MarkerStore.Note server)
@@ -364,7 +364,7 @@ internal static unsafe partial class Module1
 		if (n == null) return;
 		n.Synced = s.Modified;
 		if (serverWins) { n.Text = s.Text; n.Modified = s.Modified; }
-		PostTexts(1020, local.ToString());
+		PostTexts(Notes.HighlightChanged, local.ToString());
 	}
 	#endregion
 

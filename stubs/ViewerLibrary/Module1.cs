@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using JalreRio.Bookshelf.Base;
 using JalreRioNative;
 
 /// <summary>A book view: display flags, scroll state, view mode, selection, text size, printing.</summary>
@@ -39,7 +40,7 @@ internal static unsafe partial class Module1
 	internal static SharingPrefs* SharingPrefsOf(MarkersDatabase* d) => sSharing != null ? sSharing : (sSharing = NativeHeap.New<SharingPrefs>("Sharing"));
 	internal static bool SyncingOn(SharingPrefs* p) => PrefsStore.GetBool("SyncingOn", false);
 	/// <summary>A change of the syncing setting asks the app for a run of the sharing tasks, which applies it.</summary>
-	internal static void SetSyncingOn(SharingPrefs* p, bool v) { if (SyncingOn(p) == v) return; PrefsStore.SetBool("SyncingOn", v); EventObserver.Post(1062, null); }
+	internal static void SetSyncingOn(SharingPrefs* p, bool v) { if (SyncingOn(p) == v) return; PrefsStore.SetBool("SyncingOn", v); EventObserver.Post(Notes.WebServiceRunTasks, null); }
 	internal static bool FriendsCanModify(SharingPrefs* p) => PrefsStore.GetBool("FriendsCanModify", false);
 	internal static void SetFriendsCanModify(SharingPrefs* p, bool v) => PrefsStore.SetBool("FriendsCanModify", v);
 	internal static bool ShowSyncingPrompt(SharingPrefs* p) => PrefsStore.GetBool("ShowSyncingPrompt", true);
@@ -47,14 +48,14 @@ internal static unsafe partial class Module1
 	/// <summary>Seconds between sharing task runs: short while syncing is on, long otherwise.</summary>
 	internal static int BestTaskInterval(MarkersDatabase* d) => SyncingOn(SharingPrefsOf(d)) ? 300 : 3600;
 	internal static void RequestDiscussedBooks(MarkersDatabase* d) => Db(d).DiscussedRequested = true;
-	internal static void InitSharingTasks(MarkersDatabase* d) { var s = Db(d); s.TasksReady = true; s.Quit = false; EventObserver.Post(1061, null); }
+	internal static void InitSharingTasks(MarkersDatabase* d) { var s = Db(d); s.TasksReady = true; s.Quit = false; EventObserver.Post(Notes.WebServiceReady, null); }
 	/// <summary>A run of the sharing tasks: with syncing on, every subscribed highlighter is brought up to date at the notes service.</summary>
 	internal static void RunSharingTasks(MarkersDatabase* d)
 	{
 		var s = Db(d); if (!s.TasksReady || s.Quit) return;
 		s.LastRun = DateTime.Now;
 		if (SyncingOn(SharingPrefsOf(d))) { SyncMarker(0, e => Activity("Note sharing", e == null ? "Success" : "Failed", e ?? "")); return; }
-		s.Busy = true; EventObserver.Post(1060, null); s.Busy = false;
+		s.Busy = true; EventObserver.Post(Notes.WebServiceStarted, null); s.Busy = false;
 		Activity("Note sharing", "Skipped", "Syncing is off");
 	}
 	internal static void QuitSharingTasks(MarkersDatabase* d) { var s = Db(d); s.Quit = true; s.TasksReady = false; }
@@ -239,7 +240,7 @@ internal static unsafe partial class Module1
 		if (PrefsStore.Get(key, null) == value) return;
 		PrefsStore.Set(key, value);
 		int i = Array.FindIndex(kPrefNotes, k => key.EndsWith(k, StringComparison.Ordinal));
-		if (i >= 0) EventObserver.Post(1080 + i, null);
+		if (i >= 0) EventObserver.Post(Notes.PrefsFirst + i, null);
 	}
 	static string FI(VBKFileInfo* f) => NativeHeap.State<string>(f) ?? "";
 	static string Ext(VBKFileInfo* f) => Path.GetExtension(FI(f)).ToLowerInvariant();

@@ -2,6 +2,7 @@
 // book places rebuilt from the preferences, the live book colours, moving one highlight to another
 // highlighter, the bookshelf search box's terms and the tooltips of bookshelf items.
 using System.Linq;
+using JalreRio.Bookshelf.Base;
 using JalreRioNative;
 
 internal static unsafe partial class Module1
@@ -19,7 +20,7 @@ internal static unsafe partial class Module1
 	{
 		var n = Highlight(id); if (n == null || MS(marker) == null || n.Marker == marker) return;
 		int from = n.Marker; n.Marker = marker; n.Subscribed = MS(marker).Type == ViewLib.MarkerType.SUBSCRIBED;
-		PostTexts(1020, id.ToString()); PostMarker(1030, from); PostMarker(1030, marker);
+		PostTexts(Notes.HighlightChanged, id.ToString()); PostMarker(Notes.MarkerChanged, from); PostMarker(Notes.MarkerChanged, marker);
 	}
 	/// <summary>The search box takes the title/author, content and note terms and searches every bookshelf book's title and author.</summary>
 	internal static void SetBookListTerms(BookListManager* p, string terms, string content, string note)

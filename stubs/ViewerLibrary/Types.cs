@@ -57,7 +57,7 @@ namespace dorrezo
 			internal string ID = Guid.NewGuid().ToString("N"), Label = "", Owner = Environment.UserName;
 		}
 		/// <summary>Tells the observers that this marker changed (note 1030).</summary>
-		void Changed() { fixed (Marker* p = &this) EventObserver.Post(1030, p); }
+		void Changed() { fixed (Marker* p = &this) EventObserver.Post(JalreRio.Bookshelf.Base.Notes.MarkerChanged, p); }
 		internal void Share() { M.Type = ViewLib.MarkerType.SHARED; Changed(); }
 		internal void Unshare() { M.Type = ViewLib.MarkerType.NORMAL; Changed(); }
 		internal void Unsubscribe() { if (M.Type == ViewLib.MarkerType.SUBSCRIBED) { M.Type = ViewLib.MarkerType.OLD_IMPORT; Changed(); } }
