@@ -68,7 +68,7 @@ namespace JalreRio.Bookshelf.Base
                 if (0 != (nint)ptr2)
                 {
                     Module1.DestroyBookItemsManager(ptr2);
-                    Module1.delete((void*)ptr2);
+                    Module1.delete(ptr2);
                 }
             }
         }
@@ -87,7 +87,7 @@ namespace JalreRio.Bookshelf.Base
                 if (0 != (nint)ptr)
                 {
                     Module1.DestroyBookItemsManager(ptr);
-                    Module1.delete((void*)ptr);
+                    Module1.delete(ptr);
                 }
             }
         }

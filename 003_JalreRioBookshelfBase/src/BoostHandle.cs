@@ -117,7 +117,7 @@ namespace JalreRio.Bookshelf.Base
                     // Destroys the shared count 4 bytes into the handle first, then deletes the
                     // block.
                     Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
-                    Module1.delete((void*)ptr2);
+                    Module1.delete(ptr2);
                 }
             }
         }

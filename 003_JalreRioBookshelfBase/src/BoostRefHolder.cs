@@ -77,7 +77,7 @@ namespace JalreRio.Bookshelf.Base
                     // The shared count sits 4 bytes into the reference and is destroyed before the
                     // block itself is deleted.
                     Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
-                    Module1.delete((void*)ptr2);
+                    Module1.delete(ptr2);
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace JalreRio.Bookshelf.Base
                 if (0 != (nint)ptr)
                 {
                     Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr + 4));
-                    Module1.delete((void*)ptr);
+                    Module1.delete(ptr);
                 }
             }
         }

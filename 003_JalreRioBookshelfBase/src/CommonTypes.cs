@@ -313,8 +313,7 @@ namespace JalreRio.Bookshelf.Base
 		public unsafe static VBKFileInfo* op_MemberSelection(FileInfoHandle inst)
 		{
 			VBKFileInfo*	ptr = inst.fPtr;
-			// The pointer is cast to void* so it can be compared with null.
-			if (null == (void *)ptr)
+			if (null == ptr)
 			{
 				throw new ObjectDisposedException(string.Empty);
 			}
@@ -353,7 +352,7 @@ namespace JalreRio.Bookshelf.Base
 			{
 				previous = current;
 				this.fPtr = ptr;
-				if (null != (void *)previous)
+				if (null != previous)
 				{
 					Module1.DeleteFileInfo(previous, 1);
 				}
@@ -368,11 +367,11 @@ namespace JalreRio.Bookshelf.Base
 		{
 			VBKFileInfo*	previous;
 			VBKFileInfo*	current = this.fPtr;
-			if (null != (void *)current)
+			if (null != current)
 			{
 				previous = current;
 				this.fPtr = null;
-				if (null != (void *)previous)
+				if (null != previous)
 					Module1.DeleteFileInfo(previous, 1);
 			}
 		}

@@ -104,7 +104,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return (double)Module1.ViewVSize(fView.m_Our);
+			return Module1.ViewVSize(fView.m_Our);
 		}
 	}
 
@@ -131,7 +131,7 @@ public partial class MDashView : IDisposable
 	{
 		get
 		{
-			return (double)Module1.ViewHSize(fView.m_Our);
+			return Module1.ViewHSize(fView.m_Our);
 		}
 	}
 
@@ -727,7 +727,7 @@ public partial class MDashView : IDisposable
 		// This is the inverse of VerticalScrollPercent, so the argument is a fraction, not 0 to
 		// 100. The product is truncated toward zero: 2000 × 0.3337 = 667.4 becomes 667. Values
 		// outside 0 to 1 are passed on unclamped.
-		int num = (int)((double)Module1.ViewVSize(fView.m_Our) * verticalPercent);
+		int num = (int)(Module1.ViewVSize(fView.m_Our) * verticalPercent);
 		Module1.SetViewVPosition(fView.m_Our, num);
 	}
 
@@ -735,7 +735,7 @@ public partial class MDashView : IDisposable
 	{
 		// This is the inverse of HorizontalScrollPercent, truncated the same way: 1200 × 0.5004 =
 		// 600.48 becomes 600. Out-of-range fractions are not clamped here.
-		int num = (int)((double)Module1.ViewHSize(fView.m_Our) * horizontalPercent);
+		int num = (int)(Module1.ViewHSize(fView.m_Our) * horizontalPercent);
 		Module1.SetViewHPosition(fView.m_Our, num);
 	}
 

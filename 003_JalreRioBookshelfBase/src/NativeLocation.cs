@@ -129,7 +129,7 @@ namespace JalreRio.Bookshelf.Base
 				if (s != null)
 				{
 					// A location is deleted directly, with no counter to release first.
-					Module1.delete((void*)s);
+					Module1.delete(s);
 				}
 			}
 		}
@@ -144,7 +144,7 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = null;
 				if (s != null)
 				{
-					Module1.delete((void*)s);
+					Module1.delete(s);
 				}
 			}
 		}

@@ -137,7 +137,7 @@ namespace JalreRio.Bookshelf.Base
 					// The old object goes through DestroyNativeObject before its memory is deleted; this
 					// order is kept in both Reset overloads.
 					Module1.DestroyNativeObject(s);
-					Module1.delete((void*)s);
+					Module1.delete(s);
 				}
 			}
 		}
@@ -153,7 +153,7 @@ namespace JalreRio.Bookshelf.Base
 				if (t != null)
 				{
 					Module1.DestroyNativeObject(t);
-					Module1.delete((void*)t);
+					Module1.delete(t);
 				}
 			}
 		}

@@ -103,7 +103,7 @@ namespace JalreRio.Bookshelf.Base
 					// The shared count sits 4 bytes into the native object; it is released before
 					// the block itself is deleted.
 					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)s + 4));
-					Module1.delete((void*)s);
+					Module1.delete(s);
 				}
 			}
 		}

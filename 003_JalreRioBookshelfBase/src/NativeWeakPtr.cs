@@ -122,7 +122,7 @@ namespace JalreRio.Bookshelf.Base
 					// The weak count lives 4 bytes into the native object and is released before
 					// the block is deleted.
 					Module1.DestroyWeakCount((boost.detail.weak_count*)((byte*)s + 4));
-					Module1.delete((void*)s);
+					Module1.delete(s);
 				}
 			}
 		}

@@ -105,7 +105,7 @@ namespace JalreRio.Bookshelf.Base
 					// The shared count sits 4 bytes past the object start and must be released
 					// before the block that holds it is deleted.
 					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)last + 4));
-					Module1.delete((void*)last);
+					Module1.delete(last);
 				}
 			}
 		}

@@ -65,7 +65,7 @@ namespace JalreRio.Bookshelf.Base
 					// memory; this order matters because the count lives inside the block being
 					// freed.
 					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)last + 4));
-					Module1.delete((void*)last);
+					Module1.delete(last);
 				}
 			}
 		}
