@@ -94,12 +94,10 @@ namespace JalreRio.Bookshelf.Base
                 fPtr = ptr;
                 if (previous != null)
                 {
-                    DashLormeFen_Info* obj;
-                    obj = previous;
                     // Releases the shared count stored 4 bytes into the object before deleting the
                     // object itself.
                     Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)previous + 4));
-                    Module1.delete(obj);
+                    Module1.delete(previous);
                 }
 			}
 		}

@@ -59,11 +59,9 @@ namespace JalreRio.Bookshelf.Base
         /// </summary>
         public unsafe void Reset(BookItemsManager* ptr)
         {
-            BookItemsManager* ptr2;
-            BookItemsManager* ptr3 = this.fPtr;
-            if (ptr != ptr3)
+            BookItemsManager* ptr2 = this.fPtr;
+            if (ptr != ptr2)
             {
-                ptr2 = ptr3;
                 this.fPtr = ptr;
                 if (0 != (nint)ptr2)
                 {
@@ -78,16 +76,14 @@ namespace JalreRio.Bookshelf.Base
         /// </summary>
         public unsafe void Reset()
         {
-            BookItemsManager* ptr;
             BookItemsManager* ptr2 = this.fPtr;
             if (null != ptr2)
             {
-                ptr = ptr2;
                 this.fPtr = null;
-                if (0 != (nint)ptr)
+                if (0 != (nint)ptr2)
                 {
-                    Module1.DestroyBookItemsManager(ptr);
-                    Module1.delete(ptr);
+                    Module1.DestroyBookItemsManager(ptr2);
+                    Module1.delete(ptr2);
                 }
             }
         }

@@ -66,11 +66,9 @@ namespace JalreRio.Bookshelf.Base
         /// </summary>
         public unsafe void Reset(boost.SharedRef* ptr)
         {
-            boost.SharedRef* ptr2;
-            boost.SharedRef* ptr3 = this.fPtr;
-            if (ptr != ptr3)
+            boost.SharedRef* ptr2 = this.fPtr;
+            if (ptr != ptr2)
             {
-                ptr2 = ptr3;
                 this.fPtr = ptr;
                 if (0 != (nint)ptr2)
                 {
@@ -84,16 +82,14 @@ namespace JalreRio.Bookshelf.Base
 
         public unsafe void Reset()
         {
-            boost.SharedRef* ptr;
             boost.SharedRef* ptr2 = this.fPtr;
             if (null != ptr2)
             {
-                ptr = ptr2;
                 this.fPtr = null;
-                if (0 != (nint)ptr)
+                if (0 != (nint)ptr2)
                 {
-                    Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr + 4));
-                    Module1.delete(ptr);
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
+                    Module1.delete(ptr2);
                 }
             }
         }

@@ -331,11 +331,9 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe VBKFileInfo* Release()
 		{
-			VBKFileInfo*	released;
 			VBKFileInfo*	current = this.fPtr;
 			this.fPtr = null;
-			released = current;
-			return released;
+			return current;
 
 		}
 
@@ -346,11 +344,9 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe void Reset(VBKFileInfo* ptr)
 		{
-			VBKFileInfo*	previous;
-			VBKFileInfo*	current = this.fPtr;
-			if (ptr != current)
+			VBKFileInfo*	previous = this.fPtr;
+			if (ptr != previous)
 			{
-				previous = current;
 				this.fPtr = ptr;
 				if (null != previous)
 				{
@@ -365,11 +361,9 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe void Reset()
 		{
-			VBKFileInfo*	previous;
-			VBKFileInfo*	current = this.fPtr;
-			if (null != current)
+			VBKFileInfo*	previous = this.fPtr;
+			if (null != previous)
 			{
-				previous = current;
 				this.fPtr = null;
 				if (null != previous)
 					Module1.DeleteFileInfo(previous, 1);
