@@ -99,7 +99,6 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = ptr;
 				if (s != null)
 				{
-					boost.NativeSharedPointer* t = s;
 					// The shared count sits 4 bytes into the native object; it is released before
 					// the block itself is deleted.
 					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)s + 4));

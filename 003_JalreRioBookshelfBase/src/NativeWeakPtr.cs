@@ -118,7 +118,6 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = ptr;
 				if (s != null)
 				{
-					boost.NativeWeakPointer* t = s;
 					// The weak count lives 4 bytes into the native object and is released before
 					// the block is deleted.
 					Module1.DestroyWeakCount((boost.detail.weak_count*)((byte*)s + 4));
