@@ -91,9 +91,9 @@ namespace JalreRio.Bookshelf.Base
 			fFinalized = true;
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -113,7 +113,7 @@ namespace JalreRio.Bookshelf.Base
 
 		public void Dispose()
 		{
-			Dispose(s: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

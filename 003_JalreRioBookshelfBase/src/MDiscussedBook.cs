@@ -27,13 +27,13 @@ namespace JalreRio.Bookshelf.Base
 
 		public string Title => this.fTitle;
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 		}
 
 		public void Dispose()
 		{
-			Dispose(s: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

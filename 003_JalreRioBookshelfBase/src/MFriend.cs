@@ -43,13 +43,13 @@ namespace JalreRio.Bookshelf.Base
 			}
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 		}
 
 		public void Dispose()
 		{
-			Dispose(s: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

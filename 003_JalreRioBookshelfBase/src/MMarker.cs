@@ -171,9 +171,9 @@ namespace JalreRio.Bookshelf.Base
 		/// <summary>
 		/// Only the explicit path releases the marker; with s false nothing happens.
 		/// </summary>
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -189,7 +189,7 @@ namespace JalreRio.Bookshelf.Base
 
 		public void Dispose()
 		{
-			Dispose(s: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -100,12 +100,12 @@ namespace JalreRio.Bookshelf.Base
                 progressUpdate(value0, value1);
             }
         }
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (s)
+            if (disposing)
             {
                 // Both handles are disposed even if Release or the observer's Dispose throws. When
-                // s is false nothing is released.
+                // disposing is false nothing is released.
                 try
                 {
                     Release();

@@ -66,11 +66,11 @@ namespace JalreRio.Bookshelf.Base
             // fFinalized is static, so it records shared state, not just this object's.
             fFinalized = true;
         }
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // The finalizer path only sets the flag. The observer handle is disposed only on the
             // explicit path.
-            if (!s)
+            if (!disposing)
             {
                 fFinalized = true;
             }

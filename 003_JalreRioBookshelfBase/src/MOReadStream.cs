@@ -13,12 +13,12 @@ namespace JalreRio.Bookshelf.Base
         {
             fReadStream.Reset(null);
         }
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (s)
+            if (disposing)
             {
-                // The finally still disposes the handle if Reset throws. When s is false nothing
-                // is released.
+                // The finally still disposes the handle if Reset throws. When disposing is false
+                // nothing is released.
                 try
                 {
                     Release();

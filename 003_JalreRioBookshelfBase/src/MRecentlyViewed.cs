@@ -18,9 +18,9 @@ namespace JalreRio.Bookshelf.Base
 			fProxy.Reset(0);
 		}
 
-		protected void Dispose(bool s)
+		protected void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -148,9 +148,9 @@ namespace JalreRio.Bookshelf.Base
 
 		private void MySpecialCleanup() { fFinalized = true; }
 
-		protected virtual void Dispose(bool s)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{

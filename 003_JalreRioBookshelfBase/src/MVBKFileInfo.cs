@@ -56,9 +56,9 @@ namespace JalreRio.Bookshelf.Base
         /// <summary>
         /// Only an explicit Dispose (true) touches native state; with false nothing is released.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (s)
+            if (disposing)
             {
                 // Reset runs first, and the finally still disposes the handle if Reset throws.
                 try { ReleaseInfo(); }

@@ -196,9 +196,9 @@ namespace JalreRio.Bookshelf.Base
 			}
 		}
 
-		protected virtual void Dispose(bool s)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -243,9 +243,9 @@ namespace JalreRio.Bookshelf.Base
 			get { return fSearchResults.HasRef() ? (int)fSearchResults.Get()->fSearchResults.BookHitCount() : 0; }
 		}
 
-		protected virtual void Dispose(bool s)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -323,9 +323,9 @@ namespace JalreRio.Bookshelf.Base
 			return fItem.GetRef()->CompareByKind(other.fItem.GetRef());
 		}
 
-		protected virtual void Dispose(bool s)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -370,9 +370,9 @@ namespace JalreRio.Bookshelf.Base
 			get{return fBook;}
 		}
 
-		protected virtual void Dispose(bool s)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{

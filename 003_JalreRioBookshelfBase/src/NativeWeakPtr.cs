@@ -28,10 +28,10 @@ namespace JalreRio.Bookshelf.Base
 
 
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 
-			if (s)
+			if (disposing)
 			{
 				FreePointer();
 			}

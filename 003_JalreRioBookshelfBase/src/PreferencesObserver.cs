@@ -101,9 +101,9 @@ namespace JalreRio.Bookshelf.Base
         /// With true the native observer is reset and disposed; with false only the static flag is
         /// set.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (s)
+            if (disposing)
             {
                 try { ReleaseObserver(); }
                 finally { ((IDisposable)fObserver).Dispose(); }
