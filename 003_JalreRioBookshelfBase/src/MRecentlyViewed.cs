@@ -146,7 +146,7 @@ namespace JalreRio.Bookshelf.Base
 			fFinalized = true;
 		}
 
-		private void MySpecialCleanup() { fFinalized = true; }
+		private void MarkFinalized() { fFinalized = true; }
 
 		protected virtual void Dispose(bool disposing)
 		{
