@@ -251,7 +251,7 @@ namespace JalreRio.Bookshelf.Base
 	/// </summary>
 	public sealed class MNoteSharingConflicts : EventArgs
 	{
-		private unsafe std.fw* fConflicts;
+		private unsafe std.ConflictList* fConflicts;
 
 		private int fPos;
 
@@ -271,7 +271,7 @@ namespace JalreRio.Bookshelf.Base
 			}
 		}
 
-		public unsafe MNoteSharingConflicts(std.fw* conflicts)
+		public unsafe MNoteSharingConflicts(std.ConflictList* conflicts)
 		{
 			fConflicts = conflicts;
 			fPos = 0;

@@ -97,7 +97,7 @@ namespace JalreRio.Bookshelf.Base
 				case Notes.SubscribeSuccess: raise_SubscribeSuccess(this, EventArgs.Empty); break;
 				case Notes.WebServiceConflict:
 					if (ioParam != null)
-						raise_WebServiceConflict(this, new MNoteSharingConflicts((std.fw*)ioParam));
+						raise_WebServiceConflict(this, new MNoteSharingConflicts((std.ConflictList*)ioParam));
 					break;
 			}
 		}

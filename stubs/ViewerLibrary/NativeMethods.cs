@@ -42,18 +42,18 @@ internal static unsafe class NativeMethods
 
 	#region note-sharing conflicts
 	sealed class IdList { internal IntPtr Items; internal int Count; }
-	internal static uint ConflictCount(std.fw* l) => (uint)(NativeHeap.State<IdList>(l)?.Count ?? 0);
-	internal static void* ConflictAt(std.fw* l, uint i) => (int*)NativeHeap.State<IdList>(l).Items + i;
+	internal static uint ConflictCount(std.ConflictList* l) => (uint)(NativeHeap.State<IdList>(l)?.Count ?? 0);
+	internal static void* ConflictAt(std.ConflictList* l, uint i) => (int*)NativeHeap.State<IdList>(l).Items + i;
 	internal static JalreRioNative.Highlight* GetLocalHighlight(int id) { lock (MarkerStore.Conflicts) return MarkerStore.Conflicts.TryGetValue(id, out var c) ? (JalreRioNative.Highlight*)c.Local : null; }
 	internal static JalreRioNative.Highlight* GetServerHighlight(int id) { lock (MarkerStore.Conflicts) return MarkerStore.Conflicts.TryGetValue(id, out var c) ? (JalreRioNative.Highlight*)c.Server : null; }
 	/// <summary>The winner's note becomes the local one and the conflict is settled.</summary>
 	internal static void SetConflictWinner(int id, JalreRioNative.Highlight* winner) => Module1.SettleConflict(id, winner != null && winner->h != id);
 	/// <summary>A conflict list holding the given conflict ids.</summary>
-	internal static std.fw* NewConflictList(int[] ids)
+	internal static std.ConflictList* NewConflictList(int[] ids)
 	{
 		var l = new IdList { Items = (IntPtr)NativeHeap.Alloc(4 * ids.Length), Count = ids.Length };
 		Marshal.Copy(ids, 0, l.Items, ids.Length);
-		return NativeHeap.New<std.fw>(l);
+		return NativeHeap.New<std.ConflictList>(l);
 	}
 	#endregion
 

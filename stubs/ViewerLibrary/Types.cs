@@ -96,7 +96,7 @@ namespace std
 	internal struct NativeHitList { internal int h; }
 	internal struct SearchBucket { internal int h; }
 	/// <summary>Conflict list: int ids in an unmanaged array.</summary>
-	public struct fw { internal int h; }
+	public struct ConflictList { internal int h; }
 }
 namespace JalreRio.Bookshelf.Base
 {
