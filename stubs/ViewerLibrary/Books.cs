@@ -114,7 +114,7 @@ internal static unsafe partial class Module1
 		byte* p = (byte*)NativeHeap.Alloc(28 * texts.Length + 8);
 		for (int i = 0; i < texts.Length; i++) NativeHeap.SetText(p + 28 * i, texts[i]);
 		try { EventObserver.Post(note, p); }
-		finally { for (int i = 0; i < texts.Length; i++) NativeMethods.DestroyString((std.dd*)(p + 28 * i)); NativeHeap.Free(p); }
+		finally { for (int i = 0; i < texts.Length; i++) NativeMethods.DestroyString((std.NativeString*)(p + 28 * i)); NativeHeap.Free(p); }
 	}
 	#endregion
 }

@@ -34,7 +34,7 @@ namespace std
 	internal struct bxs { internal struct _Node { } }
 	internal struct agp { } internal struct byh { } internal struct agt { } internal struct byi { } internal struct byj { } internal struct bza { }
 	internal struct bzb { } internal struct bzf { } internal struct bzg { } internal struct can { } internal struct caq { } internal struct car { }
-	internal struct cas { } internal struct cbh { } internal struct cbj { } internal struct cbn { } internal struct cbo { } internal struct dd { }
+	internal struct cas { } internal struct cbh { } internal struct cbj { } internal struct cbn { } internal struct cbo { }
 }
 namespace JalreRio.Bookshelf.Base { internal struct MovieViewer_Info { } }
 internal struct ColorVisitor { }

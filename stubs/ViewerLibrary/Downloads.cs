@@ -35,7 +35,7 @@ internal static unsafe partial class Module1
 		byte* p = (byte*)NativeHeap.Alloc(56);
 		NativeHeap.SetText(p, name); NativeHeap.SetText(p + 28, name);
 		try { EventObserver.Post(5000, p); return NativeHeap.Text(p + 28); }
-		finally { NativeMethods.DestroyString((std.dd*)p); NativeMethods.DestroyString((std.dd*)(p + 28)); NativeHeap.Free(p); }
+		finally { NativeMethods.DestroyString((std.NativeString*)p); NativeMethods.DestroyString((std.NativeString*)(p + 28)); NativeHeap.Free(p); }
 	}
 	#endregion
 
@@ -75,7 +75,7 @@ internal static unsafe partial class Module1
 		byte* p = (byte*)NativeHeap.Alloc(64);
 		NativeHeap.SetText(p, url); NativeHeap.SetText(p + 28, text); ((int*)p)[14] = pos; ((int*)p)[15] = max;
 		try { EventObserver.Post(note, p); }
-		finally { NativeMethods.DestroyString((std.dd*)p); NativeMethods.DestroyString((std.dd*)(p + 28)); NativeHeap.Free(p); }
+		finally { NativeMethods.DestroyString((std.NativeString*)p); NativeMethods.DestroyString((std.NativeString*)(p + 28)); NativeHeap.Free(p); }
 	}
 	/// <summary>The download moves to the history; a fetched file is installed, then the next download starts.</summary>
 	static void DownloadEnded(AssetDownload* a, string url, hreq.S r, string error)
@@ -115,7 +115,7 @@ internal static unsafe partial class Module1
 		byte* p = (byte*)NativeHeap.Alloc(40);
 		NativeHeap.SetText(note == kLicenseError ? p : p + 12, text); ((int*)p)[1] = pos; ((int*)p)[2] = max;
 		try { EventObserver.Post(note, p); }
-		finally { NativeMethods.DestroyString((std.dd*)p); NativeMethods.DestroyString((std.dd*)(p + 12)); NativeHeap.Free(p); }
+		finally { NativeMethods.DestroyString((std.NativeString*)p); NativeMethods.DestroyString((std.NativeString*)(p + 12)); NativeHeap.Free(p); }
 	}
 	/// <summary>
 	/// Signs in at the locations service with the credentials; its &lt;locations&gt; answer names the licence

@@ -274,7 +274,7 @@ internal static unsafe partial class Module1
 {
 	#region string blocks and unused copy helpers of the wrapper
 	internal static void CopyAssignManagedBlock28(std.ManagedBlock28* s, std.ManagedBlock28* t) => NativeHeap.SetText(s, NativeHeap.Text(t));
-	internal static void DestroyManagedBlock28(std.ManagedBlock28* s) => NativeMethods.DestroyString((std.dd*)s);
+	internal static void DestroyManagedBlock28(std.ManagedBlock28* s) => NativeMethods.DestroyString((std.NativeString*)s);
 	internal static void CopyAssignCopyableBlock(std.CopyableBlock* s, std.CopyableBlock* t) => *s = *t;
 	internal static void CopyAssignNativeCopyOps(std.NativeCopyOps* t, std.NativeCopyOps* s) => *t = *s;
 	internal static void MoveAssignNativeMoveOps(std.NativeMoveOps* t, std.NativeMoveOps* s) { *t = *s; *s = default; }

@@ -118,10 +118,10 @@ internal static unsafe class NativeMethods
 
 	#region string blocks (ustring16 / 28-byte buffers hold a string handle @0)
 	internal static void CopyNativeBuffer(std.NativeBuffer* s, std.NativeBuffer* t) => NativeHeap.SetText(s, NativeHeap.Text(t));
-	internal static void DestroyNativeBuffer(std.NativeBuffer* s) => DestroyString((std.dd*)s);
+	internal static void DestroyNativeBuffer(std.NativeBuffer* s) => DestroyString((std.NativeString*)s);
 	internal static void CopyNativeCopyable(std.NativeCopyable* s, std.NativeCopyable* t) => *s = *t;
 	internal static void CopyUString16(dorrezo.ustring16* s, dorrezo.ustring16* t) => NativeHeap.SetText(s, NativeHeap.Text(t));
-	internal static void DestroyString(std.dd* s) { if (*(int*)s != 0) NativeHeap.Drop(*(int*)s); *(int*)s = 0; }
+	internal static void DestroyString(std.NativeString* s) { if (*(int*)s != 0) NativeHeap.Drop(*(int*)s); *(int*)s = 0; }
 	#endregion
 }
 

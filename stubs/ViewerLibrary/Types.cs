@@ -95,6 +95,8 @@ namespace std
 {
 	internal struct NativeHitList { internal int h; }
 	internal struct SearchBucket { internal int h; }
+	/// <summary>A native string, as held in a 28-byte string block; DestroyString frees it.</summary>
+	internal struct NativeString { }
 	/// <summary>Conflict list: int ids in an unmanaged array.</summary>
 	public struct ConflictList { internal int h; }
 }

@@ -25,7 +25,7 @@ namespace dorrezo
 		[SpecialName]
 		public unsafe static void Destroy(ustring16* s)
 		{
-			NativeMethods.DestroyString((std.dd*)s);
+			NativeMethods.DestroyString((std.NativeString*)s);
 		}
 	}
 }
