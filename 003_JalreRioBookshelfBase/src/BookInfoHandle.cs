@@ -8,11 +8,11 @@ namespace JalreRio.Bookshelf.Base
 		private unsafe DashLormeFen_Info* fPtr;
 
         /// <summary>
-        /// Disposal is delegated to jgd.
+        /// Disposal is delegated to FreePointer.
         /// </summary>
         private void Destroy()
         {
-			jgd();
+			FreePointer();
 		}
 
 
@@ -58,10 +58,10 @@ namespace JalreRio.Bookshelf.Base
         {
             if (disposing)
             {
-                jgd();
+                FreePointer();
             }
             else
-                jgd();
+                FreePointer();
         }
 
 
@@ -94,12 +94,10 @@ namespace JalreRio.Bookshelf.Base
                 fPtr = ptr;
                 if (previous != null)
                 {
-                    DashLormeFen_Info* obj;
-                    obj = previous;
                     // Releases the shared count stored 4 bytes into the object before deleting the
                     // object itself.
-                    Module1.gow((boost.detail.shared_count*)((byte*)previous + 4));
-                    Module1.delete(obj);
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)previous + 4));
+                    Module1.delete(previous);
                 }
 			}
 		}

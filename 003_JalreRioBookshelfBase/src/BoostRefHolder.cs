@@ -66,34 +66,30 @@ namespace JalreRio.Bookshelf.Base
         /// </summary>
         public unsafe void Reset(boost.SharedRef* ptr)
         {
-            boost.SharedRef* ptr2;
-            boost.SharedRef* ptr3 = this.fPtr;
-            if (ptr != ptr3)
+            boost.SharedRef* ptr2 = this.fPtr;
+            if (ptr != ptr2)
             {
-                ptr2 = ptr3;
                 this.fPtr = ptr;
                 if (0 != (nint)ptr2)
                 {
                     // The shared count sits 4 bytes into the reference and is destroyed before the
                     // block itself is deleted.
-                    Module1.gow((boost.detail.shared_count*)((nint)ptr2 + 4));
-                    Module1.delete((void*)ptr2);
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
+                    Module1.delete(ptr2);
                 }
             }
         }
 
         public unsafe void Reset()
         {
-            boost.SharedRef* ptr;
             boost.SharedRef* ptr2 = this.fPtr;
             if (null != ptr2)
             {
-                ptr = ptr2;
                 this.fPtr = null;
-                if (0 != (nint)ptr)
+                if (0 != (nint)ptr2)
                 {
-                    Module1.gow((boost.detail.shared_count*)((nint)ptr + 4));
-                    Module1.delete((void*)ptr);
+                    Module1.DestroySharedCount((boost.detail.shared_count*)((nint)ptr2 + 4));
+                    Module1.delete(ptr2);
                 }
             }
         }

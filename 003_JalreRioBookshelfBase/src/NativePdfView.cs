@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jbd();
+			FreePointer();
 		}
 
 
@@ -28,16 +28,16 @@ namespace JalreRio.Bookshelf.Base
 
 
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 
-			if (s)
+			if (disposing)
 			{
-				jbd();
+				FreePointer();
 			}
 			else
 			{
-				jbd();
+				FreePointer();
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jba();
+			FreePointer();
 		}
 
 
@@ -28,16 +28,16 @@ namespace JalreRio.Bookshelf.Base
 
 
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 
-			if (s)
+			if (disposing)
 			{
-				jba();
+				FreePointer();
 			}
 			else
 			{
-				jba();
+				FreePointer();
 			}
 		}
 
@@ -134,10 +134,10 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = ptr;
 				if (s != null)
 				{
-					// The old object goes through gql before its memory is deleted; this order is
-					// kept in both Reset overloads.
-					Module1.gql(s);
-					Module1.delete((void*)s);
+					// The old object goes through DestroyNativeObject before its memory is deleted; this
+					// order is kept in both Reset overloads.
+					Module1.DestroyNativeObject(s);
+					Module1.delete(s);
 				}
 			}
 		}
@@ -152,8 +152,8 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = null;
 				if (t != null)
 				{
-					Module1.gql(t);
-					Module1.delete((void*)t);
+					Module1.DestroyNativeObject(t);
+					Module1.delete(t);
 				}
 			}
 		}

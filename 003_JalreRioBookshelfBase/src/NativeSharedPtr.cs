@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jar();
+			FreePointer();
 		}
 
 
@@ -32,16 +32,16 @@ namespace JalreRio.Bookshelf.Base
 
 
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 
-			if (s)
+			if (disposing)
 			{
-				jar();
+				FreePointer();
 			}
 			else
 			{
-				jar();
+				FreePointer();
 			}
 		}
 
@@ -99,11 +99,10 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = ptr;
 				if (s != null)
 				{
-					boost.NativeSharedPointer* t = s;
 					// The shared count sits 4 bytes into the native object; it is released before
 					// the block itself is deleted.
-					Module1.gow((boost.detail.shared_count*)((byte*)s + 4));
-					Module1.delete((void*)s);
+					Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)s + 4));
+					Module1.delete(s);
 				}
 			}
 		}

@@ -12,7 +12,7 @@ namespace JalreRio.Bookshelf.Base
 
 		private void DestroyOnFinalize()
 		{
-			jau();
+			FreePointer();
 		}
 
 
@@ -28,16 +28,16 @@ namespace JalreRio.Bookshelf.Base
 
 
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 
-			if (s)
+			if (disposing)
 			{
-				jau();
+				FreePointer();
 			}
 			else
 			{
-				jau();
+				FreePointer();
 			}
 		}
 
@@ -118,11 +118,10 @@ namespace JalreRio.Bookshelf.Base
 				fPtr = ptr;
 				if (s != null)
 				{
-					boost.NativeWeakPointer* t = s;
 					// The weak count lives 4 bytes into the native object and is released before
 					// the block is deleted.
-					Module1.gqg((boost.detail.weak_count*)((byte*)s + 4));
-					Module1.delete((void*)s);
+					Module1.DestroyWeakCount((boost.detail.weak_count*)((byte*)s + 4));
+					Module1.delete(s);
 				}
 			}
 		}

@@ -142,7 +142,7 @@ namespace JalreRio.Bookshelf.Base
 			}
 			finally
 			{
-				Module1.gow((boost.detail.shared_count*)((byte*)shared + 4));
+				Module1.DestroySharedCount((boost.detail.shared_count*)((byte*)shared + 4));
 				Module1.delete(shared);
 			}
 			book.fURL = inURL;
@@ -208,7 +208,7 @@ namespace JalreRio.Bookshelf.Base
 			fBook = new SharedPtrHandle(Module1.OpenPictureBook(file != null ? file.FullPath : inURL));
 		}
 
-		private void leave()
+		private void Cleanup()
 		{
 			fBook.Reset();
 		}

@@ -57,7 +57,7 @@ namespace dorrezo
 			internal string ID = Guid.NewGuid().ToString("N"), Label = "", Owner = Environment.UserName;
 		}
 		/// <summary>Tells the observers that this marker changed (note 1030).</summary>
-		void Changed() { fixed (Marker* p = &this) EventObserver.Post(1030, p); }
+		void Changed() { fixed (Marker* p = &this) EventObserver.Post(JalreRio.Bookshelf.Base.Notes.MarkerChanged, p); }
 		internal void Share() { M.Type = ViewLib.MarkerType.SHARED; Changed(); }
 		internal void Unshare() { M.Type = ViewLib.MarkerType.NORMAL; Changed(); }
 		internal void Unsubscribe() { if (M.Type == ViewLib.MarkerType.SUBSCRIBED) { M.Type = ViewLib.MarkerType.OLD_IMPORT; Changed(); } }
@@ -95,8 +95,10 @@ namespace std
 {
 	internal struct NativeHitList { internal int h; }
 	internal struct SearchBucket { internal int h; }
+	/// <summary>A native string, as held in a 28-byte string block; DestroyString frees it.</summary>
+	internal struct NativeString { }
 	/// <summary>Conflict list: int ids in an unmanaged array.</summary>
-	public struct fw { internal int h; }
+	public struct ConflictList { internal int h; }
 }
 namespace JalreRio.Bookshelf.Base
 {

@@ -18,9 +18,9 @@ namespace JalreRio.Bookshelf.Base
 			fProxy.Reset(0);
 		}
 
-		protected void Dispose(bool s)
+		protected void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{
@@ -146,11 +146,11 @@ namespace JalreRio.Bookshelf.Base
 			fFinalized = true;
 		}
 
-		private void MySpecialCleanup() { fFinalized = true; }
+		private void MarkFinalized() { fFinalized = true; }
 
-		protected virtual void Dispose(bool s)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (s)
+			if (disposing)
 			{
 				try
 				{

@@ -306,15 +306,14 @@ namespace JalreRio.Bookshelf.Base
 
 		private void Destroy()
 		{
-			this.jpd();
+			this.FreePointer();
 		}
 
 		[SpecialName]
 		public unsafe static VBKFileInfo* op_MemberSelection(FileInfoHandle inst)
 		{
 			VBKFileInfo*	ptr = inst.fPtr;
-			// The pointer is cast to void* so it can be compared with null.
-			if (null == (void *)ptr)
+			if (null == ptr)
 			{
 				throw new ObjectDisposedException(string.Empty);
 			}
@@ -332,11 +331,9 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe VBKFileInfo* Release()
 		{
-			VBKFileInfo*	released;
 			VBKFileInfo*	current = this.fPtr;
 			this.fPtr = null;
-			released = current;
-			return released;
+			return current;
 
 		}
 
@@ -347,15 +344,13 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe void Reset(VBKFileInfo* ptr)
 		{
-			VBKFileInfo*	previous;
-			VBKFileInfo*	current = this.fPtr;
-			if (ptr != current)
+			VBKFileInfo*	previous = this.fPtr;
+			if (ptr != previous)
 			{
-				previous = current;
 				this.fPtr = ptr;
-				if (null != (void *)previous)
+				if (null != previous)
 				{
-					Module1.gnn(previous, 1);
+					Module1.DeleteFileInfo(previous, 1);
 				}
 			}
 		}
@@ -366,14 +361,12 @@ namespace JalreRio.Bookshelf.Base
 		/// </summary>
 		public unsafe void Reset()
 		{
-			VBKFileInfo*	previous;
-			VBKFileInfo*	current = this.fPtr;
-			if (null != (void *)current)
+			VBKFileInfo*	previous = this.fPtr;
+			if (null != previous)
 			{
-				previous = current;
 				this.fPtr = null;
-				if (null != (void *)previous)
-					Module1.gnn(previous, 1);
+				if (null != previous)
+					Module1.DeleteFileInfo(previous, 1);
 			}
 		}
 
@@ -385,11 +378,11 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (!disposing)
 			{
-				this.jpd();
+				this.FreePointer();
 			}
 			else
 			{
-				this.jpd();
+				this.FreePointer();
 			}
 		}
 
@@ -413,7 +406,7 @@ namespace std
         [SpecialName]
         public static unsafe void Assign(NativeCopyOps* target, NativeCopyOps* source)
         {
-            Module1.ivo(target, source);
+            Module1.CopyAssignNativeCopyOps(target, source);
         }
     }
     
@@ -425,7 +418,7 @@ namespace std
         [SpecialName]
         public static unsafe void MoveFrom(NativeMoveOps* target, NativeMoveOps* source)
         {
-            Module1.ixf(target, source);
+            Module1.MoveAssignNativeMoveOps(target, source);
         }
     }
 }

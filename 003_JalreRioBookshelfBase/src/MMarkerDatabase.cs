@@ -74,74 +74,74 @@ namespace JalreRio.Bookshelf.Base
 		unsafe public bool SyncingOn
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.hyk(Module1.ian(Module1.iac())); }
+			get { return Module1.SyncingOn(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance())); }
 			[param: MarshalAs(UnmanagedType.U1)]
-			set { Module1.hyj(Module1.ian(Module1.iac()), value); }
+			set { Module1.SetSyncingOn(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance()), value); }
 		}
 		
 		unsafe public bool FriendsCanModify 
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.hym(Module1.ian(Module1.iac())); }
+			get { return Module1.FriendsCanModify(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance())); }
 			[param: MarshalAs(UnmanagedType.U1)]
-			set { Module1.hyl(Module1.ian(Module1.iac()), value); }
+			set { Module1.SetFriendsCanModify(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance()), value); }
 		}
 		
 		unsafe public bool ShowSyncingPrompt 
 		{	
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.hyo(Module1.ian(Module1.iac())); }
+			get { return Module1.ShowSyncingPrompt(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance())); }
 			[param: MarshalAs(UnmanagedType.U1)]
-			set { Module1.hyn(Module1.ian(Module1.iac()), value); }
+			set { Module1.SetShowSyncingPrompt(Module1.SharingPrefsOf(Module1.MarkersDatabaseInstance()), value); }
 		}
 		
 		unsafe public int  BestTaskInterval 
 		{ 
 			// The native value is scaled by 1000, so a native 30 gives 30000.
-			get { return Module1.iam(Module1.iac()) * 1000; }
+			get { return Module1.BestTaskInterval(Module1.MarkersDatabaseInstance()) * 1000; }
 		}
 		
 		unsafe public void  RequestDiscussedBooks()
 		{
-			Module1.hyz(fMdb);
+			Module1.RequestDiscussedBooks(fMdb);
 		}
 		
 		unsafe public void  InitSharingTasks()
 		{
-			Module1.hza(fMdb);
+			Module1.InitSharingTasks(fMdb);
 		}
 
 		unsafe public void  RunSharingTasks()
 		{
-			Module1.hzb(fMdb);
+			Module1.RunSharingTasks(fMdb);
 		}
 
 		unsafe public void Quit() 
 		{
-			Module1.hzd(fMdb);
+			Module1.QuitSharingTasks(fMdb);
 		}
 		
 		unsafe public void  SyncFriends()
 		{
-			Module1.ial(Module1.iac());
+			Module1.SyncFriends(Module1.MarkersDatabaseInstance());
 		}
 		
 		[return: MarshalAs(UnmanagedType.U1)]
 		unsafe public bool CheckForSubscriptions()
 		{
-			return Module1.hzc(fMdb);
+			return Module1.CheckForSubscriptions(fMdb);
 		}
 		
 		unsafe public bool  Busy 
 		{ 
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.iad(Module1.iac()); }
+			get { return Module1.MarkersDatabaseBusy(Module1.MarkersDatabaseInstance()); }
 		}
 		
 		unsafe public bool ShowWarning
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Module1.iag(Module1.iac()); }
+			get { return Module1.ShowSharingWarning(Module1.MarkersDatabaseInstance()); }
 		}
 		
 		/// <summary>
@@ -316,7 +316,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsn(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightVisible(HighlightHandle.op_MemberSelection(highlight)); }
         }
         
         public unsafe bool HasNote
@@ -324,7 +324,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsi(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightHasNote(HighlightHandle.op_MemberSelection(highlight)); }
         }
         
         public unsafe bool HasWindowRect
@@ -332,7 +332,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsk(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightHasWindowRect(HighlightHandle.op_MemberSelection(highlight)); }
         }
         
         public unsafe bool IsSubscribed
@@ -340,7 +340,7 @@ namespace JalreRio.Bookshelf.Base
 			[return: MarshalAs(UnmanagedType.U1)]
 			get { HighlightHandle highlight = fHighlight;
 			      if (!highlight.HasRef()) return false; 
-			      return Module1.gsw(HighlightHandle.op_MemberSelection(highlight)); }
+			      return Module1.HighlightIsSubscribed(HighlightHandle.op_MemberSelection(highlight)); }
         }
 	
         /// <summary>
@@ -359,7 +359,7 @@ namespace JalreRio.Bookshelf.Base
 		{
 			if (inMaxWidth != fWidth)
 			{
-				fHeight = Module1.gtu(fHighlight.Get(), inMaxWidth, inShowFullNote);
+				fHeight = Module1.HighlightHeight(fHighlight.Get(), inMaxWidth, inShowFullNote);
 				fWidth = inMaxWidth;
 			}
 			return fHeight;
@@ -431,7 +431,7 @@ namespace JalreRio.Bookshelf.Base
 			ToolTipInfoHandle info = fInfo;
 			// Valid means the handle has a reference and the native check returns false. An empty
 			// handle is never valid.
-			return info.HasRef() ? !Module1.hkt((boost.NativeToolTipInfo*)ToolTipInfoHandle.op_MemberSelection(info)) : false;
+			return info.HasRef() ? !Module1.ToolTipInfoIsEmpty((boost.NativeToolTipInfo*)ToolTipInfoHandle.op_MemberSelection(info)) : false;
 		}
 		
 		unsafe public Size UpdateLayout(int inMaxHeight)
@@ -484,7 +484,7 @@ namespace JalreRio.Bookshelf.Base
 	{
 		internal unsafe MPictureBookSearchResults(JalreRioNative.VBKPictureBook.SearchResults* inResults)
 		{
-			fResults = new SearchResultsHandle2(inResults);
+			fResults = new PictureBookSearchResultsHandle(inResults);
 		}
 
 		unsafe void ReleaseResults()
@@ -494,10 +494,10 @@ namespace JalreRio.Bookshelf.Base
 		
 		unsafe public int CountResults()
 		{
-			SearchResultsHandle2 results = fResults;
+			PictureBookSearchResultsHandle results = fResults;
 			// An empty handle counts as 0 results. The native count is narrowed to int by the
 			// cast.
-			return results.HasRef() ? (int)Module1.hdi((std.NativeHitList*)SearchResultsHandle2.op_MemberSelection(results)) : 0;
+			return results.HasRef() ? (int)Module1.PictureBookHitCount((std.NativeHitList*)PictureBookSearchResultsHandle.op_MemberSelection(results)) : 0;
 		}
 		
 		/// <summary>
@@ -530,6 +530,6 @@ namespace JalreRio.Bookshelf.Base
 			GC.SuppressFinalize(this);
 		}
 
-		readonly SearchResultsHandle2 fResults;
+		readonly PictureBookSearchResultsHandle fResults;
 	}
 }
