@@ -29,6 +29,7 @@ namespace JalreRio.Bookshelf.Tests
 		[Fact]
 		public void ShippedEULAIsOfferedOnTheFirstRunAndNotAgainOnceAccepted()
 		{
+			MViewerPrefs.Instance.SetValue("startup.eula_done", false);	// a run before this one may have accepted it
 			EULAViewModel first = new EULAViewModel();	// App.CheckEULA shows the dialog when it exists and is not accepted
 			Assert.True(first.EULAExists);
 			Assert.False(first.EULAAccepted);
