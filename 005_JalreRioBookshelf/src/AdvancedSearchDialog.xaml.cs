@@ -110,6 +110,7 @@ namespace JalreRio.Bookshelf {
 		/// text.
 		/// </summary>
 		protected override void OnClosing(CancelEventArgs e) {
+			base.OnClosing(e);
 			fLastTerms = SearchTerms;
 			}
 		}

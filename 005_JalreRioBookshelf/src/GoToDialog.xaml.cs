@@ -62,10 +62,11 @@ namespace JalreRio.Bookshelf
 
         /// <summary>
         /// Setting DialogResult ends ShowDialog with that value; the explicit Close also covers a
-        /// non-modal show.
+        /// non-modal show. The typed text goes to the view model's Value first.
         /// </summary>
         private void OnAcceptClick(object sender, RoutedEventArgs e)
         {
+            ((GoToViewModel)DataContext).Value = fTextBox.Text;
             DialogResult = true;
             Close();
         }

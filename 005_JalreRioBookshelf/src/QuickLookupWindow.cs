@@ -33,7 +33,8 @@ namespace JalreRio.Bookshelf
 			terms.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("TermsListVM.Items"));
 			terms.SetBinding(Selector.SelectedItemProperty, new Binding("TermsListVM.CurrentItem"));
 			TextBlock definition = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(4) };
-			definition.SetBinding(TextBlock.TextProperty, new Binding("TermsListVM.CurrentItem.Definition"));
+			// CurrentItem raises no change notice; choosing a term raises ShowTerm.
+			fVM.TermsListVM.ShowTerm += (s, e) => definition.Text = fVM.TermsListVM.CurrentItem.Definition;
 
 			DockPanel panel = new DockPanel();
 			foreach (FrameworkElement e in new FrameworkElement[] { references, fSearch, definition })
