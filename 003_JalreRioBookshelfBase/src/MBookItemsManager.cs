@@ -112,8 +112,7 @@ namespace JalreRio.Bookshelf.Base {
 		/// Order note results by book order, page or last-modified date.
 		/// </summary>
 		public void SetNotesOrderBy(NotesSort inOrder) {
-			// NotesSort is cast to eNotesSort by value, while GetNotesOrderBy maps back by name.
-			// Both must keep matching members.
+			// NotesSort is cast to eNotesSort by value, and GetNotesOrderBy maps each member back.
 			if (fManager.HasRef())
 				BookItemsHandle.op_MemberSelection(fManager)->SetNotesOrderBy((JalreRioNative.eNotesSort)inOrder);
 		}
@@ -130,6 +129,10 @@ namespace JalreRio.Bookshelf.Base {
 					return NotesSort.ByBookOrder;
 				case JalreRioNative.eNotesSort.eByLastModified:
 					return NotesSort.ByLastModified;
+				case JalreRioNative.eNotesSort.eByMarker:
+					return NotesSort.ByMarker;
+				case JalreRioNative.eNotesSort.eByNote:
+					return NotesSort.ByNote;
 				case JalreRioNative.eNotesSort.eByPage:
 					return NotesSort.ByPage;
 				default:

@@ -80,13 +80,13 @@ namespace JalreRio.Bookshelf
 						throw new Exception(UIAssets.GetString("InsufficientSpaceOnDrive"));
 					}
 
-					// The first report gives the total with nothing done. -1 marks an empty source
-					// whose total is not meaningful.
-					this.ReportProgress(fsize, 0);
+					// The first report gives the position, nothing done, then the total. Below, a max
+					// of -1 marks an empty source whose total is not meaningful.
+					this.ReportProgress(0, fsize);
 				}
 				else
 				{
-					this.ReportProgress(-1, 0);
+					this.ReportProgress(0, -1);
 				}
 
 				// copy the files
@@ -133,11 +133,11 @@ namespace JalreRio.Bookshelf
 							lastelapsed += 2000000; // 1en+7 = 1 sec, update every 200 ms
 							if (fsize > 0)
 							{
-								this.ReportProgress(fsize, bytesCopied);
+								this.ReportProgress(bytesCopied, fsize);
 							}
 							else
 							{
-								this.ReportProgress(-1, bytesCopied);
+								this.ReportProgress(bytesCopied, -1);
 							}
 						}
 					}
@@ -146,11 +146,11 @@ namespace JalreRio.Bookshelf
 				// last one was skipped.
 				if (fsize > 0)
 				{
-					this.ReportProgress(fsize, bytesCopied);
+					this.ReportProgress(bytesCopied, fsize);
 				}
 				else
 				{
-					this.ReportProgress(-1, bytesCopied);
+					this.ReportProgress(bytesCopied, -1);
 				}
 
 				br.Close();

@@ -752,6 +752,8 @@ namespace JalreRio.Bookshelf
 				fCopyFileEnded(this, new CopyFileEventArgs(cf.CopyData.AssetURL));
 			}
 
+			// The ended task no longer counts as active, so the same asset can be copied again.
+			fCurrentTask = null;
 			// Process the next item, if any in the queue
 			CheckPendingCopyFiles();
 		}

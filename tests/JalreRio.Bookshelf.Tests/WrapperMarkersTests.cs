@@ -90,6 +90,9 @@ namespace JalreRio.Bookshelf.Tests
 
 				var items = new MBookItemsManager("vbk:" + isbn);
 				Assert.Equal("2 highlights, 2 notes", items.StatusText);
+				items.SetNotesOrderBy(NotesSort.ByNote);		// the details pane's "Sort notes by" menu
+				Assert.Equal(NotesSort.ByNote, items.GetNotesOrderBy());
+				Assert.Equal("alpha", items.GetAnnotation(0).NoteText);
 				items.FilterHighlights(new ArrayList { green.ID });
 				Assert.Equal(1, items.Count);
 				Assert.Equal("alpha", items.GetAnnotation(0).NoteText);

@@ -549,11 +549,11 @@ namespace JalreRio.Bookshelf.ViewModel
 		// Popup menu to change the highlighter color for this collection
 		private void ChangeHighlighterColor()
 		{
-			// The chosen color is assigned without checking it, so the value returned by the
-			// chooser on cancel is written to the marker as well.
+			// Only a chosen color is assigned: the chooser returns null on cancel.
 			var marker = CurrentItem.Data.Marker;
 			var color = ViewManager.ShowColorChooser(marker.HighlightColor);
-			marker.HighlightColor = color;
+			if (color != null)
+				marker.HighlightColor = color;
 		}
 		#endregion
 

@@ -255,7 +255,7 @@ namespace JalreRio.Bookshelf.ViewModel
 			// started.
 			if (cfpea.Max > 0)
 			{
-				UpdateCopyStatus((float)cfpea.Progress / cfpea.Max);
+				UpdateCopyStatus(cfpea.Progress);
 			}
 			else
 			{
