@@ -80,8 +80,8 @@ namespace JalreRio.Bookshelf
 						throw new Exception(UIAssets.GetString("InsufficientSpaceOnDrive"));
 					}
 
-					// The first report gives the position, nothing done, then the total. Below, a max
-					// of -1 marks an empty source whose total is not meaningful.
+					// The first report gives position 0 of the total. Below, a max of -1 marks an
+					// empty source whose total is not meaningful.
 					this.ReportProgress(0, fsize);
 				}
 				else

@@ -172,7 +172,7 @@ internal unsafe struct BookItemsManager
 		M.Order = o;
 		if (o == JalreRioNative.eNotesSort.eByLastModified) M.Items.Sort((x, y) => y.Modified.CompareTo(x.Modified));
 		else if (o == JalreRioNative.eNotesSort.eByBookOrder || o == JalreRioNative.eNotesSort.eByPage) M.Items.Sort((x, y) => x.ElementID.CompareTo(y.ElementID));
-		else if (o == JalreRioNative.eNotesSort.eByMarker) M.Items.Sort((x, y) => string.Compare(x.Icon, y.Icon, StringComparison.CurrentCultureIgnoreCase));
+		else if (o == JalreRioNative.eNotesSort.eByMarker) SortIconColumn(SortDirection.Ascending);
 		else if (o == JalreRioNative.eNotesSort.eByNote) M.Items.Sort((x, y) => string.Compare(Module1.Highlight(x.HighlightID)?.Text, Module1.Highlight(y.HighlightID)?.Text, StringComparison.CurrentCultureIgnoreCase));
 	}
 	internal JalreRioNative.eNotesSort GetNotesOrderBy() => M.Order;
