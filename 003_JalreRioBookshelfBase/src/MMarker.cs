@@ -70,7 +70,7 @@ namespace JalreRio.Bookshelf.Base
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				MarkerHandle.op_MemberSelection(this.fMarker)->Activate();
+				if (value) MarkerHandle.op_MemberSelection(this.fMarker)->Activate();
 			}
 		}
 

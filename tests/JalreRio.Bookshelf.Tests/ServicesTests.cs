@@ -222,6 +222,15 @@ namespace JalreRio.Bookshelf.Tests
 			Assert.True((bool)Run(picks, "IsPickListAccepted", ServicesTests.Answer(DORREZOServices.PickListsHREF, (string)Run(picks, "CreatePostData"))));
 			Assert.Equal(new[] { neurology, atlas }, fQueued);
 			Assert.False(picks.HasError);
+			bool done = false;
+			picks.PickListDone += (s, e) => done = true;
+			Run(picks, "OnSubmitPickListDone", null, EventArgs.Empty);
+			Assert.True(done);
+			done = false;
+			Run(picks, "IsPickListAccepted", "<error-response><error-code>400</error-code><error-text>Pick list extra has no item x.</error-text></error-response>");
+			Run(picks, "OnSubmitPickListDone", null, EventArgs.Empty);
+			Assert.False(done);
+			Assert.Equal("Pick list extra has no item x.", picks.ErrorMessage);
 		}
 	}
 }

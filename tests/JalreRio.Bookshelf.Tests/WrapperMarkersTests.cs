@@ -30,6 +30,10 @@ namespace JalreRio.Bookshelf.Tests
 				Assert.Equal(marker.ID, MMarker.ActiveMarker.ID);
 				Assert.Equal(marker.ID, MViewerPrefs.Instance.ActiveMarkerID);
 				Assert.True(selected > 0);
+				var other = new MMarker();
+				other.Active = false;
+				Assert.Equal(marker.ID, MMarker.ActiveMarker.ID);
+				other.Delete();
 
 				marker.Label = "Exam terms";
 				marker.HighlightColor = new MColor(10, 20, 30);

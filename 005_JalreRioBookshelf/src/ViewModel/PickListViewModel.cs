@@ -46,7 +46,7 @@ namespace JalreRio.Bookshelf.ViewModel {
 
         /// <summary>
         /// Backing delegate for PickListDone, the signal that the owner can close the pick list
-        /// after a submit, a cancel, or a load that produced no groups.
+        /// after a submit without an error, a cancel, or a load that produced no groups.
         /// </summary>
         private event EventHandler<EventArgs> fPickListDone;
         /// <summary>
@@ -124,6 +124,7 @@ namespace JalreRio.Bookshelf.ViewModel {
             if ( ((App)Application.Current).CheckNetwork(false) ) {
 
                 this.IsBusy = true;
+                this.ErrorMessage = string.Empty;
 
 
                 //posting to the server
@@ -136,7 +137,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                 fWebPost.AsyncTaskError += new AsyncTask.AsyncTaskErrorHandler(this.OnSubmitPickListError);
                 fWebPost.AsyncTaskSuccess += new EventHandler(this.OnSubmitPickListSuccess);
                 // The end handler raises PickListDone, which closes the pick list once the post
-                // has finished.
+                // has finished without an error.
                 fWebPost.AsyncTaskEnd += new EventHandler(OnSubmitPickListDone);
                 fWebPost.AsyncTaskCanceled += new EventHandler(OnSubmitPickListCanceled);
                 fWebPost.HttpRequest.SetPostData( itemsChecked );
@@ -202,8 +203,7 @@ namespace JalreRio.Bookshelf.ViewModel {
                 return fErrorMessage == null ? string.Empty : fErrorMessage;
             }
             private set {
-                // A null value is ignored, so the message can never be reset to empty once set;
-                // HasError stays true for the rest of this instance.
+                // A null value is ignored; a submit resets the message to empty.
                 if( value != null && !value.Equals(fErrorMessage) ) {
                     fErrorMessage = value;
                     this.OnPropertyChanged("ErrorMessage");
@@ -285,12 +285,13 @@ namespace JalreRio.Bookshelf.ViewModel {
         }
 
         /// <summary>
-        /// Completion closes the list, after OnSubmitPickListSuccess has read the answer.
+        /// Completion closes the list, after OnSubmitPickListSuccess has read the answer; an error
+        /// (the answer's or the request's) keeps it open with its message, to submit again or cancel.
         /// </summary>
         private void OnSubmitPickListDone( object sender, EventArgs e ) {
             this.IsBusy = false;
             
-            if (fPickListDone != null) {
+            if (fPickListDone != null && !this.HasError) {
                 fPickListDone(this, System.EventArgs.Empty);
             }
         }
